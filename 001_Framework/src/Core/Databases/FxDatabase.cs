@@ -1,0 +1,22 @@
+using System.Data.OleDb;
+using System.Data.SqlClient;
+using System.Windows.Forms;
+using CymeNix.Framework.Reflection;
+using CymeNix.Framework.Security;
+using CymeNix.Framework.UI;
+using CymeNix.Framework.Database;
+using System.Data.Common;
+
+namespace CymeNix.Framework.Database
+{
+    public enum FxDatabaseState
+    {
+        Normal,
+        EnterMaintenanceMode, LeaveMaintenanceMode
+    }
+
+	public enum FxDatabaseOpenMode
+	{
+		InstallMode, BootMode, ChangeMode
+	}
+}

@@ -1,0 +1,9 @@
+namespace CymeNix.Framework
+{
+    public interface ICacheDisposable
+    {
+        void DisposeCache();
+
+        bool CacheDisposed { get; }
+    }
+}

@@ -1,0 +1,5 @@
+namespace CymeNix.Framework.UI
+{
+    public delegate void PointChangedEventHandle(object sender,
+        PointChangedEventArgs args);
+}

@@ -1,0 +1,12 @@
+using System.Security.Cryptography;
+using CymeNix.Framework.Security;
+using CymeNix.Framework.Reflection;
+using CymeNix.Framework.Databases;
+namespace CymeNix.Framework.Licenses
+{
+    [FxEnumAttribute(Localized = true)]
+    public enum CustomerTypes
+    {
+        NoCustom, ZalleRen, Honeywell, Lorvivo
+    }
+}

@@ -1,0 +1,10 @@
+using CymeNix.Framework.Reflection;
+
+namespace CymeNix.Framework
+{
+    [FxEnumAttribute(Localized = true)]
+    public enum PermissionCategory
+    {
+        None, Operation, Manage, Administration
+    }
+}

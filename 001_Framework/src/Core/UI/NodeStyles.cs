@@ -1,0 +1,7 @@
+namespace CymeNix.Framework.UI
+{
+    public enum NodeStyles
+    {
+        Normal, Style1, Style2
+    }
+}

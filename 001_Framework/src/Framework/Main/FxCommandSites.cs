@@ -1,0 +1,19 @@
+using System;
+
+using System.Windows.Forms;
+
+namespace CymeNix.Framework
+{
+    [Flags]
+    public enum FxCommandSites
+    {
+        None = 0,
+        //Command sites
+        Menu = 1 << 0,
+        ViewButton = 1 << 1,
+        EditButton = 1 << 2,
+        ToolBar = 1 << 3,
+        CommandPalette = 1 << 4,
+        All = Menu | ViewButton | EditButton | ToolBar | CommandPalette
+    }
+}

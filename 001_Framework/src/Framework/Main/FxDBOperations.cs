@@ -1,0 +1,14 @@
+using System;
+
+namespace CymeNix.Framework
+{
+    [Serializable]
+    [FxEnum(TableName = "DBOperations", Localized = true)]
+    [Flags]
+    public enum FxDBOperation
+    {
+        RecordInserted = 1,
+        RecordUpdated = 2,
+        RecordDeleted = 4
+    }
+}

@@ -1,0 +1,7 @@
+using System;
+
+namespace CymeNix.Framework
+{
+    [Serializable]
+    public delegate void FxInformationPassedEventHandler(object sender, FxInformationPassedEventArgs e);
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace CymeNix.Framework
+{
+    [Serializable]
+    public enum FxMonitorVAVState
+    {
+        None,
+        Default,
+        CaptureVAV,
+        RetrieveConf,
+        CancelCapture,
+    }
+}

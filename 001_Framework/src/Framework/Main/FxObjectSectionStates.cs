@@ -1,0 +1,10 @@
+namespace CymeNix.Framework
+{
+    public enum FxObjectSectionStates
+    {
+        Hidden,
+        Enabled,
+        Disabled,
+        Invisible
+    }
+}

@@ -1,0 +1,12 @@
+namespace CymeNix.Framework
+{
+    public enum FxPropertySettingCategory
+    {
+        None,
+        Traverse,
+        Global,
+        User,
+        Computer,
+        UserComputer
+    }
+}

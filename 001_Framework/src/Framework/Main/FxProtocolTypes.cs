@@ -1,0 +1,8 @@
+namespace CymeNix.Framework
+{
+    public enum FxProtocolTypes
+    {
+        tcp,
+        http
+    }
+}

@@ -1,0 +1,7 @@
+using System;
+
+namespace CymeNix.Framework
+{
+    [Serializable]
+    public delegate void FxRecordUpdatedEventHandler(object sender, FxRecordUpdatedEventArgs e);
+}

@@ -1,0 +1,9 @@
+namespace CymeNix.Framework
+{
+    public enum FxReferenceCascadeType
+    {
+        DontCascade,
+        Cascade,
+        CascadeInJet
+    }
+}

@@ -1,0 +1,4 @@
+namespace CymeNix.Framework
+{
+    public delegate void FxSectionChangeStateEventHandler(object sender, FxSectionChangeStateEventArgs args);
+}

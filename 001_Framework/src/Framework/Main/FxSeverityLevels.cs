@@ -1,0 +1,11 @@
+namespace CymeNix.Framework
+{
+    public enum FxSeverityLevel
+    {
+        information,
+        warning,
+        error,
+        fatal
+    }
+
+}

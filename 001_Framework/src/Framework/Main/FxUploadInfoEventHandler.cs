@@ -1,0 +1,7 @@
+using System;
+
+namespace CymeNix.Framework
+{
+    [Serializable]
+    public delegate void FxUploadInfoEventHandler(object sender, FxUploadInfoEventArgs e);
+}

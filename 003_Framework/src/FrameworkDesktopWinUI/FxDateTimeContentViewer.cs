@@ -1,0 +1,98 @@
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace CymeNix.Framework.WinUI
+{
+    public class FxDateTimeContentViewer : FxContentViewer
+    {
+        public FxDateTimeContentViewer()
+        {
+            this.InitializeComponent();
+        }
+        #region Sizes
+
+        private System.Windows.Forms.DateTimePicker dtpDatePicker;
+        private System.ComponentModel.IContainer components;
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (this.components != null))
+            {
+                this.components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+
+        private void InitializeComponent()
+        {
+            this.dtpDatePicker = new System.Windows.Forms.DateTimePicker();
+            this.SuspendLayout();
+            // 
+            // dtpDatePicker
+            // 
+            this.dtpDatePicker.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.dtpDatePicker.Location = new System.Drawing.Point(0, 0);
+            this.dtpDatePicker.Name = "dtpDatePicker";
+            this.dtpDatePicker.Size = new System.Drawing.Size(296, 20);
+            this.dtpDatePicker.TabIndex = 0;
+            this.Controls.Add(this.dtpDatePicker);
+            // 
+            // FxDateTimeContentViewer
+            // 
+            this.Name = "FxDateTimeContentViewer";
+            this.Size = new System.Drawing.Size(296, 150);
+            this.ResumeLayout(false);
+        }
+
+        public override void Translate()
+        {
+        }
+        public override int MinWidth
+        {
+            get
+            {
+                return FxViewer.TextSize.Width;
+            }
+        }
+        public override int MinHeight
+        {
+            get
+            {
+                return FxViewer.TextSize.Height;
+            }
+        }
+
+        public override CymeNix.Framework.UI.FxHeightStyle HeightStyle
+        {
+            get
+            {
+                return CymeNix.Framework.UI.FxHeightStyle.StyleFixHeight;
+            }
+        }
+        #endregion
+        public override object Value
+        {
+            get
+            {
+                return base.Value;
+            }
+            set
+            {
+                base.Value = value;
+            }
+        }
+        public override CymeNix.Framework.UI.FxViewerStyle ViewerStyle
+        {
+            get
+            {
+                return base.ViewerStyle;
+            }
+            set
+            {
+                base.ViewerStyle = value;
+                this.dtpDatePicker.Enabled = !this.ReadOnly;
+            }
+        }
+    }
+}

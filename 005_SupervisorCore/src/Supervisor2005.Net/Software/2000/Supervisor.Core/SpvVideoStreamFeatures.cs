@@ -1,0 +1,20 @@
+using System;
+
+namespace CymeNix.Supervisor.Video
+{
+	/// <summary>
+	/// Generic features which may be implemented by IAvVideoStreams
+	/// </summary>
+	[Flags]
+	public enum SpvVideoStreamFeatures
+	{
+		CanSeek			= 0x0002,
+		CanChangeSpeed	= 0x0004,
+		CanChangeResolution = 0x0008,
+		CanChangeImageValues = 0x0010,
+		CanRecordLiveVideoLocally = 0x0020,
+		CanRecordRecordedVideoLocally = 0x0040,
+		CanTakePhoto = 0x0080,
+		CanSeekFromNoVideo = 0x0100
+	}
+}
