@@ -17,7 +17,8 @@ namespace CymeNix.Framework.Reflection
     /// </summary>
     public enum FxPropertyType
     {
-        Boolean, Byte, Short, Integer, Float, Double, Ulong, String, DateTime, Enum, FxReference,FxCollection, Type, Serializable, Interface, Object, Other
+        Boolean, Byte, Short, Integer, Float, Double, Ulong, String, DateTime, Enum, FxReference,FxCollection, Type, Serializable, Interface, Object, Other,
+        Bool = Boolean
     }
 
 

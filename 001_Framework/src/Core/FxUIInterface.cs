@@ -126,7 +126,13 @@ namespace CymeNix.Framework.UI
 	{
 		Viewer,
 		OnTheFlyEditor,
-		DeferredEditor
+		DeferredEditor,
+
+		// Los mismos estilos con los nombres que usan los visores
+		View = Viewer,
+		Edit = OnTheFlyEditor,
+		EditList = DeferredEditor,
+		Dialog = DeferredEditor
 	}
 
 	public enum FxWidthStyle
@@ -147,6 +153,8 @@ namespace CymeNix.Framework.UI
 	[Flags]
 	public enum FxMatrixCommands
 	{
+		None = 0,
+
 		// Solo / Multiples Seleccion
 		RefreshMatrix = 1,
 		EditRow = 2,

@@ -9,7 +9,6 @@ using System.Drawing;
 using CymeNix.Framework.UI;
 using CymeNix.Framework.Security;
 using CymeNix.Framework.Reflection;
-using CymeNix.Framework.Reflection.Table;
 using CymeNix.Framework.Events;
 
 namespace CymeNix.Framework

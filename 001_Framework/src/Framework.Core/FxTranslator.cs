@@ -115,14 +115,14 @@ public class FxTranslator
             }
     }
 
-    public String GetLocalizedString(String format, Object[] args)
+    public String GetLocalizedString(String format, params Object[] args)
     {
         return GetLocalizedString(format, 
             mainCulture != null ? mainCulture : Thread.CurrentThread.CurrentUICulture,
             args);
     }
 
-    public String GetLocalizedString(String format, CultureInfo culture, Object[] args)
+    public String GetLocalizedString(String format, CultureInfo culture, params Object[] args)
     {
         format = GetLocalizedString(format, culture);
         if (args != null && args.Length > 0)

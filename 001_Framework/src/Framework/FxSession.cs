@@ -324,7 +324,7 @@ namespace CymeNix.Framework
                             //Process the files associated with this event
                             if(topClassInfo.IdProperty != null)
                             {
-                                FxFile.FxFilePropertyAttribute[] fileproperties = FxFile.GetClassFxFileProperties(filter.Type);
+                                FxClassPropertyInfo[] fileproperties = FxFile.GetClassFxFileProperties(filter.Type);
                                 if(fileproperties.Length > 0)
                                 {
                                     List<int> keys = new List<int>();

@@ -17,6 +17,7 @@ namespace CymeNix.Framework.Database
 
 	public enum FxDatabaseOpenMode
 	{
-		InstallMode, BootMode, ChangeMode
+		InstallMode, BootMode, ChangeMode,
+		Create = InstallMode, Open = BootMode
 	}
 }

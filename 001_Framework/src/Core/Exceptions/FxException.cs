@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using CymeNix.Framework.Reflection;
 using CymeNix.Framework.Licenses;
-using CymeNix.Framework.Databases;
 using CymeNix.Framework.Security;
 namespace CymeNix.Framework
 {

@@ -1,7 +1,6 @@
 using System.Security.Cryptography;
 using CymeNix.Framework.Security;
 using CymeNix.Framework.Reflection;
-using CymeNix.Framework.Databases;
 namespace CymeNix.Framework.Licenses
 {
     [FxEnumAttribute(Localized = true)]

@@ -3,7 +3,6 @@ using System.Security.Principal;
 using System.Xml.Serialization;
 using System.Runtime.Serialization;
 using System.Data.OleDb;
-using CymeNix.Framework.Extensions;
 using CymeNix.Framework.Reflection;
 using CymeNix.Framework.Database;
 

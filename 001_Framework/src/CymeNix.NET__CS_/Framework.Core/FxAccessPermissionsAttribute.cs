@@ -20,7 +20,7 @@ namespace CymeNix.Framework {
 		/// </summary>
 		/// <param name="accessLevel">Un valor de la enumeración FxAccessLevel que define los permisos de acceso a los usuarios que tiene alguno de los permisos de este atributo.</param>
 		/// <param name="permissions">Una matriz que contiene los tipos de los permisos que se incluirán en este permiso.</param>
-		public FxAccessPermissionsAttribute(FxAccessLevel accessLevel, Type[] permissions) : base() {
+		public FxAccessPermissionsAttribute(FxAccessLevel accessLevel, params Type[] permissions) : base() {
 			this.accessLevel = accessLevel;
 			Permissions = permissions;
 		}

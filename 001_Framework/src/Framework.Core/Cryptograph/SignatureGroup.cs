@@ -7,8 +7,6 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 
 using CymeNix.Framework.UI;
-using CymeNix.Framework.OperationTransition;
-using CymeNix.Framework.Diagnostics;
 
 namespace CymeNix.Framework.Security
 {
@@ -40,6 +38,11 @@ namespace CymeNix.Framework.Security
 			} else if (userInternalName == DefaultUsers.Misarel)
 				FxSecurityUser.AssertExistence (userInternalName, groupInternalName, FxTranslator.LocalizablePrefix + "User" + userInternalName,
 				                                FxTranslator.LocalizablePrefix + "User" + userInternalName + "Description", null, ref permissionsChanged);
+		}
+		
+		public static void AssertExistence (DefaultGroup groupInternalName, DefaultUsers userInternalName, params Type[] permissions)
+		{
+			AssertExistence (groupInternalName, userInternalName, (IEnumerable) permissions);
 		}
 		
 		public FxSecurityGroupUser () {}

@@ -1409,7 +1409,7 @@ namespace CymeNix.Framework
 		private void RecordUpdatedHandler(object sender, FxRecordUpdatedEventArgs e)
 		{
 			Type excerptType=GetType();
-			FxRecord record=e.Record;
+			FxReference record=e.Record;
 			record.GetExcerpt(excerptType);
 			FxObject newObject=record.GetObject();
 			newObject.CloneTo(this);

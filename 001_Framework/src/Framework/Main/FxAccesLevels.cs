@@ -13,6 +13,7 @@ namespace CymeNix.Framework
         UpdateAccess = 7,
         AddNewAccess = 13,
         DeleteAccess = 17,
-        FullAccess = 31
+        FullAccess = 31,
+        Total = FullAccess
     }
 }

@@ -19,6 +19,17 @@ namespace CymeNix.Framework
         RepairPercent,
         DeletePercent,
         DownloadVideo,
-        CheckNewsUnreaded
+        CheckNewsUnreaded,
+
+        // Los mismos avisos con los nombres que usa el servidor
+        SendDatabaseInformation = DatabaseInformation,
+        DatabaseStateChanged = SetDatabaseState,
+        VAVProcessPendingChanged = SetVAVProcessPending,
+        CriticalVersion = SetUnitCriticalVersion,
+        RequestMessageToFramework = SendRequestResult,
+        DatabaseObjectsChanged = DBUpdatedEvent,
+        UploadProgressUnit = SendUploadInfo,
+        SessionCommonDataChanges = SetSessionCommonData,
+        MonitorVAVStateChanged = SendVavToMonitorState
     }
 }

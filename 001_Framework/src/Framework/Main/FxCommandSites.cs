@@ -14,6 +14,10 @@ namespace CymeNix.Framework
         EditButton = 1 << 2,
         ToolBar = 1 << 3,
         CommandPalette = 1 << 4,
-        All = Menu | ViewButton | EditButton | ToolBar | CommandPalette
+        All = Menu | ViewButton | EditButton | ToolBar | CommandPalette,
+
+        // Botones de las secciones de resultados: los de vista y los de edicion
+        SearchResults = ViewButton,
+        EditSearchResults = EditButton
     }
 }

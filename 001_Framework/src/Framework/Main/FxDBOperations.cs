@@ -7,6 +7,7 @@ namespace CymeNix.Framework
     [Flags]
     public enum FxDBOperation
     {
+        None = 0,
         RecordInserted = 1,
         RecordUpdated = 2,
         RecordDeleted = 4

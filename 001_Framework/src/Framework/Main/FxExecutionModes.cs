@@ -5,6 +5,12 @@ namespace CymeNix.Framework
     {
         StandAlone = 0,
         Server = 1,
-        Client = 2
+        Client = 2,
+
+        // Los mismos modos con otros nombres
+        Standalone = StandAlone,
+        Local = StandAlone,
+        LocalExecution = StandAlone,
+        Remote = Client
     }
 }

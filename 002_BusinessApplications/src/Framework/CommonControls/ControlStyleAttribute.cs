@@ -59,6 +59,13 @@ namespace CymeNix.Framework
         ScrollBackGroundNormal,
         ScrollBackGroundClick,
         ScrollBackGroundDisable,
-        MaxValue
+        MaxValue,
+
+        // Indicadores que se combinan con un estilo en [FxProperty(Style = ...)]
+        Transparent = 0x100,
+        Expand = 0x200,
+        HideDescription = 0x400,
+        Full = 0x800,
+        Custom = 0x1000
     }
 }

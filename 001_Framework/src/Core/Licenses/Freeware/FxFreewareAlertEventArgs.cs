@@ -2,7 +2,7 @@ using System;
 
 namespace CymeNix.Framework.Licenses
 {
-	public class FxFreewareEventArgs : EventArgs
+	public partial class FxFreewareEventArgs : EventArgs
 	{
 		Boolean isError;
 		String message;

@@ -95,13 +95,13 @@ namespace CymeNix.Framework.Events {
 		#endregion
 
 		#region Acceso a Propiedades
-		public override object GetPropertyValue(string property, out bool find) {
+		public override object GetPropertyValue(string property, ref bool find) {
 			find = true;
 			switch(property) {
 				case "Exceptions": return Exceptions;
 			}
 			find = false;
-			return base.GetPropertyValue(property, out find);
+			return base.GetPropertyValue(property, ref find);
 		}
 
 		public override bool SetPropertyValue(string property, object value) {

@@ -8,10 +8,7 @@ using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using CymeNix.Framework;
-using CymeNix.Framework.Attributes;
-using CymeNix.Framework.Collections;
 using CymeNix.Framework.Database;
-using CymeNix.Framework.Log;
 using System.Resources;
 
 namespace CymeNix.Framework.Reflection {

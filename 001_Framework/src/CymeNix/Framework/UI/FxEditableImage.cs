@@ -18,7 +18,7 @@ namespace CymeNix.Framework.UI {
 		/// <summary>
 		/// image
 		/// </summary>
-        [CymeNix.Framework.UI.FxProperty(Wrapper=CymeNix.Framework.UI.FxPropertyWrapperStyle.Transparent)]
+        [CymeNix.Framework.FxProperty(Wrapper=CymeNix.Framework.FxPropertyWrapperStyle.Transparent)]
 		public Image Image {
 			get {
 				return this.image;

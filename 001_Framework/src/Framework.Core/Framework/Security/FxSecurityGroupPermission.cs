@@ -5,10 +5,7 @@ using System.Security.Principal;
 using System.Xml.Serialization;
 using System.Management;
 using System.Runtime.Serialization;
-using CymeNix.Framework.Collections;
 using CymeNix.Framework.UI;
-using CymeNix.Framework.Expressions;
-using CymeNix.Framework.Log;
 
 namespace CymeNix.Framework.Security {
 	[Serializable]

@@ -10,10 +10,8 @@ using System.Security.Cryptography;
 using System.Xml.Schema;
 using System.Xml.XPath;
 using System.Xml.Xsl;
-using FxFramework=CymeNix.Framework.Interface;
 using CymeNix.Framework.Reflection;
 using CymeNix.Framework.Security;
-using CymeNix.Framework.Security.Cryptography;
 namespace CymeNix.Framework.Reflection
 {
 	/// <summary>

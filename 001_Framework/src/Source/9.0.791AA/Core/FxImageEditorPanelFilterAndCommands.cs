@@ -5,7 +5,6 @@ namespace CymeNix.Framework.UI
 	using System.Drawing;
 
 	using CymeNix.Framework;
-	using CymeNix.Framework.Resources;
 	using CymeNix.Framework.Reflection;
 
 	/// <summary>

@@ -11,7 +11,6 @@ namespace CymeNix.Framework
 	using System.Xml.Serialization;
 
 	using CymeNix.Framework.Reflection;
-	using CymeNix.Framework.Resources;
 	using CymeNix.Framework.Security;
 	using System.Runtime.Serialization;
 

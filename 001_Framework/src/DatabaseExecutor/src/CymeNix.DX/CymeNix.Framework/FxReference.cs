@@ -5,12 +5,8 @@ using System.Data.OleDb;
 using System.Runtime.Serialization;
 using System.Reflection;
 using System.Text;
-using CymeNix.Framework.Data;
 using CymeNix.Framework.Events;
-using CymeNix.Framework.Data.SQLDom;
-using CymeNix.Framework.Services;
 using CymeNix.Framework.Security;
-using CymeNix.Framework.Security.Authentication;
 using CymeNix.Framework.Reflection;
 
 namespace CymeNix.Framework

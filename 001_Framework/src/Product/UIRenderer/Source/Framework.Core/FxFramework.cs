@@ -29,7 +29,6 @@ using CymeNix.Framework.Objects;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Runtime.Remoting.Lifetime;
-using Framework.UIRenderer.GUI;
 
 #endregion
 
@@ -851,14 +850,14 @@ namespace CymeNix.Framework
 			}
 		}
 
-		public FxEventListener AddEventListener(FxDBOperation operations, FxFilter filter, FxRecordUpdatedEventHandler handler, FxRecordUpdatedEventHandler otherHandler)
+		public FxEventListener AddEventListener(FxDBOperation operations, FxFilter filter, FxRecordUpdatedEventHandler handler, FxRecordUpdatedEventHandler otherHandler = null)
 		{
 			FxEventListener listener = new FxEventListener(operations, filter, handler, otherHandler);
 			this.AddEventListener(listener);
 			return listener;
 		}
 
-		public FxEventListener AddEventListener(FxDBOperation operations, FxReference record, FxRecordUpdatedEventHandler handler, FxRecordUpdatedEventHandler otherHandler)
+		public FxEventListener AddEventListener(FxDBOperation operations, FxReference record, FxRecordUpdatedEventHandler handler, FxRecordUpdatedEventHandler otherHandler = null)
 		{
 			FxEventListener listener = new FxEventListener(operations, record, handler, otherHandler);
 			this.AddEventListener(listener);
@@ -879,12 +878,12 @@ namespace CymeNix.Framework
 			this.eventListeners.Add(listener);
 		}
 
-		public void RemoveEventListener(FxDBOperation operations, FxFilter filter, FxRecordUpdatedEventHandler handler, FxRecordUpdatedEventHandler otherHandler)
+		public void RemoveEventListener(FxDBOperation operations, FxFilter filter, FxRecordUpdatedEventHandler handler, FxRecordUpdatedEventHandler otherHandler = null)
 		{
 			this.RemoveEventListener(new FxEventListener(operations, filter, handler, otherHandler));
 		}
 
-		public void RemoveEventListener(FxDBOperation operations, FxReference record, FxRecordUpdatedEventHandler handler, FxRecordUpdatedEventHandler otherHandler)
+		public void RemoveEventListener(FxDBOperation operations, FxReference record, FxRecordUpdatedEventHandler handler, FxRecordUpdatedEventHandler otherHandler = null)
 		{
 			this.RemoveEventListener(new FxEventListener(operations, record, handler, otherHandler));
 		}
@@ -1547,7 +1546,7 @@ namespace CymeNix.Framework
 			return this.synchronizationControl.EndInvoke(result);
 		}
 
-		public object Invoke(Delegate method, object[] args)
+		public object Invoke(Delegate method, params object[] args)
 		{
 			Trace.WriteLineIf(FxFramework.Traces.TraceThreads, ((FxFramework.IsServer)? "Server": "Client") + ": Calling " + method.Method.DeclaringType.Name + "." + method.Method.Name + " in object of type " + method.Target.GetType().Name);
 			return this.synchronizationControl.Invoke(method, args);
@@ -1561,7 +1560,7 @@ namespace CymeNix.Framework
 			}
 		}
 
-		public IAsyncResult BeginInvoke(Delegate method, object[] args)
+		public IAsyncResult BeginInvoke(Delegate method, params object[] args)
 		{
 			Trace.WriteLineIf(FxFramework.Traces.TraceThreads, ((FxFramework.IsServer)? "Server": "Client") + ": " + ((this.IsFxThread)? "Delaying": "Redirecting") + " call to " + method.Method.DeclaringType.Name + "." + method.Method.Name + " in object of type " + method.Target.GetType().Name);
 			return this.synchronizationControl.BeginInvoke(method, args);

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Remoting.Lifetime;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
@@ -200,7 +201,7 @@ namespace CymeNix.Framework {
         }
     }
 
-    public class FxAsyncState : IAsyncResult {
+    public class FxAsyncState : MarshalByRefObject, IAsyncResult {
         public AsyncCallback userCallback;
         public object userState;
 
@@ -287,6 +288,35 @@ namespace CymeNix.Framework {
             }
             FxAsyncState asyncState = (FxAsyncState)result.AsyncState;
             asyncState.SetIsCompleted();
+        }
+    }
+
+    /// <summary>
+    /// Estado de una llamada asincrona que se pasa por referencia a otro dominio o proceso:
+    /// su patrocinador (Sponsor) mantiene vivo el objeto remoto mientras dura la llamada.
+    /// </summary>
+    public class FxAsyncStateMarshall : FxAsyncState {
+        private ISponsor sponsor;
+
+        public ISponsor Sponsor {
+            get {
+                return this.sponsor;
+            }
+            set {
+                this.sponsor = value;
+                ILease lease = (ILease)this.GetLifetimeService();
+                if (lease != null && value != null) {
+                    lease.Register(value);
+                }
+            }
+        }
+
+        public override object InitializeLifetimeService() {
+            ILease lease = (ILease)base.InitializeLifetimeService();
+            if (lease != null && this.sponsor != null) {
+                lease.Register(this.sponsor);
+            }
+            return lease;
         }
     }
 

@@ -7,8 +7,6 @@ using System.Resources;
 using System.Web;
 using Microsoft.Win32;
 using CymeNix.Framework;
-using CymeNix.Framework.Data;
-using CymeNix.Framework.Messaging;
 using CymeNix.Framework.Reflection;
 using CymeNix.Framework.Security;
 

@@ -1,7 +1,7 @@
 using System;
 
 namespace CymeNix.Framework.Licenses {
-    public class FxFreewareEventArgs : EventArgs {
+    public partial class FxFreewareEventArgs : EventArgs {
         private bool mustRemoveUnits;
 
         public FxFreewareEventArgs(bool mustRemoveUnits) {
