@@ -18,7 +18,8 @@ namespace CymeNix.Framework.Reflection
     public enum FxPropertyType
     {
         Boolean, Byte, Short, Integer, Float, Double, Ulong, String, DateTime, Enum, FxReference,FxCollection, Type, Serializable, Interface, Object, Other,
-        Bool = Boolean
+        Bool = Boolean,
+        ForeignKey = FxReference
     }
 
 

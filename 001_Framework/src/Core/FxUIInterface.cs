@@ -116,7 +116,22 @@ namespace CymeNix.Framework.UI
         NumericUpDown,
         RadioButtonUnChecked,
         RadioButtonChecked,
-        RadioButtonIndeterminate
+        RadioButtonIndeterminate,
+        // Nombres usados por los controles
+        Normal = Separatebutton,
+        VScrollUpArrowButton = ScrollUp,
+        VScrollDownArrowButton = ScrollDown,
+        HScrollRightArrowButton = ScrollRight,
+        HScrollLeftArrowButton = ScrollLeft,
+        ComboBoxButton = ScrollDown,
+        Float = NumericUpDown,
+        CheckBoxUnchecked = CheckBoxUnChecked,
+        CheckboxChecked = CheckBoxChecked,
+        CheckboxIndeterminate = CheckBoxIndeterminate,
+        Radio = RadioButtonUnChecked,
+        Radio_CheckButtonUnchecked = RadioButtonUnChecked,
+        Radio_CheckButtonchecked = RadioButtonChecked,
+        Radio_CheckButtonIndeterminate = RadioButtonIndeterminate
     }
 	#endregion
 
@@ -132,21 +147,63 @@ namespace CymeNix.Framework.UI
 		View = Viewer,
 		Edit = OnTheFlyEditor,
 		EditList = DeferredEditor,
-		Dialog = DeferredEditor
+		Dialog = DeferredEditor,
+		None = Viewer,
+		Extended = OnTheFlyEditor,
+		List = DeferredEditor,
+		ReadOnly = Viewer,
+		ReadWrite = OnTheFlyEditor,
+		InputBox = DeferredEditor
 	}
 
 	public enum FxWidthStyle
 	{
 		Fixed,
 		Variable,
-		User
+		User,
+		// Nombres usados por los visores: fija, variable o movible por el usuario
+		Movable = User,
+		Normal = Variable,
+		StyleFixWidth = Fixed,
+		FixedWidth = Fixed,
+		MinWidth = Fixed,
+		StyleWidthByContent = Fixed,
+		Fix = Fixed,
+		Constant = Fixed,
+		Absolute = Fixed,
+		NonResizable = Fixed,
+		xcNotArrange = Fixed,
+		Default = Variable,
+		Fill = Variable,
+		FillStyle = Variable,
+		Scale = Variable,
+		Adjust = Variable,
+		Win = Variable
 	}
 
 	public enum FxHeightStyle
 	{
 		Fixed,
 		Variable,
-		User
+		User,
+		// Nombres usados por los visores: fija, variable o movible por el usuario
+		Movable = User,
+		Normal = Variable,
+		StyleFixHeight = Fixed,
+		FixedHeight = Fixed,
+		MinHeight = Fixed,
+		StyleHeightByContent = Fixed,
+		OneLine = Fixed,
+		Fix = Fixed,
+		Constant = Fixed,
+		Absolute = Fixed,
+		NonResizable = Fixed,
+		xcNotArrange = Fixed,
+		Default = Variable,
+		Fill = Variable,
+		FillStyle = Variable,
+		Scale = Variable,
+		Adjust = Variable
 	}
 
 	[FxEnumAttribute(Localized=true)]
@@ -177,7 +234,14 @@ namespace CymeNix.Framework.UI
 		Default = EditRow |
 			AddNewRow | DeleteRow
 			| PrintRows | ExportRows,
-		ReadOnly = RefreshMatrix
+		ReadOnly = RefreshMatrix,
+		// Nombres usados por el Supervisor
+		Remove = DeleteRow,
+		Modify = EditRow,
+		InsertRow = AddNewRow,
+		Standard = Default,
+		NoMatrix = None,
+		ListView = RefreshMatrix
 	}
 
 	#endregion

@@ -100,8 +100,8 @@ public class FxTraces
         traceUpgrades, traceVideoDownloads, traceCamerasInfoDownload, traceConfigurationDownload,
         traceDataFromServerToClient, traceMPlayer, traceAudio, traceMail, traceUploadAnswer;
 
-    private FxTraceSwitch traceQueryExecution, traceHTTP, traceObjectCache,
-        traceVAVListenerInfo, traceCollectionChanges, traceCollectionEditing;
+    private FxTraceSwitch traceQueryExecution = new FxTraceSwitch("Off"), traceHTTP = new FxTraceSwitch("Off"), traceObjectCache = new FxTraceSwitch("Off"),
+        traceVAVListenerInfo = new FxTraceSwitch("Off"), traceCollectionChanges = new FxTraceSwitch("Off"), traceCollectionEditing = new FxTraceSwitch("Off");
 
     public bool TraceSerialization
     {

@@ -18,6 +18,24 @@ namespace CymeNix.Framework
 
         // Botones de las secciones de resultados: los de vista y los de edicion
         SearchResults = ViewButton,
-        EditSearchResults = EditButton
+        EditSearchResults = EditButton,
+        // Botones de los formularios de vista y de edicion, y de la barra de la ventana
+        ViewForm = ViewButton,
+        EditForm = EditButton,
+        ControlBox = ToolBar,
+        // Nombres usados por el Supervisor
+        Toolbars = ToolBar,
+        MainMenu = Menu,
+        ContextMenu = Menu,
+        Application = CommandPalette,
+        Handler = CommandPalette,
+        ObjectPanel = ViewButton,
+        GridView = ViewButton,
+        HTML = ViewButton,
+        Client = All,
+        Properties = ViewButton | EditButton,
+        Detail = ViewButton | EditButton,
+        ObjectButton = ViewButton | EditButton,
+        TableContainer = ViewButton
     }
 }

@@ -10,6 +10,7 @@ namespace CymeNix.Framework
         None = 0,
         RecordInserted = 1,
         RecordUpdated = 2,
-        RecordDeleted = 4
+        RecordDeleted = 4,
+        Insertion = RecordInserted
     }
 }

@@ -5,6 +5,11 @@ namespace CymeNix.Framework
         Hidden,
         Enabled,
         Disabled,
-        Invisible
+        Invisible,
+        // Visible sin poder editarse, y los nombres usados por los objetos
+        Visible,
+        Editable = Enabled,
+        Uneditable = Disabled,
+        Browsable = Enabled
     }
 }

@@ -15,6 +15,7 @@ namespace CymeNix.Framework
         IsLessThanOrEqualTo,
         StartsWith,
         EndsWith,
-        Matches
+        Matches,
+        EqualsOperator = IsEqualTo
     }
 }

@@ -7,6 +7,9 @@ namespace CymeNix.Framework
         Global,
         User,
         Computer,
-        UserComputer
+        UserComputer,
+        // Nombres usados por el Supervisor
+        Internal = Global,
+        Local = Computer
     }
 }

@@ -14,6 +14,34 @@ namespace CymeNix.Framework
         View = 1 << 2,
         Edit = 1 << 3,
         Filter = 1 << 4,
-        All = Tree | List | View | Edit | Filter
+        All = Tree | List | View | Edit | Filter,
+        // Nombres usados por los visores de objetos
+        ViewerView = View,
+        ViewerEdit = Edit,
+        // Nombres usados por el Supervisor
+        Detail = View,
+        ViewObject = View,
+        Viewer = View,
+        Client = All,
+        ClientUI = All,
+        Search = Filter,
+        EditObject = Edit,
+        NewWizard = Edit,
+        EditWizard = Edit,
+        Editor = Edit,
+        Matrix = List,
+        Server = None,
+        Surrogate = None,
+        LayoutAtTop = None,
+        LayoutAtEnd = None,
+        NoxDefault = None,
+        EditOrView = View | Edit,
+        Properties = View | Edit,
+        Grid = List,
+        Print = View,
+        data = None,
+        view = View,
+        form = Edit,
+        viewlist = List
     }
 }

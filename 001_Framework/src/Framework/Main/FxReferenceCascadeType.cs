@@ -4,6 +4,18 @@ namespace CymeNix.Framework
     {
         DontCascade,
         Cascade,
-        CascadeInJet
+        CascadeInJet,
+        // Nombres usados por el Supervisor
+        None = DontCascade,
+        Reference = DontCascade,
+        RemoveReference = DontCascade,
+        Remove = Cascade,
+        Delete = Cascade,
+        DeleteOnParentDelete = Cascade,
+        Children = Cascade,
+        AllDependents = Cascade,
+        Both = Cascade,
+        Association = Cascade,
+        Alarm = Cascade
     }
 }

@@ -19,6 +19,7 @@ namespace CymeNix.Framework
         private int separationWidth = -1;
         private int separationHeight = -1;
         private int maxPerRow = 1;
+        private int length = 250;
         private bool nullable = true;
         private FxPropertySites sites = FxPropertySites.All;
         private KnownColor foreColor = KnownColor.Transparent;
@@ -38,7 +39,7 @@ namespace CymeNix.Framework
         public bool Sort { get; set; }
         public bool Encrypted { get; set; }
         public bool Reference { get; set; }
-        public int Length { get; set; }
+        public int Length { get { return this.length; } set { this.length = value; } }
         public object DBNullValue { get; set; }
         public bool Nullable { get { return this.nullable; } set { this.nullable = value; } }
         public Type ReferencedClass { get; set; }

@@ -2,7 +2,7 @@ using System;
 
 namespace CymeNix.Framework.Database
 {
-  using System.Runtime.InteropServices;
+  using Marshal = System.Data.OleDb.JetComObjects;
 
   public class FxAdoWrapper
   {
@@ -12,14 +12,14 @@ namespace CymeNix.Framework.Database
     public static string PromptEdit(string connectionString)
     {
       Guid clsidCoreLinks = new Guid("00000514-0000-0010-8000-00AA006D2EA4");
-      Type coreLinksType = Type.GetTypeFromCLSID(clsidCoreLinks);
+      Type coreLinksType = Marshal.GetTypeFromCLSID(clsidCoreLinks);
       object coreLinksInstance = Activator.CreateInstance(coreLinksType);
       coreLinksType.InvokeMember("ConnectionString",
         System.Reflection.BindingFlags.SetProperty, null, coreLinksInstance,
         new object[] { connectionString });
 
       Guid clsidDataLinks = new Guid("2206CDB2-19C1-11D1-89E0-00C04FD7A829");
-      Type dataLinksType = Type.GetTypeFromCLSID(clsidDataLinks);
+      Type dataLinksType = Marshal.GetTypeFromCLSID(clsidDataLinks);
       object dataLinksInstance = Activator.CreateInstance(dataLinksType);
 
       bool ret = (bool)dataLinksType.InvokeMember("PromptEdit",
@@ -44,7 +44,7 @@ namespace CymeNix.Framework.Database
     public static string PromptNew()
     {
       Guid clsidDataLinks = new Guid("2206CDB2-19C1-11D1-89E0-00C04FD7A829");
-      Type dataLinksType = Type.GetTypeFromCLSID(clsidDataLinks);
+      Type dataLinksType = Marshal.GetTypeFromCLSID(clsidDataLinks);
       object dataLinksInstance = Activator.CreateInstance(dataLinksType);
       string connectionString = string.Empty;
 
@@ -68,7 +68,7 @@ namespace CymeNix.Framework.Database
     public static void CompactDatabase(string sourceConnection, string targetConnection)
     {
       Guid clsidJRO = new Guid("DE88C160-FF2C-11D1-BB6F-00C04FAE22DA");
-      Type jroType = Type.GetTypeFromCLSID(clsidJRO);
+      Type jroType = Marshal.GetTypeFromCLSID(clsidJRO);
       object jroInstance = Activator.CreateInstance(jroType);
 
       sourceConnection = AdoConnectionStringToJetConnectionString(sourceConnection);
@@ -86,7 +86,7 @@ namespace CymeNix.Framework.Database
     public static void CreateCatalog(string conectionString)
     {
       Guid clsidADOX = new Guid("00000602-0000-0010-8000-00AA006D2EA4");
-      Type adoxType = Type.GetTypeFromCLSID(clsidADOX);
+      Type adoxType = Marshal.GetTypeFromCLSID(clsidADOX);
       object adoxInstance = Activator.CreateInstance(adoxType);
 
       // CreateCatalog( connection )
