@@ -153,7 +153,10 @@ namespace CymeNix.Framework.UI
 		List = DeferredEditor,
 		ReadOnly = Viewer,
 		ReadWrite = OnTheFlyEditor,
-		InputBox = DeferredEditor
+		InputBox = DeferredEditor,
+		Display = Viewer,
+		ExplorerList = Viewer,
+		IndependentDialog = DeferredEditor
 	}
 
 	public enum FxWidthStyle

@@ -26,6 +26,7 @@ namespace CymeNix.Framework
 		public object Value
 		{
 			get { return this.value; }
+			set { this.value = value; }
 		}
 
 		/// <summary>

@@ -391,10 +391,10 @@ namespace CymeNix.Framework.WinUI
                 return DockPadding;
             }
         }
-        void IFxTile.set_Bounds(System.Drawing.Rectangle value)
+        Rectangle IFxTile.Bounds { get { return this.Bounds; } set
         {
             Bounds = value;
-        }
+        }}
 
 
         int IFxViewer.Width

@@ -103,13 +103,13 @@ namespace CymeNix.Framework.WinUI
 				{
 				case FxViewerStyle.View:
 					if( 
-						( classInfo.FxClassAttribute.Viewers & FxViewers.ViewForm ) == FxViewers.ViewForm 
+						( classInfo.FxClassAttribute.Viewers & FxClassViewers.ViewForm ) == FxClassViewers.ViewForm 
 						&& ( classInfo.ClientSessionInfo.AccessLevel & (FxAccessLevel.ReadViewList|FxAccessLevel.ReadViewItem) ) == (FxAccessLevel.ReadViewList|FxAccessLevel.ReadViewItem)
 					) error = true;
 					break;
 				case FxViewerStyle.Edit :
 					if( 
-						( classInfo.FxClassAttribute.Viewers & (FxViewers.ViewForm|FxViewers.EditForm) ) == (FxViewers.ViewForm|FxViewers.EditForm) 
+						( classInfo.FxClassAttribute.Viewers & (FxClassViewers.ViewForm|FxClassViewers.EditForm) ) == (FxClassViewers.ViewForm|FxClassViewers.EditForm) 
 						&& ( classInfo.ClientSessionInfo.AccessLevel & (FxAccessLevel.ReadViewList|FxAccessLevel.ReadViewItem) ) == (FxAccessLevel.ReadViewList|FxAccessLevel.ReadViewItem)
 						&& ( classInfo.ClientSessionInfo.AccessLevel & FxAccessLevel.EditProperties ) == FxAccessLevel.EditProperties
 					){
@@ -121,7 +121,7 @@ namespace CymeNix.Framework.WinUI
 					break;
 				case FxViewerStyle.EditList :
 					if( 
-						( classInfo.FxClassAttribute.Viewers & (FxViewers.ViewForm|FxViewers.EditList) ) == (FxViewers.ViewForm|FxViewers.EditList) 
+						( classInfo.FxClassAttribute.Viewers & (FxClassViewers.ViewForm|FxClassViewers.EditList) ) == (FxClassViewers.ViewForm|FxClassViewers.EditList) 
 						&& ( classInfo.ClientSessionInfo.AccessLevel & FxAccessLevel.ReadViewList ) == FxAccessLevel.ReadViewList
 						&& ( classInfo.ClientSessionInfo.AccessLevel & FxAccessLevel.EditProperties ) == FxAccessLevel.EditProperties
 					){
@@ -718,7 +718,7 @@ namespace CymeNix.Framework.WinUI
 
 		private void _object_SectionStateChanged( object sender, FxSectionChangeStateEventArgs args )
 		{
-			if( args.OldState == FxObjectSectionStates.Invisible && args.State != FxObjectSectionStates.Invisible ) sections.VisibleSection( args.SectionName );
+			if( ( args.OldState == FxObjectSectionStates.Invisible || args.OldState == FxObjectSectionStates.Hidden ) && args.State != FxObjectSectionStates.Invisible && args.State != FxObjectSectionStates.Hidden ) sections.VisibleSection( args.SectionName );
 			foreach( TabPage page in sections.TabPages )
 			{
 				if( page.Name == args.SectionName )
@@ -729,6 +729,7 @@ namespace CymeNix.Framework.WinUI
 					}
 					switch( args.State )
 					{
+						case FxObjectSectionStates.Hidden :
 						case FxObjectSectionStates.Invisible :
 							sections.InvisibleSection( page.Name );
 							break;
@@ -765,10 +766,10 @@ namespace CymeNix.Framework.WinUI
 			}
 		}
 
-		void IFxTile.set_Bounds(System.Drawing.Rectangle value)
+		Rectangle IFxTile.Bounds { get { return this.Bounds; } set
 		{
 			this.Bounds = value;
-		}
+		}}
 
 		#endregion
 

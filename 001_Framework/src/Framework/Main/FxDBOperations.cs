@@ -11,6 +11,9 @@ namespace CymeNix.Framework
         RecordInserted = 1,
         RecordUpdated = 2,
         RecordDeleted = 4,
-        Insertion = RecordInserted
+        Insertion = RecordInserted,
+        CreateSuccess = RecordInserted,
+        UpdateSuccess = RecordUpdated,
+        DeleteSuccess = RecordDeleted
     }
 }

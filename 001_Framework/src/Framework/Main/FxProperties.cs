@@ -49,7 +49,8 @@ namespace CymeNix.Framework
         Expandable = Sectioned,
         ExpandableText = Sectioned,
         DescriptionExpanded = Sectioned,
-        Collapsable = Sectioned
+        Collapsable = Sectioned,
+        NodeWrapper = Transparent
     }
     #endregion FxPropertyWrapperStyle
 }

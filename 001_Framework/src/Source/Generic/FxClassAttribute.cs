@@ -305,7 +305,7 @@ namespace CymeNix.Framework
 
         public bool EscToCancel { get; set; }
 
-        public FxClassViewers Viewers { get; set; }
+        public FxClassViewers Viewers { get; set; } = FxClassViewers.All;
 
         public int RightBorder { get; set; }
 

@@ -483,10 +483,10 @@ namespace CymeNix.Framework.WinUI
 
 		#region IFxViewer Members
 
-		void IFxTile.set_Bounds(Rectangle value)
+		Rectangle IFxTile.Bounds { get { return this.Bounds; } set
 		{
 			this.Bounds = value;
-		}
+		}}
 
 		int IFxViewer.Width
 		{

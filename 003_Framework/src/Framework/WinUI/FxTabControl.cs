@@ -390,7 +390,7 @@ namespace CymeNix.Framework.WinUI
 							{
 								if(lastAction == TabActions.Mouse)
 								{
-									((FxFramework)FxFramework.Client).ShowAboutBox();
+									((FxClient)FxFramework.Client).ShowAboutBox();
 								}
 							}
 							// Utilise un tabpage special

@@ -71,10 +71,10 @@ namespace CymeNix.Framework.WinUI
 			this.tvwTree.TabIndex = 0;
 			this.tvwTree.MouseDown += new System.Windows.Forms.MouseEventHandler(this.tvwTree_MouseDown);
 			this.tvwTree.Click += new System.EventHandler(this.tvwTree_Click);
-			this.tvwTree.AfterCollapse += new CymeNix.Framework.UI.FxTreeViewEventHandler(this.tvwTree_AfterCollapse);
-			this.tvwTree.AfterSelect += new CymeNix.Framework.UI.FxTreeViewEventHandler(this.tvwTree_AfterSelect);
-			this.tvwTree.BeforeExpand += new CymeNix.Framework.UI.FxTreeViewCancelEventHandler(this.tvwTree_BeforeExpand);
-			this.tvwTree.BeforeCollapse += new CymeNix.Framework.UI.FxTreeViewCancelEventHandler(this.tvwTree_BeforeCollapse);
+			this.tvwTree.AfterCollapse += new CymeNix.Framework.WinUI.FxTreeViewEventHandler(this.tvwTree_AfterCollapse);
+			this.tvwTree.AfterSelect += new CymeNix.Framework.WinUI.FxTreeViewEventHandler(this.tvwTree_AfterSelect);
+			this.tvwTree.BeforeExpand += new CymeNix.Framework.WinUI.FxTreeViewCancelEventHandler(this.tvwTree_BeforeExpand);
+			this.tvwTree.BeforeCollapse += new CymeNix.Framework.WinUI.FxTreeViewCancelEventHandler(this.tvwTree_BeforeCollapse);
 			this.tvwTree.MouseMove += new System.Windows.Forms.MouseEventHandler(this.tvwTree_MouseMove);
 			this.tvwTree.MouseLeave += new System.EventHandler(this.tvwTree_MouseLeave);
 
@@ -145,7 +145,7 @@ namespace CymeNix.Framework.WinUI
 		//
 		//--------------------------------------------------------
 		//--------------------------------------------------------
-		private void tvwTree_BeforeExpand(object sender, CymeNix.Framework.UI.FxTreeViewCancelEventArgs e)
+		private void tvwTree_BeforeExpand(object sender, CymeNix.Framework.WinUI.FxTreeViewCancelEventArgs e)
 		{
             try
             {
@@ -234,7 +234,7 @@ namespace CymeNix.Framework.WinUI
 			}
 		}//tvwTree_BeforeExpand
 
-		private void tvwTree_BeforeCollapse(object sender, CymeNix.Framework.UI.FxTreeViewCancelEventArgs e)
+		private void tvwTree_BeforeCollapse(object sender, CymeNix.Framework.WinUI.FxTreeViewCancelEventArgs e)
 		{
 			if ( e.Node == null )
 				return;
@@ -310,7 +310,7 @@ namespace CymeNix.Framework.WinUI
 		//
 		//--------------------------------------------------------
 		//--------------------------------------------------------
-		private void tvwTree_AfterSelect(object sender, CymeNix.Framework.UI.FxTreeViewEventArgs e)
+		private void tvwTree_AfterSelect(object sender, CymeNix.Framework.WinUI.FxTreeViewEventArgs e)
 		{
 			try
 			{
@@ -338,7 +338,7 @@ namespace CymeNix.Framework.WinUI
 
 		}//tvwTree_AfterSelect
 
-		private void tvwTree_AfterCollapse(object sender, CymeNix.Framework.UI.FxTreeViewEventArgs e)
+		private void tvwTree_AfterCollapse(object sender, CymeNix.Framework.WinUI.FxTreeViewEventArgs e)
 		{
 			FxViewerTreeNode treeNode = (FxViewerTreeNode)e.Node;
 			tvwTree.BeginUpdate();
@@ -679,7 +679,7 @@ namespace CymeNix.Framework.WinUI
 				set { isNodeExpanded = value; }
 			}//IsNodeExpanded
 
-			private void node_ChildAdded(object sender, CymeNix.Framework.UI.FxRecordUpdatedEventArgs e)
+			private void node_ChildAdded(object sender, CymeNix.Framework.FxRecordUpdatedEventArgs e)
 			{
 				if ( this.IsNodeExpanded )
 				{
@@ -732,7 +732,7 @@ namespace CymeNix.Framework.WinUI
 				}
 			}//node_ChildAdded
 
-			private void node_NodeDeleted(object sender, CymeNix.Framework.UI.FxRecordUpdatedEventArgs e)
+			private void node_NodeDeleted(object sender, CymeNix.Framework.FxRecordUpdatedEventArgs e)
 			{
 				IFxNode node = (IFxNode)this.Tag;
 				FxTree tree = this.parentViewer.Value as FxTree;
@@ -744,7 +744,7 @@ namespace CymeNix.Framework.WinUI
 				this.Dispose();
 			}//node_NodeDeleted
 
-			private void node_NodeUpdated(object sender, CymeNix.Framework.UI.FxRecordUpdatedEventArgs e)
+			private void node_NodeUpdated(object sender, CymeNix.Framework.FxRecordUpdatedEventArgs e)
 			{
 				FxObject obj = e.GetUpdatedObject();
 				if ( obj.IsExcerpt )

@@ -253,10 +253,10 @@ namespace CymeNix.Framework.WinUI
 			}
 		}
 
-		void IFxTile.set_Bounds(Rectangle bounds)
+		Rectangle IFxTile.Bounds { get { return this.Bounds; } set
 		{
-			this.Bounds = bounds;
-		}
+			this.Bounds = value;
+		}}
 
 		#endregion
 		#region IFxViewer Members

@@ -9,7 +9,6 @@ using System.IO;
 using System.Text;
 using System.Windows.Forms;
 
-using CymeNix.Framework.Windows.Forms;
 using CymeNix.Framework.WinUI;
 
 #endregion

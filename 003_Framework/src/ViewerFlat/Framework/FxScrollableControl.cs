@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using CymeNix.Framework.DesktopService;
 namespace CymeNix.Framework.WinUI
 {
 	public class FxScrollableControl : Control

@@ -400,6 +400,7 @@ namespace CymeNix.Framework.WinUI
 
         Rectangle IFxTile.Bounds
         {
+            get { return this.Bounds; }
             set
             {
                 Bounds = value;

@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Windows.Forms;
 using CymeNix.Framework.UI;
 using CymeNix.Framework.Reflection;
-using CymeNix.Framework.Reporting;
 
 namespace CymeNix.Framework.WinUI
 {
@@ -772,8 +771,8 @@ namespace CymeNix.Framework.WinUI
                 lvwObjects.Items.AddItem += new EventHandler(Items_NumberChanged);
                 lvwObjects.Items.RemoveItem += new EventHandler(Items_NumberChanged);
 
-				lvwObjects.SmallImageList = FxFramework.Client.Reflector.SmallIcons;
-				lvwObjects.LargeImageList = FxFramework.Client.Reflector.LargeIcons;
+				lvwObjects.SmallImageList = ((FxClientReflector)FxFramework.Client.Reflector).SmallIcons;
+				lvwObjects.LargeImageList = ((FxClientReflector)FxFramework.Client.Reflector).LargeIcons;
 
 				this.Controls.Add(lvwObjects);
 			}

@@ -1,6 +1,5 @@
 using System.Drawing;
 using System.Windows.Forms;
-using Translator = FxFramework.Framework.Translator;
 namespace CymeNix.Framework.WinUI
 {
 	#region FxListPageController
@@ -9,6 +8,7 @@ namespace CymeNix.Framework.WinUI
 	/// </summary>
 	public class FxListPageController : Control
 	{
+		private static FxTranslator Translator { get { return FxFramework.Framework.Translator; } }
 	#region Designer generated code
 		private System.ComponentModel.Container components = null;
 		public FxListPageController()

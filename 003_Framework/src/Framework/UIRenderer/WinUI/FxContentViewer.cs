@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using CymeNix.Framework.NetFx;
 using System.ComponentModel;
 using CymeNix.Framework.UI;
 using System.Drawing;

@@ -1,5 +1,3 @@
-using CymeNix.Framework.NetFx;
-using CymeNix.Framework.WinUI.UI;
 using CymeNix.Framework.WinUI;
 
 namespace CymeNix.Framework.WinUI.Skin

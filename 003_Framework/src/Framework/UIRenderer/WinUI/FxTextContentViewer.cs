@@ -1,10 +1,7 @@
 using System;
 using System.Windows.Forms;
-using CymeNix.Framework.NetFx;
-using CymeNix.Framework.NetFx.Tools;
 using CymeNix.Framework.Reflection;
 using CymeNix.Framework.UI;
-using CymeNix.Framework.WinUI.Resources;
 using System.Drawing;
 using System.Globalization;
 using System.Text.RegularExpressions;

@@ -3,8 +3,6 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Drawing;
 using System;
-using CymeNix.Framework.NetFx;
-using CymeNix.Framework.NetFx.Tools;
 using CymeNix.Framework.Reflection;
 using CymeNix.Framework.UI;
 using CymeNix.Framework.WinUI.Skin;

@@ -1092,6 +1092,7 @@ namespace CymeNix.Framework.WinUI
 
 		Rectangle UI.IFxTile.Bounds
 		{
+			get { return this.Bounds; }
 			set {this.Bounds = value;}
 		}
 

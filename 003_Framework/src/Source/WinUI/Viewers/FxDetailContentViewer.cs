@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 using CymeNix.Framework.UI;
-using CymeNix.Framework.Windows.Forms;
 using CymeNix.Framework.WinUI;
 
 namespace CymeNix.Framework.WinUI

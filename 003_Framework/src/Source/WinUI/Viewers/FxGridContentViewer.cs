@@ -6,7 +6,6 @@ using System.Windows.Forms;
 
 using CymeNix.Framework.Reflection;
 using CymeNix.Framework.UI;
-using CymeNix.Framework.Windows.Forms;
 using CymeNix.Framework.WinUI;
 
 namespace CymeNix.Framework.WinUI

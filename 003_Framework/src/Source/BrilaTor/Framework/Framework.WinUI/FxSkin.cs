@@ -7,7 +7,6 @@ using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using CymeNix.Framework.UI;
-using CymeNix.Framework.Interop;
 
 namespace CymeNix.Framework.WinUI
 {
@@ -195,7 +194,7 @@ namespace CymeNix.Framework.WinUI
 		/// Draws a style on the specified graphics.
 		/// </summary>
 		public void DrawButtonPiece(Graphics graphics, FxControlStyles style,
-			Rectangle buttonRectangle, Rectangle drawRectangle, object maxCornerSize, bool fillCenter, object transparentColorRemap)
+			Rectangle buttonRectangle, Rectangle drawRectangle, object maxCornerSize = null, bool fillCenter = true, object transparentColorRemap = null)
 		{
 			// Skin image attributes (with remap)
 			ImageAttributes skinImage;

@@ -664,6 +664,7 @@ namespace CymeNix.Framework.WinUI
 
         Rectangle IFxTile.Bounds
         {
+            get { return this.Bounds; }
             set { Bounds = value; }
         }
 

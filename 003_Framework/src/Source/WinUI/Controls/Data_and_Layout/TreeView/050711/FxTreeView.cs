@@ -944,7 +944,7 @@ using System.Drawing.Design;
 		#region Drag Behaviors
 		private void OnItemDrag() {
 			if(dragNode != null) {
-				CymeNix.Framework.WinUI.FxPropertyOption o = new FxPropertyOption(dragNode.Tag as CymeNix.Framework.UI.IFxNode, "");
+				CymeNix.Framework.FxPropertyOption o = new FxPropertyOption(dragNode.Tag as CymeNix.Framework.UI.IFxNode, "");
 				DoDragDrop(o, DragDropEffects.Move);
 			}
 		}

@@ -1,6 +1,5 @@
 using System;
 using CymeNix.Framework;
-using CymeNix.Framework.Data;
 
 namespace CymeNix.Framework.WinUI {
 	/// <summary>
