@@ -13,15 +13,29 @@ namespace Supervisor.Tests
 	public class FrameworkFixture : IDisposable
 	{
 		public readonly string Folder = Path.Combine(Path.GetTempPath(), "spvdb-" + Guid.NewGuid().ToString("N"));
-		public readonly FxServer Server;
+		public FxServer Server;
 
 		public FrameworkFixture()
 		{
 			Directory.CreateDirectory(this.Folder);
-			Thread.CurrentThread.Name = Thread.CurrentThread.Name ?? "Server Thread";
-			this.Server = new FxServer(typeof(FxTranslator), typeof(Session),
-				"Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + Path.Combine(this.Folder, "Supervisor.mdb"),
-				null, "Supervisor VS", null, null, true, null, FxExecutionModes.StandAlone, null);
+			this.Start(true);
+		}
+
+		private void Start(bool installMode)
+		{
+			if (Thread.CurrentThread.Name == null)
+				Thread.CurrentThread.Name = "Server Thread";
+			this.Server = new FxServer(typeof(FxTranslator), typeof(Session), this.ConnectionString,
+				null, "Supervisor VS", null, null, installMode, null, FxExecutionModes.StandAlone, null);
+		}
+
+		/// <summary>
+		/// Closes the server and starts it again on the same database, as the program's next start does.
+		/// </summary>
+		public void Restart()
+		{
+			this.Server.Dispose();
+			this.Start(false);
 		}
 
 		public string DataFile
