@@ -7,9 +7,8 @@ namespace CymeNix.Framework.UI {
 	/// Modelo de un arbol: sus nodos raiz, la seleccion, los tipos mostrados y el estilo de cada nodo
 	/// (lo muestra FxTreeContentViewer).
 	/// </summary>
-	public class FxTree : ArrayList {
+	public class FxTree : FxTreeGroup {
 		#region Variables
-		private IFxNode selectedNode;
 		private IFxNode[] selectedNodes;
 		private Type[] typesShowed;
 		private bool lockedViewer;
@@ -18,33 +17,14 @@ namespace CymeNix.Framework.UI {
 		#endregion
 
 		#region Constructores
-		public FxTree() {
-		}
-
 		/// <summary>
 		/// Inicializa un arbol con sus nodos raiz; el primero queda seleccionado.
 		/// </summary>
-		public FxTree(params IFxNode[] rootNodes) {
-			if (rootNodes != null) {
-				AddRange(rootNodes);
-				if (rootNodes.Length > 0)
-					selectedNode = rootNodes[0];
-			}
+		public FxTree(params IFxNode[] rootNodes) : base(rootNodes ?? new IFxNode[0]) {
 		}
 		#endregion
 
 		#region Propiedades
-		public IFxNode SelectedNode {
-			get { return selectedNode; }
-			set {
-				if (selectedNode != value) {
-					selectedNode = value;
-					if (SelectedNodeChanged != null)
-						SelectedNodeChanged(this, EventArgs.Empty);
-				}
-			}
-		}
-
 		public IFxNode[] SelectedNodes {
 			get { return selectedNodes; }
 			set {
@@ -123,7 +103,6 @@ namespace CymeNix.Framework.UI {
 		#endregion
 
 		#region Eventos
-		public event EventHandler SelectedNodeChanged;
 		public event EventHandler SelectedNodesChanged;
 		public event EventHandler RootNodesChanged;
 		public event EventHandler LockedViewerChanged;
