@@ -56,7 +56,8 @@ namespace Supervisor.Tests
 			// Table per class: the administrator is a row of the base table and one of the subclass table.
 			Assert.Equal(1, this.Scalar("SELECT COUNT(*) FROM [Users] INNER JOIN [SecurityItems] ON [Users].[Id] = [SecurityItems].[Id] WHERE [Users].[InternalName] = 'Administrator'"));
 			// The enum table holds each value once, under its internal name.
-			Assert.Equal((int)FxDBOperation.RecordDeleted, this.Scalar("SELECT [Id] FROM [DBOperations] WHERE [InternalName] = 'RecordDeleted'"));
+			Assert.Equal(1, this.Scalar("SELECT COUNT(*) FROM [DBOperations] WHERE [Id] = " + (int)FxDBOperation.RecordDeleted));
+			Assert.Equal(Enum.GetName(typeof(FxDBOperation), FxDBOperation.RecordDeleted), this.Scalar("SELECT [InternalName] FROM [DBOperations] WHERE [Id] = " + (int)FxDBOperation.RecordDeleted));
 		}
 
 		[Fact]

@@ -156,7 +156,11 @@ namespace CymeNix.Framework.UI
 		InputBox = DeferredEditor,
 		Display = Viewer,
 		ExplorerList = Viewer,
-		IndependentDialog = DeferredEditor
+		IndependentDialog = DeferredEditor,
+		Form = DeferredEditor,
+		Window = DeferredEditor,
+		Create = DeferredEditor, ModalDialog = DeferredEditor, ModalSmallDialog = DeferredEditor, PropertyGrids = DeferredEditor,
+		Plain = OnTheFlyEditor, RegularViewer = OnTheFlyEditor, Bounded = Viewer, ModalForm = Viewer, Wizard = 3
 	}
 
 	public enum FxWidthStyle

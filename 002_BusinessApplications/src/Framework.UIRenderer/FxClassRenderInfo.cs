@@ -365,11 +365,13 @@ namespace CymeNix.Framework.UIRenderer
 				// add properties rendered by parent class
 				foreach(FxUIItemRenderInfo uiItem in parentRenderInfo.UIItems)
 				{
-					if(uiInfo.ContainsKey(uiItem.ItemName))
+					// property items by their property's name, as the class's own properties below
+					string key = uiItem is FxPropertyRenderInfo ? ((FxPropertyRenderInfo)uiItem).PropertyInfo.Name : uiItem.ItemName;
+					if(uiInfo.ContainsKey(key))
 						// shouldn't ever happen...
-						uiInfo[uiItem.ItemName] = (FxUIItemRenderInfo)uiItem.Clone();
+						uiInfo[key] = (FxUIItemRenderInfo)uiItem.Clone();
 					else
-						uiInfo.Add(uiItem.ItemName, (FxUIItemRenderInfo)uiItem.Clone());
+						uiInfo.Add(key, (FxUIItemRenderInfo)uiItem.Clone());
 				}
 			}
 
@@ -482,7 +484,7 @@ namespace CymeNix.Framework.UIRenderer
 				}
 
 				// must be no containers left without an end
-				if(containers.Count > 0)
+				if(ret == null && containers.Count > 0)
 				{
 					ret = "Missing " + containers.Count.ToString() + " end container items";
 				}

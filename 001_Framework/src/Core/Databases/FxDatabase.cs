@@ -12,7 +12,8 @@ namespace CymeNix.Framework.Database
     public enum FxDatabaseState
     {
         Normal,
-        EnterMaintenanceMode, LeaveMaintenanceMode
+        EnterMaintenanceMode, LeaveMaintenanceMode,
+        Compacting = EnterMaintenanceMode, NoDatabase = LeaveMaintenanceMode, Repairing
     }
 
 	public enum FxDatabaseOpenMode

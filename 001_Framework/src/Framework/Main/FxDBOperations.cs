@@ -14,6 +14,10 @@ namespace CymeNix.Framework
         Insertion = RecordInserted,
         CreateSuccess = RecordInserted,
         UpdateSuccess = RecordUpdated,
-        DeleteSuccess = RecordDeleted
+        DeleteSuccess = RecordDeleted,
+        Insert = RecordInserted,
+        Delete = RecordDeleted,
+        New = RecordInserted, Add = RecordInserted, Inserted = RecordInserted,
+        Update = RecordUpdated, Updated = RecordUpdated, Edit = RecordUpdated, Deleted = RecordDeleted
     }
 }

@@ -11,6 +11,7 @@ namespace CymeNix.Framework
         Standalone = StandAlone,
         Local = StandAlone,
         LocalExecution = StandAlone,
-        Remote = Client
+        Remote = Client,
+        FxClient = Client, Manual = Client, Native = 3, Workstation = 4
     }
 }

@@ -16,6 +16,8 @@ namespace CymeNix.Framework
         StartsWith,
         EndsWith,
         Matches,
-        EqualsOperator = IsEqualTo
+        EqualsOperator = IsEqualTo,
+        Equals = IsEqualTo, Equal = IsEqualTo, NotEqual = IsNotEqualTo, Different = IsNotEqualTo, Distinct = IsNotEqualTo,
+        SmallerThan = IsLessThan, SmallerThanEQ = IsLessThanOrEqualTo, LessEqual = IsLessThanOrEqualTo, Like = Matches
     }
 }

@@ -5,7 +5,8 @@ namespace CymeNix.Framework
         information,
         warning,
         error,
-        fatal
+        fatal,
+        Information = information, Normal = information, Comment = information
     }
 
 }

@@ -21,7 +21,7 @@ namespace CymeNix.Framework
         private int maxPerRow = 1;
         private int length = 250;
         private bool nullable = true;
-        private FxPropertySites sites = FxPropertySites.All;
+        private FxPropertySites? sites;
         private KnownColor foreColor = KnownColor.Transparent;
         private ContentAlignment alignment = ContentAlignment.MiddleLeft;
         private object vertical;
@@ -56,7 +56,8 @@ namespace CymeNix.Framework
         public bool NoUI { get; set; }
         public string Label { get; set; }
         public string Section { get; set; }
-        public FxPropertySites Sites { get { return this.sites; } set { this.sites = value; } }
+        // Sin sitios indicados: en todos, o en ninguno si es NoUI
+        public FxPropertySites Sites { get { return this.sites ?? (this.NoUI ? FxPropertySites.None : FxPropertySites.All); } set { this.sites = value; } }
         public FxPropertyWrapperStyle Wrapper { get; set; }
         public FxControlStyles Style { get; set; }
         public DockStyle Dock { get; set; }

@@ -299,11 +299,11 @@ namespace CymeNix.Framework.WinUI
 		}
 
 		/// <summary>
-		/// Indica si el nodo esta seleccionado
+		/// Indica si el nodo esta seleccionado (marcado, o el nodo seleccionado de su arbol)
 		/// </summary>
 		public bool IsSelected
 		{
-			get { return this.isSelected; }
+			get { return this.isSelected || (this.treeView != null && this.treeView.SelectedNode == this); }
 			set { this.isSelected = value; }
 		}
 
