@@ -83,9 +83,9 @@ namespace CymeNix.Framework.WinUI.Forms
 			// 
 			// btnAccept
 			// 
-			this.btnAccept.Location = new System.Drawing.Point(110, 120);
+			this.btnAccept.Location = new System.Drawing.Point(60, 120);
 			this.btnAccept.Name = "btnAccept";
-			this.btnAccept.Size = new System.Drawing.Size(85, 25);
+			this.btnAccept.Size = new System.Drawing.Size(110, 25);
 			this.btnAccept.TabIndex = 3;
 			this.btnAccept.Text = "Aceptar / OK";
 			this.btnAccept.Click += new System.EventHandler(this.btnAccept_Click);
@@ -93,9 +93,9 @@ namespace CymeNix.Framework.WinUI.Forms
 			// btnCancel
 			// 
 			this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-			this.btnCancel.Location = new System.Drawing.Point(205, 120);
+			this.btnCancel.Location = new System.Drawing.Point(180, 120);
 			this.btnCancel.Name = "btnCancel";
-			this.btnCancel.Size = new System.Drawing.Size(85, 25);
+			this.btnCancel.Size = new System.Drawing.Size(110, 25);
 			this.btnCancel.TabIndex = 4;
 			this.btnCancel.Text = "Cancelar / Cancel";
 			// 
