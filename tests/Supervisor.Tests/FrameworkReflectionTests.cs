@@ -96,5 +96,14 @@ namespace Supervisor.Tests
 			license.ToLicense("010200564000220240131000", "Owner");
 			Assert.False(license.ValidateIntegrity());
 		}
+
+		[Fact]
+		public void TheHardwareKeyIsAnAddressOfThisMachinesNetworkAdapters()
+		{
+			string key = FxLicenseManagement.GetHardwareKey(2);
+			Assert.Matches("^[0-9A-F]{12}$", key);
+			Assert.Contains(key, System.Linq.Enumerable.Select(System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces(), n => n.GetPhysicalAddress().ToString()));
+			Assert.DoesNotContain("Error", FxFramework.Framework.GetSystemInfo("Win32_OperatingSystem", "Caption,TotalVisibleMemorySize"));
+		}
 	}
 }
