@@ -11,15 +11,11 @@ using System.Web.UI.WebControls;
 
 using CymeNix.Framework;
 using CymeNix.Framework.UI;
-using CymeNix.DataBase;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.Events;
-using CymeNix.Supervisor.UI.Win.Forms;
 using CymeNix.Supervisor.Video;
 using CymeNix.Supervisor.Security;
-using CymeNix.Supervisor.DataBase;
 
-using VelroTec.SupervisorAudio;
 
 
 namespace CymeNix.Supervisor.UI
@@ -722,7 +718,7 @@ namespace CymeNix.Supervisor.UI
                         if (localPhotoEvent.PhotoFile.SaveImageInDisk(videoStream.GetPhoto()) == null)
                         {
                             LastPhoto = localPhotoEvent.PhotoFile.LoadImage();
-                            FxFramework.Client.SendInformationToSession(new FxInformation(FxSeverityLevel.Information, "!strGeneralTakePhoto"), FxFramework.Client.FrameworkSession);
+                            FxFramework.Client.SendInformationToSession(new FxInformation(FxSeverityLevel.Information, "!strGeneralTakePhoto", (object[]) null), FxFramework.Client.FrameworkSession);
                         }
                         else
                         {

@@ -6,9 +6,7 @@ using CymeNix.Framework.UI;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.Events;
 using System.ComponentModel;
-using CymeNix.ActivexWrapper;
 using System.Windows.Forms;
-using CymeNix.Supervisor.Recording;
 using CymeNix.Framework.WinUI;
 using CymeNix.Supervisor.UI;
 using CymeNix.Supervisor.Tour;
@@ -636,7 +634,7 @@ namespace CymeNix.Supervisor.Objects
                 mEvent.Unit = this;
                 mEvent.Name = FxFramework.Framework.Translator.GetLocalizedString("!strGeneralCreateGroupEventName");
                 mEvent.Description = FxFramework.Framework.Translator.GetLocalizedString("!strGeneralCreateGroupEventDescription", Name, DateTime.Now);
-                mEvent.State = (int)SpvEventState.esUnAcknowledged;
+                mEvent.State = (int)SpvUnitManagementState.Create;
                 mEvent.Save();
             }
         }
@@ -650,7 +648,7 @@ namespace CymeNix.Supervisor.Objects
             mEvent.Unit = null;
             mEvent.Name = FxFramework.Framework.Translator.GetLocalizedString("!strGeneralDeleteGroupEventName");
             mEvent.Description = FxFramework.Framework.Translator.GetLocalizedString("!strGeneralDeleteGroupEventDescription", Name, DateTime.Now);
-            mEvent.State = (int)SpvEventState.esCritical;
+            mEvent.State = (int)SpvUnitManagementState.Delete;
             mEvent.Save();
             base.Delete();
         }
@@ -664,7 +662,7 @@ namespace CymeNix.Supervisor.Objects
             mEvent.Unit = this;
             mEvent.Name = FxFramework.Framework.Translator.GetLocalizedString("!strGeneralModifyGroupEventName");
             mEvent.Description = FxFramework.Framework.Translator.GetLocalizedString("!strGeneralModifyGroupEventDescription", Name, DateTime.Now);
-            mEvent.State = (int)SpvEventState.esAcknowledged;
+            mEvent.State = (int)SpvUnitManagementState.Modify;
             mEvent.Save();
         }
         #endregion

@@ -5,12 +5,8 @@ namespace CymeNix.Supervisor.Events
 	using System.Runtime.CompilerServices;
 	using System.Runtime.Serialization;
 	using CymeNix.Framework;
-	using CymeNix.Supervisor.Macros;
-	using CymeNix.Supervisor.Parts;
 	using CymeNix.Supervisor.Video;
-	using CymeNix.Supervisor.Templates;
 	using CymeNix.Supervisor.Monitors;
-	using CymeNix.Supervisor.Analyser;
 	using CymeNix.Supervisor.Patrol;
 
 	[Serializable, FxClass(TableName = "LocalRecordingEvents")]
@@ -53,6 +49,14 @@ namespace CymeNix.Supervisor.Events
 		{
 		}
 
+		/// <summary>
+		/// Valores de State: 1 grabación local, 2 fichero de vídeo remoto descargado (procesado por la ronda)
+		/// </summary>
+		public enum States
+		{
+			Processed = 2
+		}
+
 		[FxProperty(NoUI = true, NoDB = true)]
 		public bool LocalRecording
 		{
@@ -67,7 +71,7 @@ namespace CymeNix.Supervisor.Events
 			set { this.State = (value) ? 2 : 0; }
 		}
 
-		[FxProperty(NoDB = true, NoUI = true, Cloned = true, FileType = FxFileType.ServerConfig, FileExtension = "mpg")]
+		[FxProperty(NoDB = true, NoUI = true, Cloned = true, FileType = FxFileType.VideoFile, FileExtension = "mpg")]
 		public FxFile VideoFile
 		{
 			get { return this.videoFile; }

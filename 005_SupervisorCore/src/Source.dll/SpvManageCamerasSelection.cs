@@ -4,7 +4,6 @@ namespace CymeNix.Supervisor.Video
 	using System.Collections ;
 	using CymeNix.Framework ;
 	using CymeNix.Framework.Security ;
-	using CymeNix.Framework.FxFramework ;
 	using CymeNix.Framework.UI ;
 	using CymeNix.Supervisor.Objects ;
 

@@ -10,13 +10,8 @@ namespace CymeNix.Supervisor.Video
 	using System.Windows.Forms ;
 	using System.Net.Sockets ;
 	using CymeNix.Framework ;
-	using CymeNix.Framework.FxFramework ;
-	using CymeNix.Framework.Audio ;
-	using CymeNix.Framework.Graphics ;
 	using CymeNix.Supervisor.Objects ;
-	using CymeNix.Supervisor.Streaming ;
 	using CymeNix.Supervisor.UI ;
-	using CymeNix.Supervisor.VAVListener;
 
 	[Serializable]
     public class SpvMpegVideoStream:ISpvVideoStream, IDisposable, ISerializable
@@ -33,6 +28,7 @@ namespace CymeNix.Supervisor.Video
 		public event EventHandler																SpeedChanged ;
 		string																					sessionId									= null;
 		static bool																				insideGetPhoto								= false;
+		private static CymeNix.Framework.Traces.FxTraces Traces { get { return FxFramework.Traces; } }
 
         /// <summary>
         /// Creates a new instance of the SpvMpegVideoStream class.

@@ -3,7 +3,6 @@ namespace CymeNix.Supervisor.UI
 	using System ;
 	using CymeNix.Framework ;
 	using CymeNix.Framework.Security ;
-	using CymeNix.Framework.FxFramework ;
     using CymeNix.Framework.UI;
 
 	[FxClass(Viewers = FxClassViewers.UI, CommandImageWidth = 32, CommandImageHeight = 34, CommandImageSpacingWidth  = 36, CommandImageSpacingHeight = 36)]

@@ -2,16 +2,9 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using CymeNix.Framework;
-using CymeNix.Framework.CoreWeb.Objects;
-using CymeNix.Framework.IO;
 using CymeNix.Supervisor.Events;
 using CymeNix.Supervisor.Objects;
-using CymeNix.Supervisor.QuadsLayouts;
 using CymeNix.Supervisor.UI;
-using CymeNix.Supervisor.Administration.Dialogs;
-using CymeNix.Supervisor.Administration.Objects;
-using CymeNix.Supervisor.Monitors.Dialogs;
-using CymeNix.Supervisor.Monitors.Objects;
 using CymeNix.Framework.UI;
 
 namespace CymeNix.Supervisor

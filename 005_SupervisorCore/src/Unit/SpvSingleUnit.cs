@@ -14,14 +14,10 @@ namespace CymeNix.Supervisor.Objects {
     using CymeNix.Supervisor.UI;
     using CymeNix.Framework.Security;
     using CymeNix.Framework.WinUI;
-    using CymeNix.Framework.Data;
-    using CymeNix.Framework.Exceptions;
     using CymeNix.Supervisor.Events;
     using CymeNix.Supervisor.Security;
     using CymeNix.Supervisor.Tour;
-    using CymeNix.Framework.IO;
     using CymeNix.Supervisor.Patrol;
-    using CymeNix.Supervisor.RecordedVideoSearch;
     
     
     /// <summary>
@@ -240,7 +236,7 @@ namespace CymeNix.Supervisor.Objects {
                             FxPropertyOption option = (FxPropertyOption) options[i];
                             if (Equals(option.Value, reference)) {
                                 option.Value = reference;
-                                option.LocalizableLabel = connection.Name;
+                                options[i] = new FxPropertyOption(reference, connection.Name);
                                 break;
                             }
                         }
@@ -585,7 +581,7 @@ namespace CymeNix.Supervisor.Objects {
         public event EventHandler AnomalyListChanged;
         
         /// <summary>File with the traces uploaded</summary>
-        [FxProperty(NoDB = true, NoUI=true, Cloned= true, FileType = FxFileType.LogFile, FileExtension = "txt")]
+        [FxProperty(NoDB = true, NoUI=true, Cloned= true, FileType = FxFileType.UnitTraces, FileExtension = "txt")]
         public FxFile RemoteTraces {
             get {
                 return remoteTraces;
@@ -872,7 +868,7 @@ namespace CymeNix.Supervisor.Objects {
         }
 
         /// <summary>File with the configuration uploaded</summary>
-        [FxProperty(NoDB = true, NoUI = true, Cloned = true, FileType = FxFileType.ConfFile, FileExtension = "xml")]
+        [FxProperty(NoDB = true, NoUI = true, Cloned = true, FileType = FxFileType.UnitConf, FileExtension = "xml")]
         public FxFile RecentConfigurationFile {
             get {
                 return recentConfigurationFile;
@@ -912,7 +908,7 @@ namespace CymeNix.Supervisor.Objects {
         }
 
         /// <summary>File with the old configuration uploaded</summary>
-        [FxProperty(NoDB = true, NoUI = true, Cloned = true, FileType = FxFileType.ConfFile, FileExtension = "xml")]
+        [FxProperty(NoDB = true, NoUI = true, Cloned = true, FileType = FxFileType.UnitConf, FileExtension = "xml")]
         public FxFile OldConfigurationFile {
             get {
                 return oldConfigurationFile;
@@ -1256,7 +1252,7 @@ namespace CymeNix.Supervisor.Objects {
                 managementEvent.Unit = this;
                 managementEvent.Name = FxFramework.Framework.Translator.GetLocalizedString("!strGeneralCreateUnitEventName");
                 managementEvent.Description = FxFramework.Framework.Translator.GetLocalizedString("!strGeneralCreateUnitEventDescription", Name, DateTime.Now);
-                managementEvent.State = (int)FxDBObjectState.Active;
+                managementEvent.State = (int)SpvUnitManagementState.Create;
                 managementEvent.Save();
             }
         }
@@ -1272,7 +1268,7 @@ namespace CymeNix.Supervisor.Objects {
             managementEvent.Unit = null;
             managementEvent.Name = FxFramework.Framework.Translator.GetLocalizedString("!strGeneralDeleteUnitEventName");
             managementEvent.Description = FxFramework.Framework.Translator.GetLocalizedString("!strGeneralDeleteUnitEventDescription", Name, DateTime.Now);
-            managementEvent.State = (int)FxDBObjectState.Deleted;
+            managementEvent.State = (int)SpvUnitManagementState.Delete;
             managementEvent.Save();
 
             ArrayList files = new ArrayList();
@@ -1325,7 +1321,7 @@ namespace CymeNix.Supervisor.Objects {
             managementEvent.Unit = this;
             managementEvent.Name = FxFramework.Framework.Translator.GetLocalizedString("!strGeneralModifyUnitEventName");
             managementEvent.Description = FxFramework.Framework.Translator.GetLocalizedString("!strGeneralModifyUnitEventDescription", Name, DateTime.Now);
-            managementEvent.State = (int)FxDBObjectState.Updated;
+            managementEvent.State = (int)SpvUnitManagementState.Modify;
             managementEvent.Save();
             if (FxFramework.IsClient && FxFramework.Client.RootObject!=null){
                 ((SpvRoot) FxFramework.Client.RootObject).ActualizeconnectionAddressFromUnit (this, ConnectionAddress);

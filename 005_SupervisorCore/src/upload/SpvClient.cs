@@ -12,11 +12,9 @@ using CymeNix.Framework;
 using CymeNix.Framework.UI;
 using CymeNix.Framework.Security;
 using CymeNix.Framework.Objects;
-using CymeNix.Framework.Messages;
 
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.Patrol;
-using CymeNix.Supervisor.Presets;
 
 namespace CymeNix.Supervisor
 {

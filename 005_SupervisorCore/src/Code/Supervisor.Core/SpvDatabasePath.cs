@@ -13,7 +13,6 @@ using CymeNix.Supervisor.Objects;
 using Microsoft.Win32;
 using System.IO;
 using CymeNix.Framework.Reflection;
-using CymeNix.Supervisor.Services;
 using System.Diagnostics;
 
 namespace CymeNix.Supervisor.Database

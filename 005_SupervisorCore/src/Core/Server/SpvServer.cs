@@ -10,14 +10,10 @@ using System.Web;
 using CymeNix.Framework;
 using CymeNix.Framework.Database;
 using CymeNix.Framework.Events;
-using CymeNix.Framework.Image;
-using CymeNix.Framework.Permits;
 using CymeNix.Supervisor.Events;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.Patrol;
-using CymeNix.Supervisor.Remoting;
 using CymeNix.Supervisor.Tour;
-using CymeNix.Supervisor.VAVListener;
 
 
 

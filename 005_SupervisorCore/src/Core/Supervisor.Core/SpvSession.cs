@@ -3,8 +3,6 @@ using System.Collections;
 using System.Diagnostics;
 using CymeNix.Framework;
 using CymeNix.Framework.Security;
-using CymeNix.Framework.Template.Objects;
-using CymeNix.Supervisor.Devices;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.Monitors;
 

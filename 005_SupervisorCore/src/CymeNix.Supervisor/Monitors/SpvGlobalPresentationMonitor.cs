@@ -9,7 +9,7 @@ namespace CymeNix.Supervisor.Monitors
     using CymeNix.Supervisor;
 
 
-    [FxClassAttribute(TableName="GlobalPresentationsMonitors", CanFilter=true, LogEvents=false, MatrixView=View.List)]
+    [FxClassAttribute(TableName="GlobalPresentationsMonitors", CanFilter=true, LogEvents=false, MatrixView=System.Windows.Forms.View.List)]
     [Serializable]
     public class SpvGlobalPresentationMonitor : CymeNix.Framework.FxObject
     {

@@ -73,7 +73,7 @@ namespace CymeNix.Supervisor {
                 int totalNodesFail = 0, totalNodesDiskFail = 0, totalNodesVideoFail = 0, totalNodesTimeDifAnomaly = 0,
                     totalNodesDiskAnomaly = 0, totalNodesNoEnoughRecDaysAnomaly = 0, totalNodesManyTimeNoRecAnomaly = 0;
                 foreach (SpvSingleUnit singleUnit in unitsCollection.Objects) {
-                    if (singleUnit.State == (int)SpvDBObjectState.Off)
+                    if (singleUnit.State == (int)SpvUnitStates.Off)
                         totalNodesFail++;
                     if (singleUnit.IsDiskFail())
                         totalNodesDiskFail++;

@@ -92,7 +92,10 @@ namespace CymeNix.Supervisor
 		///<summary>
 		///No enviar configuración
 		///</summary>
-		None
+		None,
+		SendRecentConfigurationFile = SendLastConfiguration,
+		SendOldConfigurationFile = SendBeforeLastConfiguration,
+		SendTemplateFile = SendTemplate
 	}
 	#endregion
 
@@ -120,7 +123,10 @@ namespace CymeNix.Supervisor
 		tadministratorlevel,
 		tsupervisorlevel,
 		toperatorLevel,
-		tpecolevel
+		tpecolevel,
+		Administrator = tadministratorlevel,
+		Supervisor = tsupervisorlevel,
+		Operator = toperatorLevel
 	}
 	#endregion
 
@@ -196,6 +202,12 @@ namespace CymeNix.Supervisor
         /// Indica que nos estan pidiendo todo tipo de video grabado (Alarm,Event,TimeLapse)
         ///</summary>
         All = 7,
+        Unknown = None,
+        Continuous = TimeLapse,
+        TimeLaps = TimeLapse,
+        TimeLapsed = TimeLapse,
+        MotionDetection = Event,
+        VMD = Vmd,
     } 
     #endregion
 }
@@ -226,7 +238,11 @@ namespace CymeNix.Supervisor.Events
 	public enum SpvErrorEvent
 	{
 		RecCameraSignalLost,
-		Disk
+		Disk,
+		RecordingCameraSignalLost = RecCameraSignalLost,
+		CameraWarning = RecCameraSignalLost,
+		HardDisk = Disk,
+		DiskWriteError = Disk
 	}
 	#endregion
 
@@ -239,7 +255,10 @@ namespace CymeNix.Supervisor.Events
 	{
 		InExecution,
 		FinishWithoutErrors,
-		FinishWithErrors
+		FinishWithErrors,
+		InProgress = InExecution,
+		OK = FinishWithoutErrors,
+		Warning = FinishWithErrors
 	}
 	#endregion
 
@@ -269,7 +288,19 @@ namespace CymeNix.Supervisor.Events
 		TimeDifference,
 		FullDisk,
 		ManyTimeNoRec,
-		NoEnoughRecDays
+		NoEnoughRecDays,
+		NoWarning = Disks,
+		DiskWriteWarning = Disks,
+		CustodyKeyOn = CustodyKey,
+		CustodyKeyAlarm = CustodyKey,
+		HighDiskTemp = Temperature1,
+		TemperatureWarning = Temperature1,
+		MaxDiskTemp = Temperature2,
+		TemperatureError = Temperature2,
+		DiskFull = FullDisk,
+		VSNoVideoRecorded = ManyTimeNoRec,
+		NoEnoughVideoDays = NoEnoughRecDays,
+		MinDays = NoEnoughRecDays
 	}
 	#endregion
 }
@@ -337,7 +368,11 @@ namespace CymeNix.Supervisor.Objects
 		///<summary>
 		///Descarga en ronda
 		///</summary>
-		DownloadInPatrol
+		DownloadInPatrol,
+		Nothing = NoDownload,
+		GetNow = DownloadNow,
+		AddToPatrol = DownloadInPatrol,
+		Requested = DownloadInPatrol
 	}
 	#endregion
 
@@ -358,6 +393,8 @@ namespace CymeNix.Supervisor.Objects
 		PELNENIA = 8,
 		PELTEFEN = 9,
 		Dalvelor = 10,
+		RALDAREN = ADI,
+		JM = PELTEFEN,
 		all = 99
 	}
 	#endregion
@@ -439,7 +476,8 @@ namespace CymeNix.Supervisor.Objects
 		NoActualizable,
 		Actualizable,
 		MustActualize,
-		Actualizing
+		Actualizing,
+		Incompatible = MustActualize
 	}
 	#endregion
 
@@ -452,7 +490,9 @@ namespace CymeNix.Supervisor.Objects
 		normal,
 		alarm,
 		normal7days,
-		alarm7days
+		alarm7days,
+		Normal = normal,
+		High = alarm
 	}
 	#endregion
 
@@ -467,7 +507,18 @@ namespace CymeNix.Supervisor.Objects
 		Ok,
 		Anomaly,
 		ConnectionFail,
-		Fail
+		Fail,
+		unknow = Unknown,
+		live = Ok,
+		warning = Anomaly,
+		ConnectionWarning = Anomaly,
+		lastConnectionFail = ConnectionFail,
+		ConnectionError = ConnectionFail,
+		fail = Fail,
+		Error = Fail,
+		Connected = Ok,
+		Off = ConnectionFail,
+		Deactivated = Unknown
 	}
 	#endregion
 
@@ -500,7 +551,9 @@ namespace CymeNix.Supervisor.Objects
 		///<summary>
 		///Esperando turno 
 		///</summary>
-		Waiting
+		Waiting,
+		Success = Unknown,
+		Canceled = HaveUpgrade
 	}
 	#endregion
 
@@ -533,7 +586,8 @@ namespace CymeNix.Supervisor.Objects
         ///<summary>
         ///Quad 4x4
         ///</summary>
-        Grid4x4 = 4
+        Grid4x4 = 4,
+        NoneSelected = Grid0x0
     }
     #endregion
 }
@@ -549,7 +603,14 @@ namespace CymeNix.Supervisor.Patrol
 	{
 		Deactivated,
 		Activated,
-		InExecution
+		InExecution,
+		Pending = Activated,
+		Initialized = Activated,
+		Executing = InExecution,
+		Unscheduled = Deactivated,
+		// Al arrancar el servidor, una ronda que quedó en ejecución vuelve a estar pendiente
+		Idle = InExecution,
+		Out = Activated
 	}
 	#endregion
 
@@ -578,7 +639,13 @@ namespace CymeNix.Supervisor.Patrol
 		Diagnostic = 4,
 		ConfigurationReport = 8,
 		Log = 16,
-		All = 31
+		All = 31,
+		ConnectionDown = Monitoring,
+		GetVideo = VideoDownloading,
+		GetCamerasInfo = Diagnostic,
+		VideoTest = Diagnostic,
+		ConfigurationCheck = ConfigurationReport,
+		ConfigTransitionsScript = ConfigurationReport
 	}
 	#endregion
 }
@@ -669,7 +736,25 @@ namespace CymeNix.Supervisor.UI
 		StopUp = 67108864,
 		StopDown = 134217728,
 		StopLeft = 268435456,
-		StopRight = 536870912
+		StopRight = 536870912,
+		GoPreset = SelectPreset,
+		SetTour = Tour,
+		SetCamera = Camera,
+		Round = Tour180,
+		GoUp = MoveUp,
+		GoDown = MoveDown,
+		GoLeft = MoveLeft,
+		GoRight = MoveRight,
+		UpStop = StopUp,
+		DownStop = StopDown,
+		LeftStop = StopLeft,
+		RightStop = StopRight,
+		AuxiliaryFunction1 = Function1,
+		AuxiliaryFunction2 = Function2,
+		AuxiliaryFunction3 = Function3,
+		AuxiliaryFunction4 = Function4,
+		AuxiliaryFunction5 = Function5,
+		AuxiliaryFunction6 = Function6
 	}
 	#endregion
 
@@ -696,7 +781,10 @@ namespace CymeNix.Supervisor.UI
 	{
 		LastConnectionFail,
 		UnknowState,
-		UpgradeNeeded
+		UpgradeNeeded,
+		LastConnection = LastConnectionFail,
+		LastConnectionResult = UnknowState,
+		StateUnitVersionIncompatible = UpgradeNeeded
 	}
 	#endregion
 
@@ -715,6 +803,7 @@ namespace CymeNix.Supervisor.UI
 		GoBackwards = 32,
 		Rewind = 64,
 		PreviousFrame = 128,
+		PrevFrame = PreviousFrame,
 		PlayPause = 256,
 		NextFrame = 512,
 		FastPlay = 1024,

@@ -12,19 +12,14 @@ using System.Net.NetworkInformation;
 using System.Configuration;
 using System.IO.Compression;
 using CymeNix.Framework;
-using CymeNix.Framework.Auxiliars;
 using CymeNix.Framework.Events;
 using CymeNix.Framework.Objects;
 using CymeNix.Framework.WinUI;
 using CymeNix.Framework.WinUI.Forms;
 using CymeNix.Supervisor;
 using CymeNix.Supervisor.Events;
-using CymeNix.Supervisor.Forms;
 using CymeNix.Supervisor.Monitors;
 using CymeNix.Supervisor.Objects;
-using CymeNix.Supervisor.Properties;
-using CymeNix.Supervisor.VAVReport;
-using CymeNix.Supervisor.VAVListener;
 using Microsoft.Win32;
 
 
@@ -53,8 +48,8 @@ namespace CymeNix.Supervisor
                             (
                                 args.VAVData.SerialNumber,
                                 args.VAVData.CameraId,
-                                out unitRead,
-                                out camera
+                                ref unitRead,
+                                ref camera
                                 );
 
                         // Add to BD

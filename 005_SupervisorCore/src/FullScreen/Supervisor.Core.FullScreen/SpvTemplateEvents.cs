@@ -6,39 +6,13 @@ using System.Drawing.Design;
 using System.Threading;
 using System.Windows.Forms;
 using CymeNix.Framework;
-using CymeNix.Framework.DB.Collections;
-using CymeNix.Framework.DB.Data;
-using CymeNix.Framework.Design;
 using CymeNix.Framework.Events;
 using CymeNix.Framework.UI;
-using CymeNix.Framework.UI.Commanding;
-using CymeNix.Framework.UI.Docking;
-using CymeNix.Framework.UI.Menus;
-using CymeNix.Framework.UI.Styling;
-using CymeNix.Framework.Utils;
-using CymeNix.Framework.Utils.Proxies;
-using CymeNix.Framework.Utils.Serializers;
-using CymeNix.Framework.Utils.Statistics;
-using CymeNix.Framework.Utils.Zip;
 using CymeNix.Framework.WinUI;
-using CymeNix.Framework.WinUI.Commanding.Menus;
-using CymeNix.Framework.WinUI.Controls;
-using CymeNix.Framework.WinUI.Controls.Grid;
-using CymeNix.Framework.WinUI.Controls.Scheduler;
 using CymeNix.Supervisor;
-using CymeNix.Supervisor.COM;
-using CymeNix.Supervisor.DB;
 using CymeNix.Supervisor.Events;
-using CymeNix.Supervisor.ExtendedProperties;
-using CymeNix.Supervisor.IO;
-using CymeNix.Supervisor.Simulation;
-using CymeNix.Supervisor.Skins;
 using CymeNix.Supervisor.UI;
-using CymeNix.Supervisor.Utils;
-using CymeNix.Supervisor.VAVListener;
 using CymeNix.Supervisor.Video;
-using CymeNix.Supervisor.Views;
-using CymeNix.VisualAlarm.Service.VAV;
 using System.Web;
 using System.IO;
 
@@ -411,9 +385,9 @@ namespace CymeNix.Supervisor.Events
             {
                 localRecording = value;
                 if (localRecording)
-                    content.State = (int)FxRecordState.Normal;
+                    content.State = FxObjectState.Saved;
                 else
-                    content.State = (int)FxRecordState.Deleted;
+                    content.State = FxObjectState.Deleted;
             }
         }
 

@@ -2,7 +2,6 @@ namespace CymeNix.Supervisor
 {
 	using System;
 	using System.Runtime.CompilerServices;
-	using System.Data.SqlClient;
 	using System.Threading;
 	using System.IO.Compression;
 	using System.Timers;
@@ -11,23 +10,13 @@ namespace CymeNix.Supervisor
 	using System.Security.Principal;
 	using Microsoft.Win32;
 	using CymeNix.Framework;
-	using CymeNix.Framework.Controls;
-	using CymeNix.Framework.Data;
-	using CymeNix.Framework.Expressions;
-	using CymeNix.Framework.Rmi;
-	using CymeNix.Framework.Threading;
-	using CymeNix.Supervisor.Macros;
-	using CymeNix.Supervisor.Central;
-	using CymeNix.Supervisor.Parts;
 	using CymeNix.Supervisor.Patrol;
 	using CymeNix.Supervisor.Events;
-	using CymeNix.Supervisor.Templates;
 	using CymeNix.Supervisor.UI;
-	using CymeNix.Supervisor.VAVListener;
 
 	public partial class SpvServer : FxServer
 	{
-		private class SpvMonitorTourInfo
+		private partial class SpvMonitorTourInfo
 		{
 			private CymeNix.Supervisor.Monitors.SpvMonitor monitor;
 
@@ -53,7 +42,6 @@ namespace CymeNix.Supervisor
 				Monitor = null;
 			}
 		}
-		private delegate void CallSendUploadProgressUnitDelegate(FxReference unit, int progress, Exception ex, bool cancelUpload, bool isUpgrade, SpvSendConfOptions sendConfOptions, FxReference sendTemplate);
 		private delegate void SendUploadFileDelegate(SpvConnection connection, string sessionId, FxReference unit, bool isUpgrade);
 		private delegate string UploadFileDelegate(SpvConnection connection, string sessionId, FxReference unit, bool isUpgrade);
 	}

@@ -4,14 +4,9 @@ namespace CymeNix.Supervisor.Events
 	using System.Runtime.CompilerServices;
 	using System.Windows.Forms;
 	using CymeNix.Framework;
-	using CymeNix.Framework.Controls;
 	using CymeNix.Supervisor.UI;
-	using CymeNix.Supervisor.Fonts;
 	using CymeNix.Supervisor.Events;
-	using CymeNix.Framework.Data;
-	using CymeNix.Supervisor.Parts;
 	using CymeNix.Supervisor.Patrol;
-	using CymeNix.Supervisor.UI.Classes;
 	using CymeNix.Supervisor.Video;
 
 	#region VideoViewerArea

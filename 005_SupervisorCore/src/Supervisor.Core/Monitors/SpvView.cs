@@ -4,13 +4,8 @@ using System.Runtime.Serialization;
 using System.Windows.Forms;
 using CymeNix.Framework;
 using CymeNix.Framework.UI;
-using CymeNix.Supervisor.Administration.Dialogs;
-using CymeNix.Supervisor.Administration.Objects;
 using CymeNix.Supervisor.Events;
-using CymeNix.Supervisor.Monitors.Dialogs;
-using CymeNix.Supervisor.Monitors.Objects;
 using CymeNix.Supervisor.Objects;
-using CymeNix.Supervisor.QuadsLayouts;
 
 namespace CymeNix.Supervisor.Monitors
 {

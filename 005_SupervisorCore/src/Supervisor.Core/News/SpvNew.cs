@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using CymeNix.Framework;
-using CymeNix.Framework.Sql;
 using System.Reflection;
 using CymeNix.Framework.Licenses;
 

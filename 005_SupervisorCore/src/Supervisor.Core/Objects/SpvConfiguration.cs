@@ -6,10 +6,8 @@ using System.Runtime.Serialization;
 
 using CymeNix.Framework;
 using CymeNix.Framework.Database;
-using CymeNix.Framework.Serialization;
 using CymeNix.Framework.UI;
 
-using CymeNix.Supervisor.VAVListener;
 using CymeNix.Supervisor.UI;
 using CymeNix.Supervisor;
 

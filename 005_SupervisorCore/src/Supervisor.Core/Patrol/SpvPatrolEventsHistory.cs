@@ -19,10 +19,10 @@ namespace CymeNix.Supervisor.Patrol
 			this.patrol = patrol;
 			events = new FxCollection(typeof (SpvPatrolEvent));
 			events.AddCondition ("Patrol", FxOperator.Equals, patrol);
-			events.ColumnOrder.Clear();
-			events.ColumnOrder.Add(2);
-			events.ColumnOrder.Add(0);
-			events.ColumnOrder.Add(1);
+			((IFxMatrix)events).ColumnOrder.Clear();
+			((IFxMatrix)events).ColumnOrder.Add(2);
+			((IFxMatrix)events).ColumnOrder.Add(0);
+			((IFxMatrix)events).ColumnOrder.Add(1);
 			events.SortColumnIndex = 2;
 			events.SortIsAscending = false;
 		}
@@ -49,7 +49,7 @@ namespace CymeNix.Supervisor.Patrol
 				}
 				else
 				{
-					if (evEvent.State == FxObjectState.Editing)
+					if (evEvent.State == (int)SpvPatrolEventStates.InExecution)
 					{
 						FxFramework.Client.ApplicationMessages.ShowMessageBox("!strMessagePatrolIsExecuting", "!strMessageBoxTitleError",
 						                                                      MessageBoxIcon.Warning, MessageBoxButtons.OK, 0);

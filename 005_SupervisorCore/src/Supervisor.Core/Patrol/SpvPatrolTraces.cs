@@ -1,15 +1,10 @@
 using System;
 using System.Windows.Forms;
 using CymeNix.Framework;
-using CymeNix.Framework.CoreWeb.Objects;
 using CymeNix.Framework.UI;
-using CymeNix.Supervisor.Administration.Dialogs;
-using CymeNix.Supervisor.Administration.Objects;
 using CymeNix.Supervisor.Events;
 using CymeNix.Supervisor.Monitors;
 using CymeNix.Supervisor.Objects;
-using CymeNix.Supervisor.Overlays;
-using CymeNix.Supervisor.QuadsLayouts;
 using CymeNix.Supervisor.UI;
 
 namespace CymeNix.Supervisor.Patrol

@@ -7,8 +7,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using CymeNix.Framework;
 using CymeNix.Framework.UI;
-using CymeNix.Framework.DrawingControls;
-using SystemTasks=CymeNix.Framework.SystemTasks;
 using CymeNix.Framework.Security;
 using CymeNix.Supervisor.Patrol;
 using CymeNix.Supervisor.Events;

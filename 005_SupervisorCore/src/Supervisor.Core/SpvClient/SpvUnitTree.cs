@@ -4,11 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 using CymeNix.Framework;
-using CymeNix.Framework.Archive;
 using CymeNix.Framework.UI;
-using CymeNix.Framework.UI.Styles;
-using CymeNix.Framework.UI.UIRenderer;
-using CymeNix.Supervisor.Communications;
 using CymeNix.Supervisor.RecordedVideo;
 
 namespace CymeNix.Supervisor.Objects {

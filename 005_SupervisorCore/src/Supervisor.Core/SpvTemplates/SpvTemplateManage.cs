@@ -2,8 +2,6 @@ using System;
 using System.Windows.Forms;
 using CymeNix.Framework;
 using CymeNix.Framework.UI;
-using CymeNix.Framework.UI.Styles;
-using CymeNix.Framework.Communications;
 using System.Xml.Serialization;
 
 namespace CymeNix.Supervisor.Objects {

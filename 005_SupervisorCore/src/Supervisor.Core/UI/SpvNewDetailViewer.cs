@@ -2,9 +2,7 @@ using System;
 using System.Windows.Forms;
 
 using CymeNix.Framework;
-using CymeNix.Framework.Interfaces;
 
-using CymeNix.Supervisor.Messages;
 
 namespace CymeNix.Supervisor.UI
 {

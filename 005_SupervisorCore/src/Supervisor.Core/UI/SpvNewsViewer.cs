@@ -3,13 +3,9 @@ using System.Windows.Forms;
 
 using CymeNix.Framework;
 using CymeNix.Framework.Objects;
-using CymeNix.Framework.Interfaces;
-using CymeNix.Framework.Messages;
-using CymeNix.Framework.Native;
 using CymeNix.Framework.UIRenderer;
 using CymeNix.Framework.Security;
 
-using CymeNix.Supervisor.Messages;
 
 namespace CymeNix.Supervisor.UI
 {

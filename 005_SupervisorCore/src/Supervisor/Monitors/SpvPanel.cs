@@ -5,9 +5,6 @@ using System.Runtime.Serialization;
 using CymeNix.Framework.Security;
 using CymeNix.Framework;
 using CymeNix.Framework.UI;
-using CymeNix.Framework.Data;
-using CymeNix.Framework.Xml;
-using CymeNix.Framework.Dialogs;
 
 namespace CymeNix.Supervisor.Monitors
 {
@@ -41,7 +38,7 @@ namespace CymeNix.Supervisor.Monitors
 		{
 			if (info != null)
 			{
-				State = States.Draft;
+				State = FxObjectState.Editing;
 				PanelIndex = (int)info.GetValue("PanelIndex", typeof(int));
 				Height = (float)info.GetValue("Height", typeof(float));
 				Left = (float)info.GetValue("Left", typeof(float));
@@ -261,7 +258,7 @@ namespace CymeNix.Supervisor.Monitors
 		/// </summary>
 		public SpvPanel() : base()
 		{
-			State = States.Draft;
+			State = FxObjectState.Editing;
 		}
 	}
 }

@@ -4,7 +4,6 @@ using System.Web;
 using System.Drawing;
 using System.Diagnostics;
 using System.Collections;
-using System.Data.SqlClient;
 using System.ServiceProcess;
 using System.Collections.Generic;
 
@@ -18,7 +17,6 @@ using CymeNix.Supervisor.Patrol;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.Events;
 using CymeNix.Supervisor.Monitors;
-using CymeNix.Supervisor.VAVListener;
 using CymeNix.Supervisor.Security;
 
 namespace CymeNix.Supervisor
@@ -326,7 +324,7 @@ namespace CymeNix.Supervisor
                 ArrayList unitsWithFullDisk = new ArrayList();
 
                 FxCollection anomalyColl = new FxCollection(typeof(SpvUnitErrorEvent));
-                anomalyColl.AddCondition("State", FxOperator.NotEqual, (int)FxEventStates.Close);
+                anomalyColl.AddCondition("State", FxOperator.NotEqual, (int)SpvEventState.Close);
                 anomalyColl.AddCondition("ErrorEvent", FxOperator.Equal, SpvErrorEvent.RecCameraSignalLost);
                 anomalyColl.GetObjects();
 
@@ -663,7 +661,7 @@ namespace CymeNix.Supervisor
             #region Try to delete temp folders
             try
             {
-                string tempFolder = FxFile.GetPathName(FxFileType.Temp);
+                string tempFolder = FxFile.GetPathName(FxFileType.VideoFile);
 
                 if (Directory.Exists(tempFolder) == false)
                 {
@@ -700,10 +698,10 @@ namespace CymeNix.Supervisor
                 colPatrols.Objects.CopyTo(colPat, 0);
                 foreach (SpvPatrol pat in colPat)
                 {
-                    if (pat.State == (int)SpvPatrolStates.Idle)
+                    if (pat.State == (int)SpvPatrolState.Idle)
                     {
                         SpvPatrol patEdit = (SpvPatrol)pat.GetEditClone();
-                        patEdit.State = (int)SpvPatrolStates.Out;
+                        patEdit.State = (int)SpvPatrolState.Out;
                         patEdit.Save();
                     }
                 }

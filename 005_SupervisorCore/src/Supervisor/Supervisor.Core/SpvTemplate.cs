@@ -4,7 +4,6 @@ using System.Windows.Forms;
 
 using CymeNix.Framework;
 using CymeNix.Framework.UI;
-using CymeNix.Framework.UI.Styles;
 
 namespace CymeNix.Supervisor.Objects {
   [FxClass(MatrixView = View.Details, TableName = "Templates")]
@@ -35,7 +34,7 @@ namespace CymeNix.Supervisor.Objects {
       }
     }
 
-    [FxProperty(NoDB = true, NoUI = true, FileType = FxFileType.XML, FileExtension = "xml", Cloned = true)]//NoTrans
+    [FxProperty(NoDB = true, NoUI = true, FileType = FxFileType.UnitConf, FileExtension = "xml", Cloned = true)]//NoTrans
     public FxFile TemplateFile {
       get { return templateFile; }
       set {

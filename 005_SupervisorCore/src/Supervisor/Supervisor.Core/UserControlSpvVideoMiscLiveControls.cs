@@ -9,7 +9,6 @@ namespace CymeNix.Supervisor.UI
 	using System.Windows.Forms;
 
 	using CymeNix.Framework;
-	using CymeNix.Framework.UI.Display;
 	using CymeNix.Supervisor;
 	using CymeNix.Supervisor.Objects;
 	using CymeNix.Supervisor.Security;

@@ -1,5 +1,4 @@
 using System;
-using System.Data.SqlClient;
 using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
@@ -9,17 +8,7 @@ using System.Runtime.Serialization.Formatters;
 using CymeNix.Framework;
 using CymeNix.Framework.Security;
 using CymeNix.Framework.Reflection;
-using CymeNix.Framework.Serialization;
 using CymeNix.Framework.UI;
-using CymeNix.Framework.UI.Renderers;
-using CymeNix.Framework.Dialogs;
-using CymeNix.Framework.Collections;
-using CymeNix.Framework.Memory;
-using CymeNix.Framework.Globals;
-using CymeNix.Framework.Time;
-using CymeNix.Framework.Communication;
-using CymeNix.Framework.Element;
-using CymeNix.Framework.Data;
 
 namespace CymeNix.Supervisor.UI
 {

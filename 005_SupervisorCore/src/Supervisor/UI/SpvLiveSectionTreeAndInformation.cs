@@ -1,5 +1,4 @@
 using System;
-using System.Data.SqlClient;
 using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
@@ -11,26 +10,11 @@ using System.Runtime.Serialization.Formatters;
 using CymeNix.Framework;
 using CymeNix.Framework.Security;
 using CymeNix.Framework.Reflection;
-using CymeNix.Framework.Serialization;
 using CymeNix.Framework.UI;
-using CymeNix.Framework.UI.Renderers;
-using CymeNix.Framework.Dialogs;
-using CymeNix.Framework.Collections;
-using CymeNix.Framework.Memory;
-using CymeNix.Framework.Globals;
-using CymeNix.Framework.Time;
-using CymeNix.Framework.Xml;
-using CymeNix.Framework.Communication;
-using CymeNix.Framework.Element;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.Security;
-using CymeNix.Supervisor.Photos;
 using CymeNix.Supervisor.Video;
-using CymeNix.Supervisor.VidCalibrator;
 using CymeNix.Supervisor.Monitors;
-using CymeNix.Supervisor.Parameters;
-using CymeNix.Supervisor.Remote;
-using CymeNix.Framework.Data;
 
 
 namespace CymeNix.Supervisor.UI

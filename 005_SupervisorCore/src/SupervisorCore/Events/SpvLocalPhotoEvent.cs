@@ -5,10 +5,8 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 
-using CymeNix.Metadata.UIComponents.Images;
 using CymeNix.Framework;
 using CymeNix.Framework.Reflection;
-using CymeNix.Metadata.UIComponents;
 using CymeNix.Supervisor;
 
 namespace CymeNix.Supervisor.Events
@@ -114,7 +112,7 @@ namespace CymeNix.Supervisor.Events
 		}
 
 		private FxFile photoFile;
-		[FxProperty(NoDB=true,NoUI=true,Cloned=true,FileType=FxFileType.Image, FileExtension="jpg")]
+		[FxProperty(NoDB=true,NoUI=true,Cloned=true,FileType=FxFileType.PhotoFile, FileExtension="jpg")]
 		public FxFile PhotoFile
 		{
 			get

@@ -5,9 +5,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 
 using CymeNix.Framework;
-using CymeNix.Framework.UIComponents;
 using CymeNix.Framework.Reflection;
-using CymeNix.Metadata.UIComponents;
 using CymeNix.Supervisor;
 
 namespace CymeNix.Supervisor.Events

@@ -2,8 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using CymeNix.Framework;
 using CymeNix.Framework.Reflection;
-using CymeNix.Framework.Runtime;
-using CymeNix.Framework.Serialization;
 
 namespace CymeNix.Supervisor.Events
 {

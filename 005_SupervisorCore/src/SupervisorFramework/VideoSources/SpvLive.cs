@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using CymeNix.Framework;
 using CymeNix.Framework.UI;
 using CymeNix.Supervisor.Objects;
-using CymeNix.Database.External;
 
 namespace CymeNix.Supervisor.Video
 {

@@ -3,9 +3,7 @@ using System.Windows.Forms;
 
 using CymeNix.Framework;
 using CymeNix.Framework.UI;
-using CymeNix.Database.External;
 using CymeNix.Framework.Database;
-using CymeNix.Framework.MessageDialog;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.Events;
 using CymeNix.Supervisor.UI;

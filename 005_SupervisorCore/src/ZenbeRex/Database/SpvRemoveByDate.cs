@@ -2,9 +2,7 @@ using System;
 
 using CymeNix.Framework;
 using CymeNix.Framework.UI;
-using CymeNix.Database.External;
 using CymeNix.Framework.Database;
-using CymeNix.Framework.MessageDialog;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.Events;
 

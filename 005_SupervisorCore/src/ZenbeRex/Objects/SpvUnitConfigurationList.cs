@@ -5,7 +5,6 @@ using CymeNix.Framework;
 using CymeNix.Framework.Database;
 using CymeNix.Framework.UI;
 using CymeNix.Supervisor.UI;
-using CymeNix.Framework.Controls.ListView;
 using CymeNix.Supervisor.Database;
 
 namespace CymeNix.Supervisor.UI

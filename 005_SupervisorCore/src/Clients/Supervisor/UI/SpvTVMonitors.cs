@@ -5,14 +5,11 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 using CymeNix.Framework;
-using CymeNix.Framework.Controls;
 using CymeNix.Framework.UI;
-using CymeNix.Supervisor.Alarms;
 using CymeNix.Supervisor.Security;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.Monitors;
 using CymeNix.Supervisor.Video;
-using CymeNix.Supervisor.Image;
 
 namespace CymeNix.Supervisor.UI
 {
@@ -1010,7 +1007,7 @@ namespace CymeNix.Supervisor.UI
 						found = true;
 						spvMonitorQuadsLayoutEditClone.LastSelected = true;
 
-						FxDBObject viewObject = spvMonitorQuadsLayoutEditClone.View.GetObject();
+						FxDBObject viewObject = (FxDBObject)spvMonitorQuadsLayoutEditClone.View.GetObject();
 						FxCollection spvViewPanells = new FxCollection(typeof(SpvViewPanel));
 						spvViewPanells.AddCondition("View", FxOperator.Equal, spvMonitorQuadsLayoutEditClone.View);
 						if (spvViewPanells.Objects == null)

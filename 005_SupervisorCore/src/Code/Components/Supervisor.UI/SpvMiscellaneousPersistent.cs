@@ -11,11 +11,9 @@ using CymeNix.Framework;
 using CymeNix.Framework.UI;
 using CymeNix.Framework.WinUI;
 using CymeNix.Framework.Security;
-using CymeNix.Framework.Reports;
 using CymeNix.Framework.Database;
 using CymeNix.Framework.Licenses;
 using CymeNix.Supervisor.Objects;
-using CymeNix.Supervisor.Sampler;
 using CymeNix.Supervisor.UI;
 using CymeNix.Supervisor.WaterMarking;
 

@@ -158,7 +158,7 @@ namespace CymeNix.Supervisor.Events
         public void imageEditorPanel_PrintClicked(object sender, EventArgs e)
         {
             if (EditableImage.Image != null)
-                using (FxPrintControl printControl = new FxPrintControl((System.Windows.Forms.IWin32Window) null))
+                using (FxPrintControl printControl = new FxPrintControl((System.Windows.Forms.Control) null))
                 {
                     printControl.BeginPrintDocument += new PrintPageEventHandler(printControl_BeginPrintDocument);
                     printControl.PrintDocument();

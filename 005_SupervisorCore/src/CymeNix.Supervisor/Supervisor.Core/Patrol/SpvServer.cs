@@ -2,15 +2,12 @@ using System;
 using System.Web;
 using System.Net.Sockets;
 using System.Security.Cryptography;
-using System.Data.SqlTypes;
 using System.Runtime.CompilerServices;
 using CymeNix.Framework;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Framework.Security;
-using CymeNix.Supervisor.VAVListener;
 using CymeNix.Supervisor.Events;
 using CymeNix.Supervisor.Patrol;
-using CymeNix.Supervisor.PatrolTasks;
 
 namespace CymeNix.Supervisor
 {
@@ -191,7 +188,7 @@ namespace CymeNix.Supervisor
 								origUnit.SetState (SpvUnitStates.ConnectionFail, true);
 								origUnit.Save();
 							}
-							else if (!anyEventWatchOpen && unit.State != SpvUnitStates.Ok)
+							else if (!anyEventWatchOpen && unit.State != (int)SpvUnitStates.Ok)
 							{
 								SpvSingleUnit origUnit = (SpvSingleUnit)unit.GetEditClone();
 								origUnit.SetState (SpvUnitStates.Ok, true);

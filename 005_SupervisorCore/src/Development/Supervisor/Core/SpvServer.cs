@@ -2,7 +2,6 @@
 
 using System;
 using System.Collections.Generic;
-using System.Data.SqlTypes;
 using System.IO;
 using System.Web;
 using System.Net;
@@ -13,8 +12,6 @@ using System.Text;
 using System.Threading;
 using CymeNix.Framework;
 using CymeNix.Framework.Database;
-using CymeNix.Framework.Utility;
-using CymeNix.Framework.Communication;
 using CymeNix.Framework.Security;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.Monitors;
@@ -618,7 +615,7 @@ namespace CymeNix.Supervisor
 				coll.GetObjects();
 				if ( coll.HaveObjects() )
 				{
-					SpvNew newInfoError = coll.Objects[0].GetEditClone() as SpvNew;
+					SpvNew newInfoError = ((SpvNew)coll.Objects[0]).GetEditClone() as SpvNew;
 					newInfoError.ErrorMsg = errorMessage;
 					newInfoError.Save();
 				}

@@ -9,7 +9,7 @@ namespace CymeNix.Supervisor.Objects {
     public class SpvDownloadCamera : CymeNix.Framework.FxDBObject {
         #region Properties
         private FxReference unit;
-        [FxProperty(ReferencedClass = typeof(CymeNix.Supervisor.SpvSingleUnit))]
+        [FxProperty(ReferencedClass = typeof(CymeNix.Supervisor.Objects.SpvSingleUnit))]
         public FxReference Unit {
             get {
                 return unit;

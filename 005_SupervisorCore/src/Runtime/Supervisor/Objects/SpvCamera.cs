@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.OleDb;
-using System.Data.SqlClient;
 using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
@@ -13,7 +12,6 @@ using CymeNix.Framework;
 using CymeNix.Framework.UI;
 using CymeNix.Supervisor;
 using CymeNix.Supervisor.Video;
-using CymeNix.Supervisor.Controls;
 
 namespace CymeNix.Supervisor.Objects
 {		
@@ -224,7 +222,7 @@ namespace CymeNix.Supervisor.Objects
 		/// <summary>
 		/// Gets/Sets the sefile containing the image used like reference.
 		/// </summary>
-		[FxPropertyAttribute(NoDB=true, NoUI=true, Cloned=true, FileType=FxFileType.Image, FileExtension="jpg")]
+		[FxPropertyAttribute(NoDB=true, NoUI=true, Cloned=true, FileType=FxFileType.RefImage, FileExtension="jpg")]
 		public FxFile RefImageFile
 		{
 			get

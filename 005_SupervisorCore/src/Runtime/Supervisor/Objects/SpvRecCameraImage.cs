@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Data.Common;
 
 using CymeNix;
 using CymeNix.Framework;
@@ -83,7 +82,7 @@ namespace CymeNix.Supervisor.Objects
         /// <summary>
         /// Gets/Sets the sefile containing the recorded image 1. 
         /// </summary>
-        [FxPropertyAttribute(NoDB = true, NoUI = true, Cloned = true, FileType = FxFileType.Image, FileExtension = "jpg")]
+        [FxPropertyAttribute(NoDB = true, NoUI = true, Cloned = true, FileType = FxFileType.RecRefImage, FileExtension = "jpg")]
         public FxFile RecordedImage1
         {
             get
@@ -124,7 +123,7 @@ namespace CymeNix.Supervisor.Objects
         /// <summary>
         /// Gets/Sets the sefile containing the recorded image 2. 
         /// </summary>
-        [FxPropertyAttribute(NoDB = true, NoUI = true, Cloned = true, FileType = FxFileType.Image, FileExtension = "jpg")]
+        [FxPropertyAttribute(NoDB = true, NoUI = true, Cloned = true, FileType = FxFileType.RecRefImage, FileExtension = "jpg")]
         public FxFile RecordedImage2
         {
             get

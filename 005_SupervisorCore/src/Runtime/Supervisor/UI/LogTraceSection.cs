@@ -1,5 +1,4 @@
 using System;
-using System.Data.Common;
 using System.Resources;
 using System.Windows.Forms;
 
@@ -8,7 +7,6 @@ using CymeNix.Framework.UI;
 using CymeNix.Supervisor;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.Monitors;
-using CymeNix.Supervisor.Configuration;
 
 namespace CymeNix.Supervisor.UI
 {

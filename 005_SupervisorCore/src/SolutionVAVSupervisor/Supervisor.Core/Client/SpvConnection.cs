@@ -6,16 +6,10 @@ using System.Diagnostics;
 
 using CymeNix.Framework;
 using CymeNix.Supervisor.Events;
-using CymeNix.Supervisor.Rules.Functions;
-using CymeNix.Supervisor.Variables;
-using CymeNix.Supervisor.Events.DBObjects;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.Patrol;
 using CymeNix.Supervisor.RecordedVideo;
-using CymeNix.Supervisor.Variables.Types;
 using CymeNix.Supervisor.UI;
-using CymeNix.Supervisor.Variables.Objects;
-using CymeNix.VAVListener;
 using CymeNix.Framework.Events;
 using CymeNix.Supervisor.Video;
 
@@ -1290,7 +1284,7 @@ namespace CymeNix.Supervisor
                         SpvSingleUnit editUnit = (SpvSingleUnit)excerpt.GetEditClone();
                         editUnit.LastConnectionDate = FxFramework.Framework.GetServerDateTime();
 
-                        if (editUnit.State == SpvUnitStates.Deactivated)
+                        if (editUnit.State == (int)SpvUnitStates.Deactivated)
                             editUnit.SetState(SpvUnitStates.Ok, true);
 
                         editUnit.Save();

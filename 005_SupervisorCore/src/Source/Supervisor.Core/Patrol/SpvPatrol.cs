@@ -1,6 +1,5 @@
 using System;
 using System.Web;
-using System.Data.SqlClient;
 using System.Windows.Forms;
 using System.Data;
 using System.Collections;
@@ -11,12 +10,9 @@ using Microsoft.Win32;
 using CymeNix.Framework;
 using CymeNix.Framework.UI;
 using CymeNix.Framework.WinUI;
-using CymeNix.Framework.DataCommunications;
 using CymeNix.Supervisor.Security;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.UI;
-using CymeNix.Supervisor.Data;
-using CymeNix.VAVListener;
 #region Documentation
 /// <include file="Documentation/SpvPatrol.xml" path="Patrol/class[@name='SpvPatrol']/docs/*" />
 #endregion
@@ -222,7 +218,7 @@ namespace CymeNix.Supervisor.Patrol
       if (this.ScheduleReference != null)
       {
         this.Schedule = (SpvSchedule)this.ScheduleReference.GetObject();
-        if (this.Schedule.Frequency != FxTimeFrequency.OnlyOnce)
+        if (this.Schedule.Frequency != SpvSchedule.SpvScheduleFrequency.once)
         {
           //Obtengo el dia y hora actual
           DateTime actualDateTime = DateTime.Now;
@@ -1119,16 +1115,16 @@ namespace CymeNix.Supervisor.Patrol
         ScheduleReference = schedule;
       }
       // Actualizo el estado de la patrulla
-      if (this.State != FxObjectState.Executing && this.ScheduleReference != null)
+      if (this.State != (int)SpvPatrolState.Executing && this.ScheduleReference != null)
       {
         SpvSchedule unSchedule = (SpvSchedule)ScheduleReference.GetObject();
-        if (unSchedule.Frequency == FxTimeFrequency.OnlyOnce)
+        if (unSchedule.Frequency == SpvSchedule.SpvScheduleFrequency.once)
         {
-          this.State = FxObjectState.Initialized;
+          this.State = (int)SpvPatrolState.Initialized;
         }
         else
         {
-          this.State = FxObjectState.Pending;
+          this.State = (int)SpvPatrolState.Pending;
         }
       }
       if (this.LastExecution > DateTime.Now)
@@ -1380,7 +1376,7 @@ namespace CymeNix.Supervisor.Patrol
       public void StartPatrolNow()
       {
         parent = parent.GetCachedVersion() as SpvPatrol;
-        if (parent.State != FxObjectState.Executing)
+        if (parent.State != (int)SpvPatrolState.Executing)
         {
           FxFramework.Client.ExecuteOrStopPatrolNow(true, parent);
         }
@@ -1391,7 +1387,7 @@ namespace CymeNix.Supervisor.Patrol
       public void CancelPatrolExecution()
       {
         parent = parent.GetCachedVersion() as SpvPatrol;
-        if (parent.State == FxObjectState.Executing)
+        if (parent.State == (int)SpvPatrolState.Executing)
         {
           DialogResult answer = ((FxClient)FxFramework.Client).ApplicationMessages.ShowMessageBox(
             "!strMessageBoxTextStopPatrolQuestion", "!strMethodSpvPatrolManageCancelPatrolExecutionCaption",

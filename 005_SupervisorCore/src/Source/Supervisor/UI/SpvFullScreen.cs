@@ -4,11 +4,8 @@ using System.Web;
 using System.Windows.Forms;
 using System.ComponentModel;
 using CymeNix.Framework;
-using CymeNix.Framework.Data;
 using CymeNix.Framework.UI;
-using CymeNix.Framework.UI.Controls;
 using CymeNix.Supervisor.Objects;
-using CymeNix.Supervisor.Devices;
 using CymeNix.Supervisor.Tour;
 using CymeNix.Supervisor.Video;
 

@@ -5,7 +5,6 @@ using CymeNix.Framework;
 using CymeNix.Framework.Objects;
 using CymeNix.Framework.Security;
 
-using CymeNix.Supervisor.Messages;
 
 namespace CymeNix.Supervisor.Events
 {

@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using CymeNix.Framework;
 using CymeNix.Framework.Database;
-using CymeNix.Framework.DataTypes;
-using CymeNix.Framework.Exceptions;
-using CymeNix.Framework.Communications;
 using CymeNix.Framework.UI;
 using CymeNix.Supervisor.Security;
-using CymeNix.Framework.FxClient;
 
 namespace CymeNix.Supervisor.Objects
 {

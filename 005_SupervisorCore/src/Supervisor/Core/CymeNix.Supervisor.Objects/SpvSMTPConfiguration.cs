@@ -7,10 +7,6 @@ using CymeNix.Framework.UI;
 
 using CymeNix.Framework;
 using CymeNix.Framework.Database;
-using CymeNix.Framework.Resources;
-using CymeNix.Framework.DataTypes;
-using CymeNix.Framework.Exceptions;
-using CymeNix.Framework.FxClient;
 using CymeNix.Supervisor.Security;
 
 namespace CymeNix.Supervisor.Objects
@@ -209,7 +205,7 @@ namespace CymeNix.Supervisor.Objects
         [FxCommand(Sites = FxCommandSites.ObjectButton)]
         public void TestConfiguration()
         {
-            FxLoadingObjects loading = new FxLoadingObjects();
+            FxClient.FxLoadingObjects loading = new FxClient.FxLoadingObjects();
             loading.Title = "!strMessageBoxTitleSendingMail";
             loading.Label = "!strMessageBoxTextSendingMail";
             loading.Icon = MessageBoxIcon.None;
@@ -218,7 +214,7 @@ namespace CymeNix.Supervisor.Objects
 
             if ((FxFramework.Client.RootObject != null) && (FxFramework.Client.RootObject.Viewers.Count > 0))
             {
-                dialog.Show(FxFramework.Client.RootObject.Viewers[0].TopLevelControl);
+                dialog.Show(((Control)FxFramework.Client.RootObject.Viewers[0]).TopLevelControl);
             }
             else
             {

@@ -1,8 +1,6 @@
 using System;
 using CymeNix.Framework;
 using CymeNix.Framework.Database;
-using CymeNix.Framework.DataTypes;
-using CymeNix.Framework.Exceptions;
 using CymeNix.Framework.UI;
 using System.Runtime.Serialization;
 

@@ -5,15 +5,11 @@ using System;
 using System.ComponentModel;
 
 using CymeNix.Framework;
-using CymeNix.Framework.Controls;
-using CymeNix.Framework.Collections;
-using CymeNix.Framework.IO;
 
 using CymeNix.Supervisor.Objects;
 using System.Windows.Forms;
 using CymeNix.Supervisor.UI;
 using System.Drawing;
-using CymeNix.Supervisor.Media.Audio;
 using CymeNix.Supervisor.Monitors;
 
 #endregion

@@ -109,12 +109,12 @@ namespace CymeNix.Supervisor.Events
 		{
 			get
 			{
-				return State != (int)Status.Close;
+				return State != (int)SpvEventState.Close;
 			}
 
 			set
 			{
-				this.State = value ? (int)Status.Open : (int)Status.Close;
+				this.State = value ? (int)SpvEventState.Open : (int)SpvEventState.Close;
 
 				if ( !value )
 				{
@@ -188,7 +188,7 @@ namespace CymeNix.Supervisor.Events
 			// filters
 			col.AddCondition ( "ErrorEvent", FxOperator.Equal, error );
 			col.AddCondition ( "Unit", FxOperator.Equal, unit );
-			col.AddCondition ( "State", FxOperator.Distinct, (int)Status.Close);
+			col.AddCondition ( "State", FxOperator.Distinct, (int)SpvEventState.Close);
 			
 			col.GetObjects();
 
@@ -217,7 +217,7 @@ namespace CymeNix.Supervisor.Events
 			// filters
 			col.AddCondition ( "ErrorEvent", FxOperator.Equal, error );
 			col.AddCondition ( "Unit", FxOperator.Equal, unit );
-			col.AddCondition ( "State", FxOperator.Distinct, (int)Status.Close);
+			col.AddCondition ( "State", FxOperator.Distinct, (int)SpvEventState.Close);
 			
 			col.GetDBObjects();
 

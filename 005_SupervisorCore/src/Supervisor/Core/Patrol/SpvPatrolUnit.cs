@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
 using CymeNix.Framework;
-using CymeNix.Framework.DataAccess;
 using CymeNix.Framework.UI;
 using CymeNix.Supervisor.Objects;
 

@@ -1,8 +1,5 @@
 using System;
-using System.Data.SqlClient;
 using CymeNix.Framework;
-using CymeNix.Supervisor.DataMining;
-using CymeNix.Supervisor.TimeInstants;
 using CymeNix.Supervisor.Video;
 
 

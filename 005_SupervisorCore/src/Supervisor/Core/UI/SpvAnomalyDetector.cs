@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ServiceProcess;
-using CymeNix.Framework.TemplatesUI;
 using CymeNix.Framework;
-using CymeNix.Framework.DataTypes;
 using System.Windows.Forms;
 
 namespace CymeNix.Supervisor.UI

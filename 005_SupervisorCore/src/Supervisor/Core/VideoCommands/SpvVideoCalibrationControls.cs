@@ -1,12 +1,7 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using CymeNix.FormStyling;
 using CymeNix.Framework;
-using CymeNix.Framework.Win.UI.PropertyProviders;
-using CymeNix.Framework.Win.UI.Selectors;
-using CymeNix.Supervisor.Data;
-using CymeNix.Supervisor.Settings;
 using CymeNix.Supervisor.Video;
 
 

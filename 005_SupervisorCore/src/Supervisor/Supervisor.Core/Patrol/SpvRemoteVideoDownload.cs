@@ -10,21 +10,13 @@ using System.ComponentModel;
 using System.Collections;
 using System.Net;
 using CymeNix.Framework;
-using CymeNix.Framework.Data;
-using CymeNix.Framework.Interfaces;
 using CymeNix.Framework.Objects;
-using CymeNix.Supervisor.Query;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.Events;
-using CymeNix.Framework.Controls;
 using CymeNix.Framework.UIRenderer;
 using System.IO;
-using CymeNix.Framework.Collections;
-using CymeNix.Framework.ControlModeler;
-using CymeNix.Supervisor.Compression;
 using System.ServiceProcess;
 using System.Linq;
-using SpvAudio;
 
 namespace CymeNix.Supervisor.Patrol
 {
@@ -696,8 +688,8 @@ namespace CymeNix.Supervisor.Patrol
                              (FxFramework.Server as SpvServer).SendRequestMessageToFramework(null, 
                                                                                            downloads[unit].CancelDownload ? 
                                                                                            new FxException("!strExceptionCancelDownload") : finishError, 
-                                                                                           (int)FxRequestContextType.frDownloadVideo, 
-                                                                                           unit);
+                                                                                           (int)SpvTaskType.VideoDownloading, 
+                                                                                           unit, null, null);
                         }
                         else
                         {
@@ -713,8 +705,8 @@ namespace CymeNix.Supervisor.Patrol
                             Trace.WriteLineIf(FxFramework.Traces.TraceVideoDownloads,"Download finish, notify patrol");
                             (FxFramework.Server as SpvServer).SendRequestMessageToFramework(FxFramework.Server.FrameworkSession,
                                                                                           finishError,
-                                                                                          (int)FxRequestContextType.frDownloadVideo,
-                                                                                          unit, downloads[unit].Patrol);
+                                                                                          (int)SpvTaskType.VideoDownloading,
+                                                                                          unit, downloads[unit].Patrol, null);
                         }
                         SpvSingleUnit editUnit = unit.GetEditClone() as SpvSingleUnit;
                         editUnit.DownloadVideo = SpvDownloadVideoState.NoDownload;

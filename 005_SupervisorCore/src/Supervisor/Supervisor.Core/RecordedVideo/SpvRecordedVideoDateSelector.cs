@@ -3,8 +3,6 @@ using System.Windows.Forms;
 using System.Diagnostics;
 using CymeNix.Framework;
 using CymeNix.Framework.UI;
-using CymeNix.Framework.UI.Styles;
-using CymeNix.Framework.UI.UIRenderer;
 
 namespace CymeNix.Supervisor.RecordedVideo {
  public class SpvRecordedVideoDateSelector {

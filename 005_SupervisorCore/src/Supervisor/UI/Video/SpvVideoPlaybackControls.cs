@@ -1,8 +1,6 @@
 using System;
 using CymeNix.Framework;
-using CymeNix.Framework.DataBase;
 using CymeNix.Framework.UI;
-using CymeNix.Framework.Expressions;
 using System.Windows.Forms;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.Video;

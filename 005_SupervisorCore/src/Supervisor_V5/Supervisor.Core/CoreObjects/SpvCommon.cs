@@ -8,29 +8,12 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 
 using CymeNix.Framework;
-using CymeNix.Framework.Cryptography;
-using CymeNix.Framework.Misc;
-using CymeNix.Framework.Communications;
 using CymeNix.Framework.UI;
-using CymeNix.Framework.UI.Design;
-using CymeNix.Framework.Collections;
-using CymeNix.Framework.Controls;
 
-using CymeNix.Framework.Workflow;
-using CymeNix.Framework.Workflow.Validations;
 
-using CymeNix.Framework.Validations;
-using CymeNix.Framework.Peers;
 
 using CymeNix.Supervisor.UI;
-using CymeNix.Supervisor.Audio;
-using CymeNix.Supervisor.Camera;
-using CymeNix.Supervisor.Input;
-using CymeNix.Supervisor.Input.IO;
-using CymeNix.Supervisor.Sequence;
 using CymeNix.Supervisor.Video;
-using CymeNix.Supervisor.Workflow;
-using CymeNix.Supervisor.VAVListener;
 using CymeNix.Supervisor.Security;
 
 namespace CymeNix.Supervisor.Objects

@@ -2,13 +2,8 @@ using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting;
 
 using CymeNix.Framework;
-using CymeNix.Framework.Exceptions;
-using CymeNix.Framework.Communications;
-using CymeNix.Framework.Misc;
 
-using CymeNix.Supervisor.Camera;
 using CymeNix.Supervisor.UI;
-using CymeNix.Supervisor.VAVListener;
 
 namespace CymeNix.Supervisor
 {

@@ -22,7 +22,7 @@ namespace CymeNix.Supervisor.Monitors
 		{
 			if(info != null)
 			{
-				this.State = FxDBObjectState.NotLoaded;
+				this.State = FxObjectState.NotLoaded;
 				InitCollectionFromObject(
 					typeof(SpvGlobalPresentation),
 					"Monitors"
@@ -33,7 +33,7 @@ namespace CymeNix.Supervisor.Monitors
 		public SpvGlobalPresentation() 
 		{
 			
-			this.State = FxDBObjectState.NotLoaded;
+			this.State = FxObjectState.NotLoaded;
 		}
 		#endregion
 		

@@ -272,7 +272,7 @@ namespace CymeNix.Framework
 			this.type = type;
 			this.keys = keys;
 		}
-		internal FxReference(FxObject target) : this(target.RealObjectType, target.GetKeys())
+		public FxReference(FxObject target) : this(target.RealObjectType, target.GetKeys())
 		{
 			FxClassInfo ci = FxFramework.Framework.Reflector.GetClassInfo(type);
 			bool isDBObject = ci.TopTableInfo != null;

@@ -24,10 +24,8 @@ namespace CymeNix.Supervisor.Objects
 	using CymeNix.Framework.Traces;
 	using CymeNix.Framework.Database;
 
-	using CymeNix.Framework.Design;
 	using CymeNix.Framework.Objects;
 	using CymeNix.Framework.Events;
-	using CymeNix.Framework.Media.TPV;
 	using CymeNix.Supervisor.UI;
 	using CymeNix.Supervisor.Patrol;
 	using CymeNix.Supervisor.Security;
@@ -1243,7 +1241,7 @@ namespace CymeNix.Supervisor.Objects
 									}
 									else
 									{
-										if (singleUnit.GetConnectionLevel() == SpvConnectionLevels.Administrator)
+										if (singleUnit.GetConnectionLevel() == SpvUserLevel.Administrator)
 										{
 											SetSectionState(recordedSectionName, FxObjectSectionStates.Browsable);
 										}

@@ -1,11 +1,8 @@
 using System;
 using CymeNix.Framework;
-using CymeNix.Framework.Access;
-using CymeNix.Framework.Data;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
 using CymeNix.Framework.UI;
-using CymeNix.Framework.UIWrapper;
 
 namespace CymeNix.Supervisor.Objects
 {

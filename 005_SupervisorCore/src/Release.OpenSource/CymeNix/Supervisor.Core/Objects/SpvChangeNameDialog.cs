@@ -1,5 +1,4 @@
 using CymeNix.Framework;
-using CymeNix.Framework.Access;
 using CymeNix.Framework.UI;
 using System.Windows.Forms;
 

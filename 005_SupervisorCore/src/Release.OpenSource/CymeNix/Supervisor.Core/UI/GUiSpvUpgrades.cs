@@ -1,10 +1,7 @@
 using System;
 using CymeNix.Framework;
-using CymeNix.Framework.Access;
-using CymeNix.Framework.Data;
 using System.Windows.Forms;
 using CymeNix.Framework.UI;
-using CymeNix.Framework.UIWrapper;
 
 namespace CymeNix.Supervisor.UI
 {

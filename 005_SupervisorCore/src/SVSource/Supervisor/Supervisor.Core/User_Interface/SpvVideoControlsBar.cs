@@ -1,14 +1,10 @@
 using System;
 using System.Windows.Forms;
 
-using CymeNix.Addin.SpvAudio;
-using CymeNix.UIRenderer;
 using CymeNix.Framework.UI;
 using CymeNix.Framework;
 using CymeNix.Supervisor.Video;
 using CymeNix.Framework.Security;
-using CymeNix.Supervisor.DT;
-using CymeNix.Framework.Diagnostic;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.Tour;
 

@@ -1,13 +1,10 @@
 using System;
 using System.Drawing.Design;
 using CymeNix.Framework;
-using CymeNix.Framework.Plugins;
-using CymeNix.Framework.ScreenClasses;
-using CymeNix.Framework.Sites;
 using CymeNix.Framework.UI;
-using CymeNix.Framework.UI.Exceptions;
 using CymeNix.Supervisor.Database;
 using CymeNix.Supervisor.Objects;
+using CymeNix.Supervisor.Patrol;
 
 #pragma warning disable 1591
 namespace CymeNix.Supervisor.Events
@@ -357,7 +354,7 @@ namespace CymeNix.Supervisor.Events
             set { base.MachineName = value; }
         }
 
-        [FxProperty(NoDB = true, NoUI = true, Cloned = true, FileType = FxFileType.UserFileType, FileExtension = "html")]
+        [FxProperty(NoDB = true, NoUI = true, Cloned = true, FileType = FxFileType.ReportFile, FileExtension = "html")]
         public FxFile ReportFile
         {
             get { return reportFile; }

@@ -8,7 +8,6 @@ using System.Drawing.Design;
 using System.Xml.Serialization;
 using CymeNix.Framework;
 using CymeNix.Framework.Events;
-using CymeNix.Framework.ScreenClasses;
 using CymeNix.Framework.UI;
 
 namespace CymeNix.Supervisor.Monitors
@@ -108,7 +107,7 @@ namespace CymeNix.Supervisor.Monitors
             return layout;
         }
 
-        public static void AssertExistence(string layoutName, int panelsNumber, IEnumerable panels)
+        public static void AssertExistence(string layoutName, int panelsNumber, params RectangleF[] panels)
         {
             SpvQuadsLayout layout = AssertExistence(layoutName, panelsNumber);
 

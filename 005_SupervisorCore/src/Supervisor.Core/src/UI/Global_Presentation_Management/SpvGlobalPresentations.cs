@@ -2,9 +2,7 @@
 
 using System;
 using CymeNix.Framework;
-using CymeNix.Framework.Application;
 using CymeNix.Framework.UIRenderer;
-using CymeNix.Supervisor.Languages;
 using CymeNix.Supervisor.Monitors;
 
 #endregion Using Directives

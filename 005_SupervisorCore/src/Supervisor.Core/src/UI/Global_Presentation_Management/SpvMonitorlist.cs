@@ -4,10 +4,8 @@ using System;
 using System.Collections;
 using System.Windows.Forms;
 using CymeNix.Framework;
-using CymeNix.Framework.Application;
 using CymeNix.Framework.UI;
 using CymeNix.Framework.UIRenderer;
-using CymeNix.Supervisor.Languages;
 using CymeNix.Supervisor.Monitors;
 using CymeNix.Supervisor.Security;
 
@@ -354,7 +352,7 @@ namespace CymeNix.Supervisor.UI
             }
             catch (Exception ex)
             {
-                FxFramework.ClientAs<SpvClient>().ApplicationMessages.ShowMessageBox("!strMessageBoxErrorLoadingMonitorManagement", ex.InnerException, "!strMessageBoxTitleError", MessageBoxIcon.Error, MessageBoxButtons.OK);
+                ((SpvClient)FxFramework.Client).ApplicationMessages.ShowMessageBox("!strMessageBoxErrorLoadingMonitorManagement", ex.InnerException, "!strMessageBoxTitleError", MessageBoxIcon.Error, MessageBoxButtons.OK);
             }
         }
 

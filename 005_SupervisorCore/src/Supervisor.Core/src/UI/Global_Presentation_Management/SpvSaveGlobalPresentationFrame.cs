@@ -3,10 +3,8 @@
 using System;
 using System.Windows.Forms;
 using CymeNix.Framework;
-using CymeNix.Framework.Application;
 using CymeNix.Framework.UI;
 using CymeNix.Framework.UIRenderer;
-using CymeNix.Supervisor.Languages;
 using CymeNix.Supervisor.Monitors;
 using CymeNix.Supervisor.Security;
 
@@ -70,12 +68,12 @@ namespace CymeNix.Supervisor.UI
                 }
                 catch (Exception ex)
                 {
-                    FxFramework.ClientAs<SpvClient>().ApplicationMessages.ShowMessageBox("!strMessageBoxErrorSavingGlobalPresentation", ex.InnerException, "!strMessageBoxTitleError", MessageBoxIcon.Error, MessageBoxButtons.OK);
+                    ((SpvClient)FxFramework.Client).ApplicationMessages.ShowMessageBox("!strMessageBoxErrorSavingGlobalPresentation", ex.InnerException, "!strMessageBoxTitleError", MessageBoxIcon.Error, MessageBoxButtons.OK);
                 }
             }
             else
             {
-                FxFramework.ClientAs<SpvClient>().ApplicationMessages.ShowMessageBox("!strExceptionEmptyObjectName", "!strMessageBoxTitleError", MessageBoxIcon.Error, MessageBoxButtons.OK);
+                ((SpvClient)FxFramework.Client).ApplicationMessages.ShowMessageBox("!strExceptionEmptyObjectName", "!strMessageBoxTitleError", MessageBoxIcon.Error, MessageBoxButtons.OK);
             }
         }
 

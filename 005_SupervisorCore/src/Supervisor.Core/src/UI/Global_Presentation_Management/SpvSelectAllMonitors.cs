@@ -2,11 +2,8 @@
 
 using System;
 using CymeNix.Framework;
-using CymeNix.Framework.Application;
 using CymeNix.Framework.UIRenderer;
-using CymeNix.Supervisor.Languages;
 using CymeNix.Supervisor.Monitors;
-using CymeNix.Supervisor.SupervisorController;
 using CymeNix.Supervisor.Security;
 
 #endregion Using Directives

@@ -5,32 +5,12 @@ using System.Xml.Serialization;
 using System.ComponentModel;
 using System.IO;
 
-using CymeNix.Supervisor.Forms;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.Video;
 using CymeNix.Supervisor.Events;
 
 using CymeNix.Framework;
-using CymeNix.Framework.Collections;
-using CymeNix.Framework.Controller;
-using CymeNix.Framework.Controls;
-using CymeNix.Framework.Crypto;
-using CymeNix.Framework.Data;
-using CymeNix.Framework.Delegates;
-using CymeNix.Framework.Dynamic;
-using CymeNix.Framework.Exceptions;
-using CymeNix.Framework.FileParsers;
-using CymeNix.Framework.FxFramework;
-using CymeNix.Framework.Graphics;
-using CymeNix.Framework.InObjects;
-using CymeNix.Framework.IO;
-using CymeNix.Framework.Network;
 using CymeNix.Framework.Reflection;
-using CymeNix.Framework.UIControls;
-using CymeNix.Framework.UILayout;
-using CymeNix.Framework.Xml;
-using CymeNix.Framework.Xml.Resources;
-using CymeNix.Framework.Threads;
 
 namespace CymeNix.Supervisor.Patrol
 {
@@ -229,7 +209,7 @@ namespace CymeNix.Supervisor.Patrol
         private Dictionary<SpvTaskType, List<string>> OrganizeMessages(bool isVerbose, List<SpvTask> curTasks, List<SpvPatrolString> traces)
         {
             Dictionary<SpvTaskType, List<string>> taskMessages = new Dictionary<SpvTaskType, List<string>>();
-            string folderReport = FxFile.GetPathName(FxFileType.VideoDownloading);
+            string folderReport = FxFile.GetPathName(FxFileType.PatrolReports);
             if (traces != null && traces.Count > 0)
             {
                 // organizamos los mensajes por tipo de trace

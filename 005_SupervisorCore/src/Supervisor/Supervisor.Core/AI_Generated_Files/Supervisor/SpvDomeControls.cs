@@ -7,11 +7,9 @@ using System.Collections.Generic;
 using CymeNix.Framework;
 using CymeNix.Framework.Objects;
 using CymeNix.Framework.UI;
-using CymeNix.Framework.Data;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.Video;
 using CymeNix.Supervisor.Security;
-using CymeNix.Supervisor.MessageProviders;
 
 namespace CymeNix.Supervisor.UI {
 	/// <summary>

@@ -1,7 +1,6 @@
 using System.Drawing;
 using System.Windows.Forms;
 
-using CymeNix.Framework.Databases;
 using CymeNix.Framework.UI;
 
 using CymeNix.Supervisor.Objects;
@@ -141,7 +140,7 @@ namespace CymeNix.Supervisor.Events
 			ev.Camera = camera;
 			ev.DateTime = ev.DateAndTime;
 			ev.Save();
-			FxFile report = ev.ReportFile.SaveImageInDisk(image);
+			Exception report = ev.ReportFile.SaveImageInDisk(image);
 
 			if(report == null)
 			{

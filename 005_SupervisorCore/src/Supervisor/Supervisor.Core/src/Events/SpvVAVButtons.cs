@@ -8,10 +8,8 @@ using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.Security;
 using CymeNix.Supervisor.WaterMarking;
 
-using CymeNix.Framework.Databases;
 using CymeNix.Framework.Security;
 
-using CymeNix.Framework.WebServices;
 using CymeNix.Framework;
 using System;
 
@@ -404,7 +402,7 @@ namespace CymeNix.Supervisor.Events
 				ev.Camera = camera;
 				ev.DateTime = ev.DateAndTime;
 				ev.Save();
-				FxFile report = ev.ReportFile.SaveImageInDisk(image);
+				Exception report = ev.ReportFile.SaveImageInDisk(image);
 
 				if(report == null)
 				{

@@ -15,6 +15,13 @@ namespace CymeNix.Supervisor.Video
 		CanRecordLiveVideoLocally = 0x0020,
 		CanRecordRecordedVideoLocally = 0x0040,
 		CanTakePhoto = 0x0080,
-		CanSeekFromNoVideo = 0x0100
+		CanSeekFromNoVideo = 0x0100,
+		None = 0,
+		Video = CanSeek,
+		Events = CanSeekFromNoVideo,
+		Backward = CanChangeSpeed,
+		FastBackward = CanChangeSpeed,
+		Forward = CanChangeSpeed,
+		FastForward = CanChangeSpeed
 	}
 }

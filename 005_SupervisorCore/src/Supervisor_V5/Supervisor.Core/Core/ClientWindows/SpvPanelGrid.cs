@@ -3,9 +3,6 @@ using System.Windows.Forms;
 
 using CymeNix.Framework;
 using CymeNix.Framework.UI;
-using CymeNix.Framework.Workflow;
-using CymeNix.Framework.Workflow.Validations;
-using CymeNix.Framework.Validations;
 
 using CymeNix.Supervisor.UI;
 using CymeNix.Supervisor.Video;

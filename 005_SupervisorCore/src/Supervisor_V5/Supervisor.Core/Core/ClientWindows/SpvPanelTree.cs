@@ -2,10 +2,6 @@ using System.Windows.Forms;
 
 using CymeNix.Framework;
 using CymeNix.Framework.UI;
-using CymeNix.Framework.UI.Design;
-using CymeNix.Framework.Workflow;
-using CymeNix.Framework.Workflow.Validations;
-using CymeNix.Framework.Validations;
 
 using CymeNix.Supervisor.UI;
 

@@ -3,15 +3,9 @@ using System.Windows.Forms;
 
 using CymeNix.Framework;
 using CymeNix.Framework.UI;
-using CymeNix.Framework.UI.Design;
-using CymeNix.Framework.Workflow;
-using CymeNix.Framework.Workflow.Validations;
-using CymeNix.Framework.Validations;
 
 using CymeNix.Supervisor.UI;
-using CymeNix.Supervisor.Camera;
 using CymeNix.Supervisor.Video;
-using CymeNix.Supervisor.Input;
 
 namespace CymeNix.Supervisor.UI
 {

@@ -100,8 +100,8 @@ namespace CymeNix.Supervisor
 		public FxPropertyOption[] GetExecutionModeOptions()
 		{
 			ArrayList listOfOptions = new ArrayList();
-			listOfOptions.Add(new FxPropertyOption(FxExecutionModes.StandAlone, FxFramework.Framework.Translator.GetLocalizedString("!strEnumFxExecutionModesStandAlone"), FxFramework.Framework.Translator.GetLocalizedString("!strMessageBoxTextSpvChangingToStandAlone")));
-			listOfOptions.Add(new FxPropertyOption(FxExecutionModes.FxClient, FxFramework.Framework.Translator.GetLocalizedString("!strEnumFxExecutionModesClient"), FxFramework.Framework.Translator.GetLocalizedString("!strMessageBoxTextSpvChangingToClient")));
+			listOfOptions.Add(new FxPropertyOption(FxExecutionModes.StandAlone, FxFramework.Framework.Translator.GetLocalizedString("!strEnumFxExecutionModesStandAlone")) { LocalizableComment = FxFramework.Framework.Translator.GetLocalizedString("!strMessageBoxTextSpvChangingToStandAlone") });
+			listOfOptions.Add(new FxPropertyOption(FxExecutionModes.FxClient, FxFramework.Framework.Translator.GetLocalizedString("!strEnumFxExecutionModesClient")) { LocalizableComment = FxFramework.Framework.Translator.GetLocalizedString("!strMessageBoxTextSpvChangingToClient") });
 			return (FxPropertyOption[]) listOfOptions.ToArray(typeof(FxPropertyOption));
 		}
 

@@ -45,7 +45,6 @@ namespace CymeNix.Supervisor
          private int currentIndex = -1;
          private bool selectAll;
          private int timeBetweenConfs;
-         private SpvMonitor monitor;
 
          public SpvMonitorTourInfo(bool selectAll, int timeBetweenConfs, SpvMonitor monitor)
          {

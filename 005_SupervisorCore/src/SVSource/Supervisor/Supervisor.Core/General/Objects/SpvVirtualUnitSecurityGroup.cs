@@ -5,19 +5,10 @@ using System.Runtime.Serialization;
 
 using CymeNix.Framework;
 using CymeNix.Framework.UI;
-using CymeNix.Framework.Time;
 using CymeNix.Framework.Security;
-using CymeNix.Framework.Diagnostic;
 
-using CymeNix.Supervisor.Manager;
-using CymeNix.Supervisor.Archiving;
 using CymeNix.Supervisor.UI;
 using CymeNix.Supervisor.Tour;
-using CymeNix.Supervisor.VAVListener;
-using CymeNix.Supervisor.Time;
-using CymeNix.Supervisor.DT;
-using CymeNix.Supervisor.Network;
-using CymeNix.UIRenderer;
 
 
 namespace CymeNix.Supervisor.Objects {

@@ -10,7 +10,6 @@ using System.Runtime.Remoting;
 using CymeNix.Framework;
 using CymeNix.Framework.UI;
 using CymeNix.Framework.WinUI;
-using CymeNix.Framework.Licensing;
 
 #endregion
 

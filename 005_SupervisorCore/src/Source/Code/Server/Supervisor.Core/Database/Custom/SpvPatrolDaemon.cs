@@ -3,19 +3,11 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Diagnostics;
 using CymeNix.Supervisor.Database;
-using CymeNix.Framework.Database.Custom;
 using CymeNix.Framework;
-using CymeNix.Framework.Data;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.Events;
-using System.Data.SqlClient;
-using CymeNix.Framework.Exceptions;
-using CymeNix.Supervisor.Connection;
-using CymeNix.Supervisor.IO;
 using CymeNix.Framework.Objects;
 using System.Configuration;
-using CymeNix.Framework.Synchronization;
-using CymeNix.Supervisor.Statistics;
 using CymeNix.Supervisor.UI;
 
 
@@ -236,7 +228,7 @@ namespace CymeNix.Supervisor.Patrol
                 PatrolList.Objects.CopyTo(arrPatrols, 0);
                 foreach (SpvPatrol patrol in arrPatrols)
                 {
-                    if (patrol.State == SpvPatrolState.Pending && patrol.HaveToBeExecutedNow())
+                    if (patrol.State == (int)SpvPatrolState.Pending && patrol.HaveToBeExecutedNow())
                     {
                         AddPatrol(patrol);
                     }
@@ -405,7 +397,7 @@ namespace CymeNix.Supervisor.Patrol
         private void StartPatrol(SpvPatrol patrol)
         {
             SpvPatrol patrolToEdit = (SpvPatrol)patrol.GetEditClone();
-            patrolToEdit.State = SpvPatrolState.Executing;
+            patrolToEdit.State = (int)SpvPatrolState.Executing;
 
             patrolToEdit.LastExecution = DateTime.Now;
             patrolToEdit.Save();
@@ -416,7 +408,7 @@ namespace CymeNix.Supervisor.Patrol
             patrolEvent.Description = FxFramework.Framework.Translator.GetLocalizedString("!strPatrolIsExecuting", patrol.Name);
 
             patrolEvent.InitDateTime = DateTime.Now;
-            patrolEvent.State = SpvPatrolEventState.InProgress;
+            patrolEvent.State = (int)SpvPatrolEventStates.InProgress;
             patrolEvent.Save();
             if (patrolEvents.ContainsKey(patrol))
             {
@@ -453,7 +445,7 @@ namespace CymeNix.Supervisor.Patrol
                 patrolEvent.Description = FxFramework.Framework.Translator.GetLocalizedString(forceByUser ?
                     "!strPatrolExecutionEndsByUser" : "!strPatrolExecutionEnds", patrolDBObj.Name);
 
-                patrolEvent.State = (warningOrError) ? SpvPatrolEventState.Warning : SpvPatrolEventState.OK;
+                patrolEvent.State = (int)((warningOrError) ? SpvPatrolEventStates.Warning : SpvPatrolEventStates.OK);
                 if (forceByUser)
                 {
                     AddDataToPatrol(patrol, TraceLevel.Error, patrolEvent.Description, SpvTaskType.All, null);
@@ -483,11 +475,11 @@ namespace CymeNix.Supervisor.Patrol
                 {
                     //Like the schedule does not have to be executed more then once, mark as never again...
                     patrolInfo.Schedule.Frequency = SpvSchedule.SpvScheduleFrequency.never;
-                    patrolInfo.State = SpvPatrolState.Unscheduled;
+                    patrolInfo.State = (int)SpvPatrolState.Unscheduled;
                 }
                 else
                 {
-                    patrolInfo.State = SpvPatrolState.Pending;
+                    patrolInfo.State = (int)SpvPatrolState.Pending;
                 }
                 patrolInfo.Save();
             }
