@@ -295,7 +295,7 @@ namespace CymeNix.Supervisor.UI
                 try
                 {
                     engageEvent = false;
-                    ((SpvClient)(IFxClient)FxFramework.Framework).SendRequestResultArrived -= new FxFramework.FxRequestResultEventHandler(SendRequestResultArrived);
+                    ((SpvClient)FxFramework.Framework).SendRequestResultArrived -= new FxFramework.FxRequestResultEventHandler(SendRequestResultArrived);
                 }
                 catch {/*No error control*/}
             }
@@ -568,7 +568,7 @@ namespace CymeNix.Supervisor.UI
             {
                 engageEvent = false;
 
-                ((SpvClient)(IFxClient)FxFramework.Framework).SendRequestResultArrived -= new FxFramework.FxRequestResultEventHandler(SendRequestResultArrived);
+                ((SpvClient)FxFramework.Framework).SendRequestResultArrived -= new FxFramework.FxRequestResultEventHandler(SendRequestResultArrived);
 
                 if (e.Exception == null)
                 {
@@ -613,7 +613,7 @@ namespace CymeNix.Supervisor.UI
                     else
                         lastConfigurationDate = DateTime.MinValue;
                     engageEvent = true;
-                    ((SpvClient)(IFxClient)FxFramework.Framework).SendRequestResultArrived += new FxFramework.FxRequestResultEventHandler(SendRequestResultArrived);
+                    ((SpvClient)FxFramework.Framework).SendRequestResultArrived += new FxFramework.FxRequestResultEventHandler(SendRequestResultArrived);
                     mainConfButton.Enabled = secondConfButton.Enabled = getLastConfButton.Enabled = btnTemplates.Enabled = btnSendConf.Enabled = false;
                     ((SpvClient)FxFramework.Framework).GetConfiguration(unit);
                 }
@@ -628,7 +628,7 @@ namespace CymeNix.Supervisor.UI
                 try
                 {
                     engageEvent = false;
-                    ((SpvClient)(IFxClient)FxFramework.Framework).SendRequestResultArrived -= new FxFramework.FxRequestResultEventHandler(SendRequestResultArrived);
+                    ((SpvClient)FxFramework.Framework).SendRequestResultArrived -= new FxFramework.FxRequestResultEventHandler(SendRequestResultArrived);
                 }
                 catch {/*No error control*/}
                 FxFramework.Client.ApplicationMessages.ShowMessageBox("!strErrorGettingConfiguration", exc, "!strMessageBoxTitleError", MessageBoxIcon.Error, MessageBoxButtons.OK);

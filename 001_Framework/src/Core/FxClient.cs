@@ -547,7 +547,7 @@ namespace CymeNix.Framework
             return uiManager.GetNewObjectViewer(viewerStyle, cinfo, mainTab & cinfo.FxClassAttribute.MainTab, parent, !keysOnly);
         }
 
-        public IFxForm GetObjectViewerForm(FxViewerStyle viewerStyle, IList objects, FxObject parent, bool mesh)
+        public IFxForm GetObjectViewerForm(FxViewerStyle viewerStyle, IList objects, FxObject parent = null, bool mesh = false)
         {
             IFxObjectViewer viewer;
             viewer = GetObjectViewer(viewerStyle, objects, true, parent);

@@ -8,9 +8,6 @@ using CymeNix.Framework;
 using CymeNix.Framework.Reflection;
 using CymeNix.Framework.UI;
 using CymeNix.Framework.WinUI;
-using CymeNix.Supervisor.Communications;
-using CymeNix.Supervisor.VS.Core;
-using CymeNix.Supervisor.Core;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.Patrol;
 using CymeNix.Supervisor.WinUI;
@@ -90,8 +87,8 @@ namespace CymeNix.Supervisor.VS.WinUI
             this.cameraList.Size = new System.Drawing.Size(160, 150);
             this.cameraList.TabIndex = 2;
             this.cameraList.View = View.Details;
-            this.cameraList.SmallImageList = FxFramework.Client.Reflector.SmallIcons;
-            this.cameraList.LargeImageList = FxFramework.Client.Reflector.LargeIcons;
+            this.cameraList.SmallImageList = ((FxClientReflector)FxFramework.Client.Reflector).SmallIcons;
+            this.cameraList.LargeImageList = ((FxClientReflector)FxFramework.Client.Reflector).LargeIcons;
             this.cameraList.ColumnClick += new ColumnClickEventHandler(cameraList_ColumnClick);
             // 
             // btnGetNow
@@ -411,7 +408,7 @@ namespace CymeNix.Supervisor.VS.WinUI
                         item.Text = camera.Name;
                         item.ImageIndex = camera.GetIconIndex();
 
-                        if (error || camera.State == FxDBState.Deleted)
+                        if (error || camera.State == FxObjectState.Deleted)
                         {
                             for (int x = 0; x < this.cameraList.Columns.Count - 1; x++)
                             {

@@ -9,6 +9,7 @@ using CymeNix.Framework.Reflection;
 using CymeNix.Framework.WinUI;
 using CymeNix.Supervisor;
 using CymeNix.Supervisor.Objects;
+using CymeNix.Supervisor.Patrol;
 using System.Reflection;
 using System.IO;
 using System.Text;
@@ -206,8 +207,8 @@ namespace CymeNix.Supervisor.UI
 				this.lstTraces.HideSelection = true;
 				this.lstTraces.MultiSelect = false;
 				this.lstTraces.Name = "lstTraces";
-				this.lstTraces.SmallImageList = FxFramework.Client.Reflector.SmallIcons;
-				this.lstTraces.LargeImageList = FxFramework.Client.Reflector.LargeIcons;
+				this.lstTraces.SmallImageList = ((FxClientReflector)FxFramework.Client.Reflector).SmallIcons;
+				this.lstTraces.LargeImageList = ((FxClientReflector)FxFramework.Client.Reflector).LargeIcons;
 				this.lstTraces.View = View.List;
 				FxColumnHeader ch = new FxColumnHeader();
 				ch.Text = FxFramework.Framework.Translator.GetLocalizedString ("!strPropertySpvTraceLogTraceStringLabel");

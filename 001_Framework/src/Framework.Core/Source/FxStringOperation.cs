@@ -116,7 +116,7 @@ namespace CymeNix.Framework.Objects
         /// <param name="objValue">Object to convert.</param>
         /// <param name="noneValue">Value if none is returned.</param>
         /// <returns>Converted value.</returns>
-        public static long ConvertObjectToLong(object objValue, long noneValue)
+        public static long ConvertObjectToLong(object objValue, long noneValue = 0)
         {
             long res = noneValue;
             try

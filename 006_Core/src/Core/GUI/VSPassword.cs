@@ -1,11 +1,5 @@
-using Framework.Rdp;
-using Framework.Explorer;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Framework;
-using CymeNix.Supervisor.Lib;
-using Common.Classes;
-using CymeNix.Framework.FxPropertyWrappers;
-using CymeNix.Supervisor.Client;
 using CymeNix.Supervisor.Security;
 
 namespace CymeNix.Supervisor.VS

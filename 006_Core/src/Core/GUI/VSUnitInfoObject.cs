@@ -1,22 +1,8 @@
 using System;
 using System.Data.OleDb;
 using System.Windows.Forms;
-using Framework.Lib;
 using CymeNix.Framework;
-using CymeNix.Supervisor.Client;
-using CymeNix.Supervisor.Lib;
 using CymeNix.Supervisor.Objects;
-using CymeNix.Framework.FxPropertyWrappers;
-using Common.Classes;
-using Framework.Rdp;
-using Framework.DataProxy;
-using CymeNix.Framework.FxDataExplorer;
-using Framework.DataAccess.OleDb;
-using Framework.Schema.Sql;
-using Framework.Explorer;
-using CymeNix.Framework.FxWizards;
-using CymeNix.Supervisor.VS.Schema;
-using CymeNix.WinUI;
 
 namespace CymeNix.Supervisor.VS
 {

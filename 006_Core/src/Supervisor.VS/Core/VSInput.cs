@@ -4,8 +4,6 @@ using System.Runtime.Serialization;
 using CymeNix.Framework;
 
 using CymeNix.Supervisor.Objects;
-using CymeNix.Supervisor.Storage.Schedule;
-using CymeNix.Supervisor.Storage.Data;
 
 namespace CymeNix.Supervisor.VS {
     [Serializable()]

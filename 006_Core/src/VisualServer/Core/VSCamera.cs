@@ -2,7 +2,6 @@ using System.Xml.Serialization;
 
 using CymeNix.Framework;
 using CymeNix.Supervisor;
-using CymeNix.Supervisor.Core;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.VS;
 using CymeNix.Supervisor.VS.Xml;

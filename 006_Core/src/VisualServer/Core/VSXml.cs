@@ -3,7 +3,6 @@ using System.Xml;
 using System.Xml.Serialization;
 
 using CymeNix.Framework;
-using CymeNix.Supervisor.Core;
 
 namespace CymeNix.Supervisor.VS.Xml {
 	public enum VSBool {

@@ -6,12 +6,17 @@ namespace CymeNix.Supervisor.VS
 	public enum VSDiskFailValues {
 		OK,
 		Anomaly,
-		Fail
+		Fail,
+		No = OK,
+		NoFail = OK,
+		Failed = Fail,
+		Writing = Anomaly
 	}
 	[FxEnum(Localized=true)]
 	public enum VSDiskFullValues {
 		No,
-		Yes
+		Yes,
+		Empty = Yes
 	}
 	[FxEnum(Localized=true)]
 	public enum VSTimeDifferenceValues {
@@ -21,7 +26,8 @@ namespace CymeNix.Supervisor.VS
 	[FxEnum(Localized=true)]
 	public enum VSCustodyKeyStateValues {
 		No,
-		Yes
+		Yes,
+		SentAlarm = Yes
 	}
 	[FxEnum(Localized=true)]
 	public enum VSPasswordType {
@@ -32,6 +38,8 @@ namespace CymeNix.Supervisor.VS
 	public enum VSRecordingState {
 		Unknown,
 		NoRecording,
-		Recording
+		Recording,
+		NoRec = NoRecording,
+		Rec = Recording
 	}
 }

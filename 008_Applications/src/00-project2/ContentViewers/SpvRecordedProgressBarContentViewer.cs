@@ -4,7 +4,6 @@ using System.Resources;
 using System.ComponentModel;
 using System.Windows.Forms;
 using CymeNix.Framework;
-using CymeNix.Framework.Communications;
 using CymeNix.Framework.UI;
 using CymeNix.Framework.WinUI;
 using CymeNix.Supervisor.UI;

@@ -588,8 +588,8 @@ namespace CymeNix.Supervisor.WinUI
         this.confList.HideSelection = false;
         this.confList.MultiSelect = false;
         this.confList.View = View.Details;
-        this.confList.SmallImageList = FxFramework.Client.Reflector.SmallIcons;
-        this.confList.LargeImageList = FxFramework.Client.Reflector.LargeIcons;
+        this.confList.SmallImageList = ((CymeNix.Framework.Reflection.FxClientReflector)FxFramework.Client.Reflector).SmallIcons;
+        this.confList.LargeImageList = ((CymeNix.Framework.Reflection.FxClientReflector)FxFramework.Client.Reflector).LargeIcons;
         this.confList.Enabled = this.addAll.CheckState == CheckState.Unchecked;                   
         
         this.removeSelected.Name = "removeSelected";

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using CymeNix.Framework;
 using CymeNix.Framework.Objects;
 using CymeNix.Framework.UI;
-using CymeNix.Framework.Reports;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.Xml;
 

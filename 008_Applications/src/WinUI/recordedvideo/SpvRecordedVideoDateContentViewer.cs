@@ -10,7 +10,6 @@ using CymeNix.Framework.WinUI;
 using CymeNix.Framework.UI;
 using CymeNix.Framework.UIRenderer;
 
-using CymeNix.Supervisor.Core;
 
 using CymeNix.Supervisor.RecordedVideo;
 

@@ -443,8 +443,8 @@ namespace CymeNix.Supervisor.UI
                 this.lstTasks.HideSelection = true;
                 this.lstTasks.MultiSelect = false;
                 this.lstTasks.Name = "SelectedTasks";
-                this.lstTasks.SmallImageList = FxFramework.Client.Reflector.SmallIcons;
-                this.lstTasks.LargeImageList = FxFramework.Client.Reflector.LargeIcons;
+                this.lstTasks.SmallImageList = ((CymeNix.Framework.Reflection.FxClientReflector)FxFramework.Client.Reflector).SmallIcons;
+                this.lstTasks.LargeImageList = ((CymeNix.Framework.Reflection.FxClientReflector)FxFramework.Client.Reflector).LargeIcons;
                 this.lstTasks.View = System.Windows.Forms.View.Details;
                 this.lstTasks.CheckBoxes = this.editMode;
                 this.lstTasks.ItemCheck += new ItemCheckEventHandler(this.lstTasks_ItemCheck);
@@ -939,8 +939,8 @@ namespace CymeNix.Supervisor.UI
                 this.lstUnitsPending.HideSelection = true;
                 this.lstUnitsPending.MultiSelect = false;
                 this.lstUnitsPending.Name = "UnitsPending";
-                this.lstUnitsPending.SmallImageList = FxFramework.Client.Reflector.SmallIcons;
-                this.lstUnitsPending.LargeImageList = FxFramework.Client.Reflector.LargeIcons;
+                this.lstUnitsPending.SmallImageList = ((CymeNix.Framework.Reflection.FxClientReflector)FxFramework.Client.Reflector).SmallIcons;
+                this.lstUnitsPending.LargeImageList = ((CymeNix.Framework.Reflection.FxClientReflector)FxFramework.Client.Reflector).LargeIcons;
                 this.lstUnitsPending.View = System.Windows.Forms.View.Details;
                 this.lstUnitsPending.Location = new Point(Separation.Width, Separation.Height);
                 this.lstUnitsPending.Size = new Size(this.btnViewPendingUnits.Left - Separation.Width * 2, this.Height - Separation.Height * 2);

@@ -21,6 +21,7 @@ namespace CymeNix.Supervisor.Objects
 			base.GetObjectData (info, context);
 			info.AddValue("UnitGroup", UnitGroup, typeof(FxReference));
 			info.AddValue("Unit", Unit, typeof(FxReference));
+			info.AddValue("OrderNumber", OrderNumber, typeof(int));
 		}
 
 		public SpvUnitGroupSingleUnit(SerializationInfo info, StreamingContext context): base(info, context)
@@ -29,6 +30,7 @@ namespace CymeNix.Supervisor.Objects
 			{
 				UnitGroup = info.GetValue("UnitGroup", typeof(FxReference)) as FxReference;
 				Unit = info.GetValue("Unit", typeof(FxReference)) as FxReference;
+				OrderNumber = (int)info.GetValue("OrderNumber", typeof(int));
 			}
 
 			AfterSerializeConstructor(info, typeof(SpvUnitGroupSingleUnit));
@@ -52,6 +54,24 @@ namespace CymeNix.Supervisor.Objects
 			get {return unit;}
 			set {unit = value;}
 		}
+
+		private int orderNumber;
+		/// <summary>
+		/// Position of the unit in the group's list
+		/// </summary>
+		[FxProperty(Sort = true, DBNullValue = 0)]
+		public int OrderNumber
+		{
+			get {return orderNumber;}
+			set
+			{
+				if (orderNumber != value)
+				{
+					orderNumber = value;
+					SetDirty();
+				}
+			}
+		}
 		/// <summary>
 		/// Get the value of the specified property of this object
 		/// </summary>
@@ -69,6 +89,9 @@ namespace CymeNix.Supervisor.Objects
 					break;
 				case "Unit":
 					propertyValue = Unit;
+					break;
+				case "OrderNumber":
+					propertyValue = OrderNumber;
 					break;
 				default:
 					find = false;
@@ -97,6 +120,9 @@ namespace CymeNix.Supervisor.Objects
 					break;
 				case "Unit":
 					Unit = (FxReference)value;
+					break;
+				case "OrderNumber":
+					OrderNumber = (int)value;
 					break;
 				default:
 					done = false;

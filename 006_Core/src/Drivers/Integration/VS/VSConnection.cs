@@ -2047,7 +2047,7 @@ namespace CymeNix.Supervisor.VS
 			VSLiveVideoStream vsVideoStream = new VSLiveVideoStream();
 			vsVideoStream.Host = IPAddress;
 			vsVideoStream.Port = rtsp_port;
-			vsVideoStream.Camera = camera;
+			((SpvVideoStream)vsVideoStream).Camera = camera;
 
 			return vsVideoStream;
 		}
@@ -2082,7 +2082,7 @@ namespace CymeNix.Supervisor.VS
 		public override ISpvVideoStream GetRecordedVideoStream(FxReference camera, SpvRecordedVideoType sequenceRecordedType, DateTime dateTime, short rangeStart, short rangeEnd, short keyFramesOnly)
 		{
 			VSRecordedVideoStream vsVideoStream = new VSRecordedVideoStream();
-			vsVideoStream.Camera = camera;
+			((SpvVideoStream)vsVideoStream).Camera = camera;
 			vsVideoStream.Host = IPAddress;
 			vsVideoStream.Port = rtsp_port;
 			vsVideoStream.DateAndTime = dateTime;
@@ -2512,7 +2512,7 @@ namespace CymeNix.Supervisor.VS
 
 			if(domes.special1 != "false")
 			{
-				domeInfo.DomeActions|=DomeActions.Function1;
+				domeInfo.DomeActions|=DomeActions.SavePreset;
 				domeInfo.DomeActions|=DomeActions.GoPreset;
 				domeInfo.SpecialName1 = domes.special1;
 			}
@@ -2641,10 +2641,10 @@ namespace CymeNix.Supervisor.VS
 					CGIName = "function_6";
 					break;
 
-				case DomeActions.Function1:
+				case DomeActions.SavePreset:
 					CGIName = "set_preset";
 					break;
-				case DomeActions.Function2:
+				case DomeActions.SaveTour:
 					CGIName = "set_tour";
 					break;
 

@@ -7,8 +7,6 @@ using CymeNix.Framework.Reflection;
 using CymeNix.Framework.UI;
 using CymeNix.Framework.WinUI;
 using CymeNix.Supervisor.Events;
-using CymeNix.Supervisor.Forms.Controls;
-using CymeNix.Supervisor.Forms.Controls2;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.UI;
 

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.Configuration;
 
 using CymeNix.Framework;
-using CymeNix.Framework.IO;
 using CymeNix.Framework.UI;
 using CymeNix.Framework.WinUI;
 using CymeNix.Framework.Reflection;

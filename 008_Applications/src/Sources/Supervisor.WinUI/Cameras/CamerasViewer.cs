@@ -7,14 +7,12 @@ using System.Reflection;
 
 using CymeNix.Framework;
 using CymeNix.Framework.UI;
-using CymeNix.Framework.FxFramework;
 using CymeNix.Framework.WinUI;
 using CymeNix.Framework.Reflection;
 
 using CymeNix.Supervisor;
 using CymeNix.Supervisor.RecordedVideo;
 using CymeNix.Supervisor.Events;
-using CymeNix.Supervisor.Commands;
 
 namespace CymeNix.Supervisor.WinUI
 {

@@ -5,7 +5,7 @@ using System.Drawing;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
-using CymeNix.Framework.FxFramework;
+using static CymeNix.Framework.FxFramework;
 using CymeNix.Framework.Objects;
 using CymeNix.Supervisor.UI;
 using CymeNix.Supervisor.Video;

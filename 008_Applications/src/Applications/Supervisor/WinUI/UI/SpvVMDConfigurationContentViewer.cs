@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using CymeNix.Framework.WinUI;
-using CymeNix.Framework.FxFramework;
+using CymeNix.Framework;
 using CymeNix.Framework.Reflection;
 using CymeNix.Supervisor.RecordedVideo;
 

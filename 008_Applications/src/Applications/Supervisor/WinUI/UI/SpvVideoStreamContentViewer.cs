@@ -1,7 +1,6 @@
 using System.ComponentModel;
 
 using CymeNix.Framework.WinUI;
-using CymeNix.Framework.FxFramework;
 using CymeNix.Framework.Reflection;
 
 namespace CymeNix.Supervisor.WinUI

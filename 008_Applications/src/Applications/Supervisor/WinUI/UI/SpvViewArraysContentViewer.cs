@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
-using CymeNix.Framework.FxFramework;
+using CymeNix.Framework;
 using CymeNix.Framework.Objects;
 using CymeNix.Framework.Reflection;
 using CymeNix.Framework.WinUI;
@@ -147,8 +147,8 @@ namespace CymeNix.Supervisor.WinUI
                 foreach (PropertyInfo pInfo in viewArray.Properties)
                 {
                     string propertyLabel = "";
-                    if (viewArray.ClassUsed.ClassInfo.PropertiesByName.Contains(pInfo.Name))
-                        propertyLabel = ((FxClassPropertyInfo)viewArray.ClassUsed.ClassInfo.PropertiesByName[pInfo.Name]).Label;
+                    if (((FxObject)viewArray.ClassUsed).ClassInfo.PropertiesByName.Contains(pInfo.Name))
+                        propertyLabel = ((FxClassPropertyInfo)((FxObject)viewArray.ClassUsed).ClassInfo.PropertiesByName[pInfo.Name]).Label;
                     else
                         propertyLabel = "!strProperty" + pInfo.DeclaringType.Name + pInfo.Name + "Label";
 

@@ -3,10 +3,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
 
-using CymeNix.Framework.Core;
 using CymeNix.Framework.UIRenderer;
 using CymeNix.Framework.WinUI;
-using CymeNix.Supervisor.Core;
 using CymeNix.Supervisor.Monitors;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.RecordedVideo;
@@ -20,7 +18,7 @@ namespace CymeNix.Supervisor.WinUI
     {
         public SpvWinUIManager()
         {
-            string path2 = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+            string path2 = AppDomain.CurrentDomain.BaseDirectory;	// Carpeta de los ficheros del programa (bajo Mono, MainModule es el ejecutable mono)
             Assembly asmb = null;
             if(SpvTranslator.UseVS.Enabled)
             {

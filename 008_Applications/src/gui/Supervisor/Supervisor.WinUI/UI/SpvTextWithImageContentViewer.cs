@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 using CymeNix.Framework;
-using CymeNix.Framework.Resources;
 using CymeNix.Framework.Reflection;
 using CymeNix.Framework.UI;
 using CymeNix.Framework.WinUI;

@@ -159,13 +159,19 @@ namespace CymeNix.Framework.WinUI
 		{
 			get
 			{
+				if (!this.imageSize.IsEmpty)
+				{
+					return this.imageSize;
+				}
 				if (this.smallImageList != null)
 				{
 					return this.smallImageList.ImageSize;
 				}
 				return new Size(FxSkin.DefaultImageSize, FxSkin.DefaultImageSize);
 			}
+			set { this.imageSize = value; }
 		}
+		private Size imageSize = Size.Empty;
 
 		/// <summary>
 		/// Altura de cada fila

@@ -8,6 +8,11 @@ namespace CymeNix.Supervisor.Patrol
 	[FxClass(TableName="Tasks")]
 	public class SpvTask : FxDBObject
 	{
+		/// <summary>
+		/// Task type of the answer to a request of the unit's traces log.
+		/// </summary>
+		public const int GetTraceLogs = (int)SpvTaskType.Log;
+
 		#region Serialization
 
 		public SpvTask(SerializationInfo info, StreamingContext context) : base(info, context)

@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
 using CymeNix.Framework;
-using CymeNix.Supervisor.Classes;
 using CymeNix.Supervisor.Objects;
 using System.Windows.Forms;
 using CymeNix.Framework.UI;
 using CymeNix.Framework.Reflection;
-using CymeNix.Supervisor.Map;
 using CymeNix.Supervisor.Patrol;
-using CymeNix.Framework.Attributes;
 using System.Drawing;
 using CymeNix.Framework.WinUI;
 
