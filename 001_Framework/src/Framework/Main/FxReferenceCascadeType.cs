@@ -9,9 +9,10 @@ namespace CymeNix.Framework
         None = DontCascade,
         Reference = DontCascade,
         RemoveReference = DontCascade,
+        // el objeto referenciado se borra con el que lo referencia (su padre): la referencia misma no se propaga
+        DeleteOnParentDelete = DontCascade,
         Remove = Cascade,
         Delete = Cascade,
-        DeleteOnParentDelete = Cascade,
         Children = Cascade,
         AllDependents = Cascade,
         Both = Cascade,

@@ -139,7 +139,11 @@ namespace CymeNix.Framework
         public bool NoUI { get; set; }
         public string Section { get; set; }
         public FxAccessLevel RequiredAccessLevel { get; set; }
-        public FxCommandProperties Properties { get; set; }
+        /// <summary>
+        /// Estado inicial del comando en un objeto (visible y habilitado), que se completa con sus propiedades
+        /// &lt;Comando&gt;Visible, Enabled, State, Caption y ForeColor.
+        /// </summary>
+        public FxCommandProperties Properties { get { return new FxCommandProperties(); } }
         public string ToolTipTitle { get; set; }
         public string ToolTipText { get; set; }
         public string ToolTipProperty { get; set; }
