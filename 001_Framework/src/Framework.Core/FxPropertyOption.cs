@@ -6,7 +6,7 @@ namespace CymeNix.Framework
 	/// Una opcion de una propiedad con lista de valores: el valor, su texto (localizable) y su icono.
 	/// </summary>
 	[Serializable]
-	public class FxPropertyOption
+	public class FxPropertyOption : IComparable
 	{
 		private object value;
 		private string localizableLabel;
@@ -63,6 +63,15 @@ namespace CymeNix.Framework
 		public override string ToString()
 		{
 			return this.Label;
+		}
+
+		/// <summary>
+		/// Las opciones se ordenan por su texto (las listas ordenadas de los combos).
+		/// </summary>
+		public int CompareTo(object obj)
+		{
+			FxPropertyOption other = obj as FxPropertyOption;
+			return other == null ? 1 : string.Compare(this.Label, other.Label, StringComparison.CurrentCulture);
 		}
 	}
 }

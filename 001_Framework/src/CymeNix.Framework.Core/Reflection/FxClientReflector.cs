@@ -37,14 +37,26 @@ namespace CymeNix.Framework.Reflection
 		}
 
         
+		/// <summary>
+		/// The icon of the given size in the stream, which stays open at its position (Mono's Icon closes the stream it reads).
+		/// </summary>
+		internal static Icon ReadIcon(Stream stream, int width, int height)
+		{
+			long position = stream.Position;
+			byte[] data = new byte[stream.Length - position];
+			stream.Read(data, 0, data.Length);
+			stream.Position = position;
+			return new Icon(new MemoryStream(data), width, height);
+		}
+
 		internal int AddIcon(Stream imageStream, bool icon)
 		{
 			long position = imageStream.Position;
-			Bitmap smallImage = (icon) ? new Icon(imageStream, 16, 16).ToBitmap() : new Bitmap(imageStream);
+			Bitmap smallImage = (icon) ? ReadIcon(imageStream, 16, 16).ToBitmap() : new Bitmap(imageStream);
             imageStream.Position = position;
-            Bitmap mediumImage = (icon) ? new Icon(imageStream, 32, 32).ToBitmap() : new Bitmap(imageStream);
+            Bitmap mediumImage = (icon) ? ReadIcon(imageStream, 32, 32).ToBitmap() : new Bitmap(imageStream);
 			imageStream.Position = position;
-			Bitmap largeImage = (icon) ? new Icon(imageStream, 48, 48).ToBitmap() : new Bitmap(imageStream);
+			Bitmap largeImage = (icon) ? ReadIcon(imageStream, 48, 48).ToBitmap() : new Bitmap(imageStream);
 			if (smallIcons == null)
 			{
 				smallIcons = new ImageList();

@@ -1172,7 +1172,7 @@ namespace CymeNix.Framework.Database
 				try
 				{
 					string pathRoot = Path.GetPathRoot(dbConnString);
-					pathRoot = pathRoot.Remove(pathRoot.IndexOf(":"));
+					pathRoot = pathRoot.Contains(":") ? pathRoot.Remove(pathRoot.IndexOf(":")) : string.Empty;
 
 					ManagementObject disk = new ManagementObject("win32_logicaldisk.deviceid=\"" + pathRoot + ":\"");
 

@@ -400,7 +400,7 @@ namespace CymeNix.Framework.Reflection {
                                 // No state gets the default icon assigned for forms
                                 long savedPosition = iconStream.Position;
                                 formIcon = isIco ? 
-                                           new Icon(iconStream, 16, 16).ToBitmap() : new Bitmap(iconStream);
+                                           FxClientReflector.ReadIcon(iconStream, 16, 16).ToBitmap() : new Bitmap(iconStream);
                                 iconStream.Position = savedPosition;
                             }
                             icons.Add(state, ((FxClientReflector)FxFramework.Client.Reflector).AddIcon(iconStream, isIco));
