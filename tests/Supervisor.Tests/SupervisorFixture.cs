@@ -23,6 +23,14 @@ namespace Supervisor.Tests
 			this.Host = (SupervisorHost)this.domain.CreateInstanceAndUnwrap(typeof(SupervisorHost).Assembly.FullName, typeof(SupervisorHost).FullName);
 		}
 
+		/// <summary>
+		/// A value that the code run in the domain reads with AppDomain.CurrentDomain.GetData(name).
+		/// </summary>
+		public void Set(string name, object value)
+		{
+			this.domain.SetData(name, value);
+		}
+
 		public string ConnectionString(string name)
 		{
 			return "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + Path.Combine(this.Folder, name + ".mdb");
@@ -47,6 +55,37 @@ namespace Supervisor.Tests
 				Thread.CurrentThread.Name = "Server Thread";
 			new SpvServerLoader().LoadServer(mode, installMode, null, database, "tcp", serverPort, "Supervisor VS", null, null, null, moveDataTo);
 			FxFramework.Framework.CloseSplashWindow();
+		}
+
+		/// <summary>
+		/// Starts the server as supervisorApp.exe -ExecutionMode Server does: on a thread of its own that then runs the
+		/// message loop through which the framework answers its clients.
+		/// </summary>
+		public void StartServer(string database, string serverPort)
+		{
+			ManualResetEvent started = new ManualResetEvent(false);
+			Exception error = null;
+			Thread thread = new Thread(() =>
+			{
+				try
+				{
+					this.Start(FxExecutionModes.Server, false, database, serverPort, null);
+				}
+				catch (Exception e)
+				{
+					error = e;
+				}
+				started.Set();
+				if (error == null)
+					System.Windows.Forms.Application.Run();
+			});
+			thread.Name = "Server Thread";
+			thread.IsBackground = true;
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.Start();
+			started.WaitOne();
+			if (error != null)
+				throw new InvalidOperationException("The server did not start: " + error);
 		}
 
 		public T Run<T>(Func<T> function)
