@@ -8,6 +8,7 @@ using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
 using CymeNix.Framework;
+using CymeNix.Framework.Licenses;
 using CymeNix.Framework.Reflection;
 using CymeNix.Framework.Security;
 using CymeNix.Framework.UI;
@@ -340,6 +341,28 @@ namespace Supervisor.Tests
 			string missing = Path.Combine(this.fixture.Folder, "missing", "Supervisor.mdb");
 			Assert.Equal(DialogResult.Abort, AdminLogin("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + missing, string.Empty));
 		}
+
+		[Fact]
+		public void TheLicenceDialogRefusesAWrongLicenceNumber()
+		{
+			string result = InClient(client =>
+			{
+				// As SpvClientLoader prepares the licence dialog, then the number the user typed (a wrong checksum).
+				FxLicenseManagement licence = new FxLicenseManagement();
+				licence.License = new FxLicense();
+				licence.LicenseString = "010200501000220240131123";
+				try
+				{
+					licence.Save(true);
+					return "saved";
+				}
+				catch (FxException e)
+				{
+					return (e.Message == client.Translator.GetLocalizedString("!strExceptionInvalidLicense")) + " " + (client.LicenseString != licence.LicenseString);
+				}
+			});
+			Assert.Equal("True True", result);
+		}
 	}
 
 	/// <summary>
@@ -354,7 +377,7 @@ namespace Supervisor.Tests
 			using (FxClient client = new FxClient(typeof(FxTranslator), uiManager, null, "Supervisor VS", null, null, false, null))
 			{
 				client.ExecutionMode = FxExecutionModes.StandAlone;
-				using (FxSession session = validator.GetSession(typeof(Session), "!strUserAdministrator", string.Empty, true))
+				using (FxSession session = validator.GetSession(typeof(Session), client.Translator.GetLocalizedString("!strUserAdministrator"), string.Empty, true))
 				{
 					client.SetSession(session);
 					return job(client);
