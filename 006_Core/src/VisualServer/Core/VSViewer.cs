@@ -4,7 +4,7 @@ namespace CymeNix.Supervisor.VS
 {
 	[System.Windows.Forms.AxHost.ClsidAttribute("{1030f50e-bf4f-4aa6-b578-9c5a59854fe7}")] 
 	[System.ComponentModel.DesignTimeVisible(true)]	
-	public class AxVideoViewer : System.Windows.Forms.AxHost
+	public class AxVideoViewer : VideoViewer
 	{
 		private const int WM_LBUTTONDOWN       = 0x0201;
         private const int WM_LBUTTONDBLCLK     = 0x0203;
