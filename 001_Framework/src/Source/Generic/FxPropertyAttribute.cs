@@ -140,10 +140,10 @@ namespace CymeNix.Framework
         public string Section { get; set; }
         public FxAccessLevel RequiredAccessLevel { get; set; }
         /// <summary>
-        /// Estado inicial del comando en un objeto (visible y habilitado), que se completa con sus propiedades
+        /// Estado inicial del comando en un objeto (visible, habilitado, con su texto), que se completa con sus propiedades
         /// &lt;Comando&gt;Visible, Enabled, State, Caption y ForeColor.
         /// </summary>
-        public FxCommandProperties Properties { get { return new FxCommandProperties(); } }
+        public FxCommandProperties Properties { get { FxCommandProperties properties = new FxCommandProperties(); properties.Caption = this.Caption; return properties; } }
         public string ToolTipTitle { get; set; }
         public string ToolTipText { get; set; }
         public string ToolTipProperty { get; set; }

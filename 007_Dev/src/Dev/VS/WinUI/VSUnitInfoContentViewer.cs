@@ -219,7 +219,7 @@ namespace CymeNix.Supervisor.VS.WinUI
 		private void LoadStateImages()
 		{
 			string imagePath = "\\Images\\";
-			string location = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+			string location = AppDomain.CurrentDomain.BaseDirectory;	// Carpeta de los ficheros del programa (bajo Mono, MainModule es mono)
 			Assembly extensibility = Assembly.LoadFile(Path.Combine(location, "Supervisor.VS.Core.dll"));
 			using (Bitmap bitmap = new Bitmap(FxFramework.Framework.GetResourceStream(extensibility, "CymeNix.Supervisor.VS.Images", "VSCustodyKeyStateValues.png", imagePath, false)))
 			{
