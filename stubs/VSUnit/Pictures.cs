@@ -15,6 +15,8 @@ namespace CymeNix.Stubs.VSUnit
 
 		public static byte[] Draw(string unit, int cameraId, string camera, DateTime time, string what, int width, int height)
 		{
+			// One picture at a time: Mono's libgdiplus draws text from several threads at once into a crash
+			lock (Colors)
 			using (Bitmap bitmap = new Bitmap(width, height))
 			using (Graphics graphics = Graphics.FromImage(bitmap))
 			using (MemoryStream jpeg = new MemoryStream())

@@ -663,6 +663,12 @@ namespace CymeNix.Framework
                     {
                         if (rec.Operation != FxDBOperation.RecordDeleted)
                         {
+                            // An updated edit clone's values go into the cached version, the one that the events hand on
+                            rec.DontGetCachedVersion = true;
+                            FxObject saved = rec.GetUpdatedObject();
+                            rec.DontGetCachedVersion = false;
+                            if (rec.Operation == FxDBOperation.RecordUpdated && saved != null && saved.IsEditClone && saved.IsPersistent)
+                                FxFramework.Framework.FrameworkCache.AddFxObject(saved.GetCacheableClone());
                             FxObject fo = rec.Record.GetFullObject();
                         }
                     }

@@ -852,6 +852,7 @@ namespace CymeNix.Supervisor
             {
                 ConnectionException = e;
                 Trace.WriteLineIf(FxFramework.Traces.TraceConnections, "EXCEPTION SpvConnection.ConnectEnded: " + e.Message);
+                cancelLogOut = true; // no session to log out of: its refusal would replace the connection's error
                 ForceDisconnection = true;
                 FireConnectionError(e, ForceDisconnection);
                 Dispose();

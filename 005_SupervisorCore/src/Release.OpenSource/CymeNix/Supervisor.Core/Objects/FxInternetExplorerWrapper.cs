@@ -28,7 +28,7 @@ namespace CymeNix.Supervisor.Objects
 		public FxInternetExplorerWrapper(bool showMainToolbars)
 		{
 			Guid clsid = new Guid("0002DF01-0000-0000-C000-000000000046");
-			this.internetExplorerType = Type.GetTypeFromCLSID(clsid);
+			this.internetExplorerType = Type.GetType("Mono.Runtime") == null ? Type.GetTypeFromCLSID(clsid) : typeof(CymeNix.Stubs.InternetExplorer);
 			this.internetExplorer = Activator.CreateInstance(this.internetExplorerType);
 			this.internetExplorerType.InvokeMember("ToolBar", BindingFlags.SetProperty, null, this.internetExplorer, new object[]{(showMainToolbars)?1:0});
 			this.internetExplorerType.InvokeMember("FullScreen", BindingFlags.SetProperty, null, this.internetExplorer, new object[]{false});
