@@ -17,7 +17,8 @@ namespace CymeNix.Stubs
 				Console.Error.WriteLine("usage: cacls <path> [/t] [/e] /g user:perm");
 				return 1;
 			}
-			string path = args[0];
+			// Windows paths (MONO_IOMAP maps them for the program, not for Mono.Unix)
+			string path = args[0].Replace('\\', '/');
 			// A path that does not exist yet (a database about to be created) has nothing to change.
 			if (File.Exists(path) || Directory.Exists(path))
 				Grant(path, Array.IndexOf(args, "/t") >= 0);
