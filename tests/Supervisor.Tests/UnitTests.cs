@@ -183,27 +183,31 @@ namespace Supervisor.Tests
 		[Fact]
 		public void AWrongPasswordOrADeadAddressGivesTheCodesErrorWithoutHanging()
 		{
+			string sessions = Regex.Match(this.standIn.State(this.standIn.SecondPort), "sessions: .*").Value;
 			Stopwatch watch = Stopwatch.StartNew();
 			string refused = this.standIn.Server.AddUnitAndConnect("Locked Unit", "127.0.0.1:" + this.standIn.SecondPort, "not-the-password");
 			Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30), "took " + watch.Elapsed);
-			Assert.Contains("state ConnectionFail", this.standIn.Server.Status("Locked Unit"));
-			Assert.DoesNotContain("sessions: administrator", this.standIn.State(this.standIn.SecondPort));
+			Assert.StartsWith("not connected: Disconnected: " + this.standIn.Server.Translate("!strExceptionVSConnectionError") + "\n", refused);
+			Assert.Contains("---> " + typeof(FxInvalidSessionException).FullName, this.standIn.Server.ConnectionError("Locked Unit"));
+			Assert.Contains("state ConnectionFail,", this.standIn.Server.Status("Locked Unit"));
+			// The unit refused the login: no new session on it
+			Assert.Equal(sessions, Regex.Match(this.standIn.State(this.standIn.SecondPort), "sessions: .*").Value);
 
+			// A port of 127.0.0.1 where nothing listens (below 32768: the code reads ports as Int16)
 			int closedPort;
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			do
+			Random random = new Random();
+			while (true)
 			{
-				probe = new TcpListener(IPAddress.Loopback, new Random().Next(20000, 32767));
+				TcpListener probe = new TcpListener(IPAddress.Loopback, random.Next(20000, 32767));
 				try { probe.Start(); } catch (SocketException) { continue; }
+				closedPort = ((IPEndPoint)probe.LocalEndpoint).Port;
+				probe.Stop();
 				break;
 			}
-			while (true);
-			closedPort = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
 			watch.Restart();
 			string dead = this.standIn.Server.AddUnitAndConnect("Dead Unit", "127.0.0.1:" + closedPort, Password);
 			Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30), "took " + watch.Elapsed);
-			Assert.Equal("not connected: Disconnected: " + this.standIn.Server.Translate("!strExceptionVSConnectionError"), dead);
+			Assert.StartsWith("not connected: Disconnected: " + this.standIn.Server.Translate("!strExceptionVSConnectionError") + "\n", dead);
 			Assert.Contains("---> " + typeof(WebException).FullName, this.standIn.Server.ConnectionError("Dead Unit"));
 			Assert.Contains("state ConnectionFail,", this.standIn.Server.Status("Dead Unit"));
 		}
@@ -415,7 +419,7 @@ namespace Supervisor.Tests
 			// Connected, or refused: the error that the main window shows (SpvRoot.connection_ConnectionErrorOccurred)
 			Wait(() => connection.State == SpvConnectionStates.Connected || connection.ConnectionError != null || connection.IsDisposed ? null : "", 30);
 			string state = OnServer(() => connection.State == SpvConnectionStates.Connected ? null
-				: connection.State + (connection.ConnectionError == null ? "" : ": " + connection.ConnectionError.Message));
+				: connection.State + (connection.ConnectionError == null ? "" : ": " + connection.ConnectionError.Message + "\n" + connection.ConnectionError));
 			if (state != null)
 				return "not connected: " + state;
 			return Wait(() =>
