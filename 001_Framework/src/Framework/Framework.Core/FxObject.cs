@@ -711,6 +711,8 @@ namespace CymeNix.Framework
             {
                 FxFramework.Client.UpdateDatabase(databaseCommand, checkVersion);
             }
+			// los ficheros (FxFile) del objeto se nombran con el id que acaba de recibir
+			InitializeFxFileProperties();
 			if ((ClassSessionInfo.AccessLevel & FxAccessLevel.ReadAccess)==FxAccessLevel.ReadAccess)
 			{
 				// para no formar un jaleo sólo enviamos el evento de creación, si se puede leer

@@ -2581,7 +2581,7 @@ namespace CymeNix.Supervisor.VS
 			{
 				domeInfo.DomeActions |= DomeActions.ZoomOut;
 			}
-			if(domes.iris_close != "false")
+			if(domes.iris_open != "false")
 			{
 				domeInfo.DomeActions |= DomeActions.IrisOpen;
 			}
