@@ -241,6 +241,7 @@ namespace Supervisor.Tests
 			Assert.Contains("unit Second Unit: serial VS-TEST-2", WaitFor(() => this.standIn.Server.Status(SecondUnitName), "serial VS-TEST-2", 30));
 			Assert.Contains("camera 2 Yard: recording\n", this.standIn.Server.Status(SecondUnitName));
 		}
+
 		/// <summary>
 		/// The unit's web configuration page as SpvRoot.OpenIEInfoCompleted opens it: FxInternetExplorerWrapper, here on
 		/// the Internet Explorer stand-in of stubs/InternetExplorer, shows the page; Quit closes it and OnQuit follows.
@@ -253,59 +254,10 @@ namespace Supervisor.Tests
 			Assert.False(string.IsNullOrEmpty(session));
 			string url = "http://127.0.0.1:" + this.standIn.Port + "/cgi-bin/supervisor/main.spy?session=" + session
 				+ "&language=" + Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName;
-			Type wrapperType = typeof(SpvRoot).Assembly.GetType("CymeNix.Supervisor.Objects.FxInternetExplorerWrapper", true);
-			string shown = null, address = null, error = null;
-			bool quit = false, closedAfterQuit = false;
-			Thread ui = new Thread(() =>
-			{
-				try
-				{
-					IDisposable wrapper = (IDisposable)Activator.CreateInstance(wrapperType, new object[] { false });
-					wrapperType.GetEvent("OnQuit").AddEventHandler(wrapper, new EventHandler((sender, e) => { quit = true; Application.ExitThread(); }));
-					wrapperType.GetMethod("Navigate").Invoke(wrapper, new object[] { url });
-					object explorer = wrapperType.GetField("internetExplorer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(wrapper);
-					System.Windows.Forms.Timer poll = new System.Windows.Forms.Timer();
-					DateTime end = DateTime.Now.AddSeconds(30);
-					poll.Interval = 100;
-					poll.Tick += (sender, e) =>
-					{
-						string text = (string)explorer.GetType().GetProperty("PageText").GetValue(explorer, null);
-						if (shown == null && (text.Contains("Entrance") || DateTime.Now > end))
-						{
-							shown = text;
-							address = (string)explorer.GetType().GetProperty("LocationURL").GetValue(explorer, null);
-							wrapperType.GetMethod("Quit").Invoke(wrapper, null);
-						}
-						else if (DateTime.Now > end.AddSeconds(10))
-							Application.ExitThread();
-					};
-					poll.Start();
-					Application.Run();
-					poll.Dispose();
-					try
-					{
-						explorer.GetType().GetProperty("Busy").GetValue(explorer, null);
-					}
-					catch (System.Reflection.TargetInvocationException e) when (e.InnerException is System.Runtime.InteropServices.COMException)
-					{
-						closedAfterQuit = true;
-					}
-					wrapper.Dispose();
-				}
-				catch (Exception e)
-				{
-					error = e.ToString();
-				}
-			});
-			ui.SetApartmentState(ApartmentState.STA);
-			ui.Start();
-			Assert.True(ui.Join(60000), "the window did not close");
-			Assert.Null(error);
-			Assert.Equal(url, address);
-			Assert.Contains("Test Unit\r\nVS4 3.1.2.0, serial VS-TEST-1", shown);
-			Assert.Contains("Camera 1\t[Entrance]", shown);
-			Assert.True(quit, "OnQuit was not raised");
-			Assert.True(closedAfterQuit, "the window is still open");
+			string result = this.standIn.Server.OpenWebPage(url);
+			Assert.StartsWith("address: " + url + "\nOnQuit raised\nclosed after Quit\npage:\n", result);
+			Assert.Contains("Test Unit\r\nVS4 3.1.2.0, serial VS-TEST-1", result);
+			Assert.Contains("Camera 1\t[Entrance]", result);
 		}
 	}
 
@@ -437,6 +389,66 @@ namespace Supervisor.Tests
 			lock (this.connections)
 				connection = this.connections[name];
 			return connection.GetSessionID(OnServer(() => (FxReference)(FxDBObject)FindUnit(name)));
+		}
+
+		/// <summary>
+		/// Opens the page as SpvRoot.OpenIEInfoCompleted does (FxInternetExplorerWrapper, its OnQuit handled), on the
+		/// server's thread, whose message loop serves the window (in a domain of its own, away from the other tests'
+		/// windows); once the page is shown, quits it. What the window showed, and whether OnQuit followed.
+		/// </summary>
+		public string OpenWebPage(string url)
+		{
+			Type wrapperType = typeof(SpvRoot).Assembly.GetType("CymeNix.Supervisor.Objects.FxInternetExplorerWrapper", true);
+			StringBuilder result = new StringBuilder();
+			ManualResetEvent done = new ManualResetEvent(false);
+			FxFramework.Server.BeginInvoke(new MethodInvoker(() =>
+			{
+				try
+				{
+					IDisposable wrapper = (IDisposable)Activator.CreateInstance(wrapperType, new object[] { false });
+					object explorer = wrapperType.GetField("internetExplorer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(wrapper);
+					string shown = null;
+					System.Windows.Forms.Timer poll = new System.Windows.Forms.Timer();
+					wrapperType.GetEvent("OnQuit").AddEventHandler(wrapper, new EventHandler((sender, e) =>
+					{
+						result.Append("OnQuit raised\n");
+						try
+						{
+							explorer.GetType().GetProperty("Busy").GetValue(explorer, null);
+						}
+						catch (System.Reflection.TargetInvocationException closed) when (closed.InnerException is System.Runtime.InteropServices.COMException)
+						{
+							result.Append("closed after Quit\n");
+						}
+						result.Append("page:\n" + shown);
+						poll.Dispose();
+						wrapper.Dispose();
+						done.Set();
+					}));
+					wrapperType.GetMethod("Navigate").Invoke(wrapper, new object[] { url });
+					DateTime end = DateTime.Now.AddSeconds(30);
+					poll.Interval = 100;
+					poll.Tick += (sender, e) =>
+					{
+						string text = (string)explorer.GetType().GetProperty("PageText").GetValue(explorer, null);
+						if (shown == null && (text.Contains("Save") || DateTime.Now > end))
+						{
+							shown = text;
+							result.Append("address: " + explorer.GetType().GetProperty("LocationURL").GetValue(explorer, null) + "\n");
+							wrapperType.GetMethod("Quit").Invoke(wrapper, null);
+						}
+					};
+					poll.Start();
+				}
+				catch (Exception e)
+				{
+					result.Append(e);
+					done.Set();
+				}
+			}));
+			if (!done.WaitOne(60000))
+				result.Append("\nno OnQuit after 60 s");
+			return result.ToString();
 		}
 
 		/// <summary>The connection's last error, null if none</summary>
