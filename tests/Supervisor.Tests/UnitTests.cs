@@ -177,7 +177,8 @@ namespace Supervisor.Tests
 			}
 			status = WaitFor(() => this.standIn.Server.Status(UnitName), "temperature: 41, maximum 45", 30);
 			Assert.Contains("camera 3 Hall: recording\n", status);
-			Assert.Null(this.standIn.Server.ConnectionError(UnitName));
+			string error = this.standIn.Server.ConnectionError(UnitName);
+			Assert.True(error == null, error);
 		}
 
 		[Fact]
