@@ -132,7 +132,7 @@ namespace CymeNix.Supervisor.Patrol
             bool isDiagnosticIncluded = false;
             foreach (SpvTask task in patrolTasks.Objects)
             {
-                writer.WriteLine(tabStr + "- " + Translate(enumInfo.GetValueLabel(task.TaskType)) + "<br>");
+                writer.WriteLine(tabStr + "- " + task.Name + "<br>");
                 curTasks.Add(task);
                 if (task.TaskType == SpvTaskType.Diagnostic) isDiagnosticIncluded = true;
             }

@@ -1,0 +1,176 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Text;
+using CymeNix.Framework;
+using CymeNix.Framework.Database;
+using CymeNix.Supervisor;
+using CymeNix.Supervisor.Events;
+using CymeNix.Supervisor.Objects;
+using CymeNix.Supervisor.Patrol;
+using CymeNix.Supervisor.UI;
+using CymeNix.Supervisor.VS;
+using Xunit;
+
+namespace Supervisor.Tests
+{
+	/// <summary>
+	/// The patrol (job 10): the server's patrol daemon (SpvPatrolDaemon) starts a patrol whose schedule is due, the task
+	/// manager (SpvTaskManager) runs its tasks against the stand-in unit, the traces are stored and SpvPatrolReport
+	/// writes the HTML report of the finished patrol.
+	/// </summary>
+	public class PatrolTests : IClassFixture<PatrolTests.Servers>
+	{
+		public class Servers : IDisposable
+		{
+			public readonly StandInUnit Unit = new StandInUnit("name=Patrolled serial=PAT-1 password=pw cameras=Gate,Yard days=20");
+			public readonly RunningSupervisor Supervisor = new RunningSupervisor();
+
+			public void Dispose()
+			{
+				this.Supervisor.Dispose();
+				this.Unit.Dispose();
+			}
+		}
+
+		/// <summary>What runs in the server's domain</summary>
+		[Serializable]
+		public class Job
+		{
+			public int UnitPort;
+			public string PatrolName = "Night round";
+
+			/// <summary>
+			/// A VS unit whose video is downloaded in patrol, and a patrol of every task kind over all units, every hour,
+			/// as the patrol editor saves them; the permanent patrols of the install just ran (not due).
+			/// </summary>
+			public string Setup()
+			{
+				VSUnit unit = new VSUnit();
+				unit.Name = "Patrolled";
+				unit.RemotePassword = "pw";
+				unit.ConfirmRemotePassword = "pw";
+				unit.DownloadVideo = SpvDownloadVideoState.DownloadInPatrol;
+				unit.InitDownload = DateTime.Now.AddMinutes(-3);
+				unit.EndDownload = DateTime.Now.AddMinutes(-2);
+				SpvConnectionAddress address = new SpvConnectionAddress();
+				address.Unit = unit;
+				address.Name = "LAN";
+				address.UnitAddress = "127.0.0.1:" + this.UnitPort;
+				unit.InsertChildObject(address);
+				unit.PrimaryAddress = address;
+				VSCamera camera = new VSCamera();
+				camera.Unit = unit;
+				camera.IdInUnit = 2;
+				camera.Name = "Camera 2";
+				unit.InsertChildObject(camera);
+				unit.Save();
+				// The download section's choice: camera 2 of the unit
+				SpvDownloadCamera download = new SpvDownloadCamera();
+				download.Unit = (FxReference)(FxDBObject)unit;
+				download.Camera = (FxReference)(FxDBObject)camera;
+				download.Save();
+				FxCollection patrols = new FxCollection(typeof(SpvPatrol));
+				patrols.GetObjects();
+				foreach (SpvPatrol permanent in patrols.Objects)
+				{
+					SpvPatrol edit = (SpvPatrol)permanent.GetEditClone();
+					edit.LastExecution = DateTime.Now;
+					edit.Save();
+				}
+				SpvPatrol patrol = new SpvPatrol();
+				patrol.Name = this.PatrolName;
+				patrol.VerboseReport = true;
+				patrol.ApplyToAllUnits = true;
+				SpvSchedule schedule = patrol.Schedule;
+				schedule.Frequency = SpvSchedule.SpvScheduleFrequency.one_hour;
+				FxCollection tasks = new FxCollection(typeof(SpvTask));
+				tasks.GetObjects();
+				foreach (SpvTask task in tasks.Objects)
+				{
+					SpvPatrolTask patrolTask = new SpvPatrolTask();
+					patrolTask.Task = task;
+					patrolTask.Patrol = patrol;
+					patrol.InsertChildObject(patrolTask);
+				}
+				patrol.Save();
+				return tasks.Objects.Count + " tasks";
+			}
+
+			/// <summary>
+			/// The daemon's timer tick (oclockTimer_Tick: the due patrols, then their tasks), then the server's thread
+			/// runs its message loop until the patrol has ended and its report is written. The patrol event's state,
+			/// its traces and its report.
+			/// </summary>
+			public string RunDuePatrol()
+			{
+				SpvPatrolDaemon daemon = ((SpvServer)FxFramework.Server).PatrolDaemon;
+				typeof(SpvPatrolDaemon).GetMethod("oclockTimer_Tick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(daemon, new object[] { null, EventArgs.Empty });
+				FxCollection patrols = new FxCollection(typeof(SpvPatrol));
+				patrols.AddCondition("Name", FxOperator.IsEqualTo, this.PatrolName);
+				SpvPatrolEvent patrolEvent = null;
+				DateTime end = DateTime.Now.AddSeconds(90);
+				while (DateTime.Now < end)
+				{
+					System.Windows.Forms.Application.DoEvents();
+					System.Threading.Thread.Sleep(20);
+					FxCollection events = new FxCollection(typeof(SpvPatrolEvent));
+					events.GetFullObjects();
+					patrolEvent = events.HaveObjects() ? (SpvPatrolEvent)events.Objects[events.Objects.Count - 1] : null;
+					if (patrolEvent != null && patrolEvent.State != (int)SpvPatrolEventStates.InProgress
+						&& File.Exists(patrolEvent.ReportFile.FileName) && File.ReadAllText(patrolEvent.ReportFile.FileName).Contains("</HTML>"))
+						break;
+				}
+				if (patrolEvent == null)
+					return "no patrol event";
+				patrols.GetObjects();
+				StringBuilder text = new StringBuilder();
+				text.Append("patrol pending " + (((SpvPatrol)patrols.Objects[0]).State == (int)SpvPatrolState.Pending) + ", event ok " + (patrolEvent.State == (int)SpvPatrolEventStates.OK) + "\n");
+				FxCollection traces = new FxCollection(typeof(SpvPatrolTraceLog));
+				traces.AddCondition("OwnerPatrolEvent", FxOperator.IsEqualTo, patrolEvent);
+				traces.GetFullObjects();
+				if (traces.HaveObjects())
+					foreach (SpvPatrolTraceLog trace in traces.Objects)
+						text.Append("trace: " + trace.TraceString + "\n");
+				text.Append("report:\n");
+				if (File.Exists(patrolEvent.ReportFile.FileName))
+					text.Append(File.ReadAllText(patrolEvent.ReportFile.FileName));
+				return text.ToString();
+			}
+
+			public static string Translate(string key)
+			{
+				return FxFramework.Framework.Translator.GetLocalizedString(key);
+			}
+		}
+
+		private readonly Servers servers;
+
+		public PatrolTests(Servers servers)
+		{
+			this.servers = servers;
+		}
+
+		[Fact]
+		public void ADuePatrolRunsEachTaskOnTheUnitAndWritesItsReport()
+		{
+			Job job = new Job { UnitPort = this.servers.Unit.Port };
+			Assert.Equal("5 tasks", this.servers.Supervisor.Run(job.Setup));
+			string result = this.servers.Supervisor.Run(job.RunDuePatrol);
+			Assert.StartsWith("patrol pending True, event ok True\n", result);
+			Assert.Contains("trace: Start patrol: Night round\n"
+				+ "trace: Execute tasks: Night round, Configuration report, Diagnostic, Log, Monitoring, Video downloading, Patrolled\n"
+				+ "trace: Start getting video: Patrolled\n"
+				+ "trace: End getting video: Patrolled\n"
+				+ "trace: End patrol: Night round\nreport:\n", result);
+			// The report: each task kind under its heading, with what it did on the unit, and no error
+			foreach (string task in new string[] { "Monitoring", "Video downloading", "Diagnostic", "Configuration report", "Log" })
+				Assert.Contains("<H1>Task: " + task + "</H1>", result);
+			foreach (string started in new string[] { "status", "video files", "cameras", "configuration", "log" })
+				Assert.Contains("[Patrolled]: Start get " + started + " info task</p>", result);
+			Assert.Contains("Tasks: <br>\n&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;- Monitoring<br>", result);
+			Assert.DoesNotContain("class=\"error\"", result);
+			Assert.EndsWith("</HTML>\n", result);
+		}
+	}
+}
