@@ -88,7 +88,9 @@ namespace CymeNix.Framework
             private void CheckPropertyValues()
             {
                 FxObject _object = weakReference != null ? (FxObject)weakReference.Target : strongReference;
-                if (_object != null)
+                // The values are recorded by RecordPropertyValues, which nothing calls: without them there is nothing to
+                // compare (the cache's cleaning, every 2 minutes, threw NullReferenceException here and ended the program)
+                if (_object != null && initialPropertyValues != null)
                 {
                     Type topType = _object.GetType();
                     FxClassInfo info = FxFramework.Framework.Reflector.GetClassInfo(topType);
