@@ -21,19 +21,6 @@ namespace Supervisor.Tests
 	/// </summary>
 	public class AdministrationTests
 	{
-		/// <summary>Waits until the function's text contains the expected text; returns the last text</summary>
-		private static string WaitFor(Func<string> text, string expected, int seconds)
-		{
-			DateTime end = DateTime.Now.AddSeconds(seconds);
-			string last = text();
-			while (!last.Contains(expected) && DateTime.Now < end)
-			{
-				Thread.Sleep(250);
-				last = text();
-			}
-			return last;
-		}
-
 		/// <summary>
 		/// The unit's configuration read as the patrol's configuration report reads it (SpvConnection.BeginGetVSConfiguration
 		/// stores it as the unit's RecentConfigurationFile), a template made of it as SpvTemplateCreator makes one, a camera
@@ -52,7 +39,7 @@ namespace Supervisor.Tests
 					string template = domain.Host.Run(new Func<string>(MakeTemplate));
 					Assert.Equal("template Night: VS4, camera 2 Parking", template);
 					domain.Host.Run(new Func<string>(SendTemplate));
-					string state = WaitFor(unit.State, "config.import: TemplateFile_", 60);
+					string state = UnitTests.WaitFor(unit.State, "config.import: TemplateFile_", 60);
 					Assert.Matches(@"config\.import: \S+ rcode=0 ", state);
 					Assert.Contains("camera.2: Loading bay ", state);
 					Assert.Contains("camera.1: Entrance ", state);

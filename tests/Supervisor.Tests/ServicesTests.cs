@@ -267,19 +267,6 @@ namespace Supervisor.Tests
 			this.services = services;
 		}
 
-		/// <summary>Waits until the function's text contains the expected text; returns the last text</summary>
-		private static string WaitFor(Func<string> text, string expected, int seconds)
-		{
-			DateTime end = DateTime.Now.AddSeconds(seconds);
-			string last = text();
-			while (!last.Contains(expected) && DateTime.Now < end)
-			{
-				Thread.Sleep(250);
-				last = text();
-			}
-			return last;
-		}
-
 		/// <summary>
 		/// The shipped files for trying the program are in the formats that the code reads: the version list's length is
 		/// the upgrade file's, and each news file is SupervisorInfo.xml encrypted by the framework's FxEncrypter.
@@ -307,29 +294,29 @@ namespace Supervisor.Tests
 		public void TheVersionListIsParsedAndAnUpgradeIsPostedToTheUnit()
 		{
 			ServicesServer server = this.services.Server;
-			string versions = WaitFor(server.VersionList, "VS4 ", 60);
+			string versions = UnitTests.WaitFor(server.VersionList, "VS4 ", 60);
 			Assert.Equal("list 1 of 01/12/2026\n"
 				+ "1: VS4 3.1.2.0 -> 3.2.0.0 vs4_3.2.0.0.zip critical False of 01/12/2026 length 500 downloaded False\n", versions);
 			Assert.Contains("GET /upgrades/SupervisorVersions.xml 200", this.services.Web.Requests);
 
 			// Connected, the unit's model and version are stored, and the list has an upgrade from that version
 			Assert.Equal("", server.AddUnitAndConnect(UnitName, "127.0.0.1:" + this.services.Unit.Port, Password));
-			Assert.Equal("VS4 3.1.2.0 HaveUpgrade Actualizable", WaitFor(() => server.UnitUpgrade(UnitName), "Actualizable", 30));
+			Assert.Equal("VS4 3.1.2.0 HaveUpgrade Actualizable", UnitTests.WaitFor(() => server.UnitUpgrade(UnitName), "Actualizable", 30));
 
 			// (the code counts the list's column line as the first, 0)
 			server.DownloadUpgrade(1);
-			Assert.Contains("downloaded True", WaitFor(server.VersionList, "downloaded True", 30));
+			Assert.Contains("downloaded True", UnitTests.WaitFor(server.VersionList, "downloaded True", 30));
 			Assert.Contains("GET /upgrades/vs4_3.2.0.0.zip 200", this.services.Web.Requests);
 			Assert.Equal(File.ReadAllBytes(Path.Combine(TryFolder, "upgrades", "vs4_3.2.0.0.zip")), server.DownloadedUpgrade("vs4_3.2.0.0.zip"));
 			Assert.Equal("VS4 3.1.2.0 HaveUpgrade Actualizable", server.UnitUpgrade(UnitName));
 
 			server.UploadUpgrade(UnitName);
-			string state = WaitFor(this.services.Unit.State, "upgrade.last: spvupgrade_", 60);
+			string state = UnitTests.WaitFor(this.services.Unit.State, "upgrade.last: spvupgrade_", 60);
 			Assert.Matches(@"upgrade\.last: spvupgrade_3\.2\.0\.0_VS4_3\.1\.2\.0\.zip 500 bytes at [-0-9: ]+, version 3\.2\.0\.0\n", state);
 			Assert.Contains("version: 3.2.0.0\n", state);
 			// The driver reads the unit's information again (about once a minute): the unit is now of the version the upgrade
 			// goes to, from which the list has no upgrade
-			Assert.Equal("VS4 3.2.0.0 Unknown NoActualizable", WaitFor(() => server.UnitUpgrade(UnitName), "3.2.0.0", 120));
+			Assert.Equal("VS4 3.2.0.0 Unknown NoActualizable", UnitTests.WaitFor(() => server.UnitUpgrade(UnitName), "3.2.0.0", 120));
 		}
 
 		/// <summary>
@@ -347,13 +334,13 @@ namespace Supervisor.Tests
 				+ " | Release notes of firmware 3.2.0.0 | 2026-12-01 09:00 UTC | read False | filters ''\n"
 				+ "news-2026-12-07-smtp: Test mail of the SMTP configuration | http://127.0.0.1:8000/news/smtp.html"
 				+ " | How to try the mail | 2026-12-07 09:00 UTC | read False | filters ''\n";
-			Assert.Equal(expected, WaitFor(server.News, "news-2026-12-07-smtp", 60));
+			Assert.Equal(expected, UnitTests.WaitFor(server.News, "news-2026-12-07-smtp", 60));
 			Assert.Contains("GET /news/SupervisorInfo_.rdf 200", this.services.Web.Requests);
 			Assert.Contains("Version 3.2.0.0 of the VS4 units' firmware is in the upgrades list", server.NewsDescription("news-2026-12-01-firmware-3.2"));
 
 			int before = Regex.Matches(this.services.Web.Requests, "GET /news/SupervisorInfo_.rdf 200").Count;
 			server.DownloadNewsNow();
-			WaitFor(() => Regex.Matches(this.services.Web.Requests, "GET /news/SupervisorInfo_.rdf 200").Count > before ? "again" : "", "again", 30);
+			UnitTests.WaitFor(() => Regex.Matches(this.services.Web.Requests, "GET /news/SupervisorInfo_.rdf 200").Count > before ? "again" : "", "again", 30);
 			Thread.Sleep(2000);
 			Assert.Equal(expected, server.News());
 		}

@@ -131,7 +131,7 @@ namespace Supervisor.Tests
 		}
 
 		/// <summary>Waits until the function's text contains the expected text; returns the last text</summary>
-		private static string WaitFor(Func<string> text, string expected, int seconds)
+		internal static string WaitFor(Func<string> text, string expected, int seconds)
 		{
 			DateTime end = DateTime.Now.AddSeconds(seconds);
 			string last = text();
