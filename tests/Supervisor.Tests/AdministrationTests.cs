@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Threading;
 using System.Xml.Serialization;
@@ -9,6 +10,7 @@ using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.Security;
 using CymeNix.Supervisor.UI;
 using CymeNix.Supervisor.VS;
+using CymeNix.Supervisor.WinUI;
 using CymeNix.Supervisor.Xml;
 using Xunit;
 
@@ -186,6 +188,79 @@ namespace Supervisor.Tests
 			}
 		}
 
+		/// <summary>
+		/// The local settings as the main window's local configuration section saves them (SpvRoot.LocalConfigurationSection,
+		/// Save): the workstation name and the VAV work option go to Startup.config beside the program, the miscellaneous
+		/// server settings to the database. On the next start (server and client again), the program reads Startup.config
+		/// as its loader does (FxLoader.ProcessArguments) and the section shows what was saved. The program's folder is a
+		/// copy of the tests' own (with the VS viewers), so that no other test reads the Startup.config written.
+		/// </summary>
+		[Fact]
+		public void LocalSettingsSavedAreReadBackOnTheNextStart()
+		{
+			string program = Path.Combine(Path.GetTempPath(), "spvprogram-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(program);
+			foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
+				File.Copy(file, Path.Combine(program, Path.GetFileName(file)));
+			File.Copy(Path.Combine(ServicesTests.Root, "bin", "Supervisor.VS.WinUI.dll"), Path.Combine(program, "Supervisor.VS.WinUI.dll"));
+			int vavPort = ServicesTests.FreePort(), savedVAVPort = ServicesTests.FreePort();
+			using (SupervisorDomain installed = new SupervisorDomain())
+			{
+				string database = installed.ConnectionString("Supervisor VS");
+				installed.Host.Start(FxExecutionModes.StandAlone, true, database, null, null);
+				installed.Set("vavport", vavPort);
+				installed.Host.Run(new Func<string>(SetVAVPort));
+				installed.Host.Stop();
+				try
+				{
+					string saved = InProgram(program, database, client => client.SaveSettings("Control room 2", (int)SpvVAVWork.ShowEvent, 17, savedVAVPort));
+					Assert.Equal("saved, Save enabled False", saved);
+					Assert.Contains("<WorkStationName>Control room 2</WorkStationName>", File.ReadAllText(Path.Combine(program, "Startup.config")));
+					string read = InProgram(program, database, client => client.ReadSettings());
+					Assert.Equal("workstation Control room 2, VAV work ShowEvent, disconnection 17, VAV port " + savedVAVPort, read);
+				}
+				finally
+				{
+					try { Directory.Delete(program, true); } catch (IOException) { }
+				}
+			}
+		}
+
+		private static string SetVAVPort()
+		{
+			// As SpvSession.SetSessionCommonData sets it and SpvRoot saves the settings
+			((SpvServer)FxFramework.Server).VAVPort = (int)AppDomain.CurrentDomain.GetData("vavport");
+			FxFramework.Framework.WriteDatabaseSettings(FxFramework.Server, null);
+			return "";
+		}
+
+		/// <summary>A start of the program: its server on the database, then its client in the program's folder</summary>
+		private static string InProgram(string program, string database, Func<SettingsClient, string> job)
+		{
+			using (SupervisorDomain server = new SupervisorDomain())
+			{
+				server.Host.StartServer(database, ServicesTests.FreePort().ToString());
+				FxValidator validator = server.Host.Run(() => new FxValidator());
+				AppDomainSetup setup = new AppDomainSetup();
+				setup.ApplicationBase = program;
+				setup.ConfigurationFile = Path.Combine(program, "Supervisor.Tests.dll.config");
+				AppDomain domain = AppDomain.CreateDomain("SupervisorClient " + Guid.NewGuid().ToString("N"), null, setup);
+				try
+				{
+					SettingsClient client = (SettingsClient)domain.CreateInstanceFromAndUnwrap(Path.Combine(program, "Supervisor.Tests.dll"), typeof(SettingsClient).FullName);
+					client.Validator = validator;
+					string result = job(client);
+					// The server's thread writes the database settings after the client's call
+					Thread.Sleep(1000);
+					return result;
+				}
+				finally
+				{
+					AppDomain.Unload(domain);
+				}
+			}
+		}
+
 		private static string StoreAndCopy()
 		{
 			SpvTemplate template = new SpvTemplate();
@@ -204,6 +279,76 @@ namespace Supervisor.Tests
 				return "no template";
 			SpvTemplate template = (SpvTemplate)templates.Objects[0];
 			return template.Name + ": " + File.ReadAllText(template.TemplateFile.FileName);
+		}
+	}
+
+	/// <summary>
+	/// supervisorApp's client (SpvClient, logged in as the administrator) with its main window's object (SpvRoot), on a
+	/// thread of its own, in the domain of a program's folder
+	/// </summary>
+	public class SettingsClient : MarshalByRefObject
+	{
+		public FxValidator Validator;
+
+		private string Run(string workstation, int vavWorkOption, Func<SpvRoot, string> job)
+		{
+			string result = null;
+			Thread thread = new Thread(() =>
+			{
+				try
+				{
+					using (SpvWinUIManager uiManager = new SpvWinUIManager())
+					using (SpvClient client = new SpvClient(uiManager, null, "Supervisor VS", "Supervisor VS", null, false, null, true, vavWorkOption))
+					{
+						((FxFramework)client).WorkstationName = workstation;
+						((FxFramework)client).ExecutionMode = FxExecutionModes.StandAlone;
+						client.SetSession((SpvSession)this.Validator.GetSession(typeof(SpvSession), this.Validator.GetUserList()[0], string.Empty, true));
+						using (SpvRoot root = new SpvRoot())
+							result = job(root);
+					}
+				}
+				catch (Exception e)
+				{
+					result = e.ToString();
+				}
+			});
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.Start();
+			thread.Join();
+			return result;
+		}
+
+		/// <summary>The identity and miscellaneous settings typed in the local configuration section, then Save</summary>
+		public string SaveSettings(string workstation, int vavWorkOption, int disconnectionTimeOut, int vavPort)
+		{
+			return this.Run(null, 0, root =>
+			{
+				SpvPersistent section = root.LocalConfigurationSection;
+				section.IdentitySettings.WorkstationName = workstation;
+				section.MiscellaneousSettings.VAVWorkOption = (SpvVAVWork)vavWorkOption;
+				section.MiscellaneousSettings.DisconnectionTimeOut = disconnectionTimeOut;
+				section.MiscellaneousSettings.VAVPort = vavPort;
+				return (section.SaveLocalConfiguration() ? "saved" : "refused") + ", Save enabled " + section.SaveLocalConfigurationEnabled;
+			});
+		}
+
+		/// <summary>The next start: Startup.config read as supervisorApp's loader reads it, then the section's settings</summary>
+		public string ReadSettings()
+		{
+			Hashtable arguments = FxLoader.ProcessArguments(new string[0], new FxParameter[] {
+				new FxParameter("WorkStationName", false, null, "Name of client workstation"),
+				new FxParameter("VAVWorkOption", false, null, "Vav work option") }, null);
+			return this.Run((string)arguments["workstationname"], CymeNix.Framework.Objects.FxStringOperation.ConvertStringToInt((string)arguments["vavworkoption"], 0), root =>
+			{
+				SpvPersistent section = root.LocalConfigurationSection;
+				return "workstation " + section.IdentitySettings.WorkstationName + ", VAV work " + section.MiscellaneousSettings.VAVWorkOption
+					+ ", disconnection " + section.MiscellaneousSettings.DisconnectionTimeOut + ", VAV port " + section.MiscellaneousSettings.VAVPort;
+			});
+		}
+
+		public override object InitializeLifetimeService()
+		{
+			return null;
 		}
 	}
 }

@@ -1,11 +1,18 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Text.RegularExpressions;
+using System.Threading;
 using CymeNix.Framework;
 using CymeNix.Framework.Database;
 using CymeNix.Supervisor;
 using CymeNix.Supervisor.Monitors;
 using CymeNix.Supervisor.Objects;
+using CymeNix.Supervisor.UI;
 using CymeNix.Supervisor.VS;
+using CymeNix.Supervisor.WinUI;
 using Xunit;
 
 namespace Supervisor.Tests
@@ -17,7 +24,7 @@ namespace Supervisor.Tests
 	{
 		public class Servers : IDisposable
 		{
-			public readonly StandInUnit Unit = new StandInUnit("name=Monitored serial=MON-1 password=pw cameras=4 monitors=0,0");
+			public readonly StandInUnit Unit = new StandInUnit("name=Monitored serial=MON-1 password=pw cameras=4 monitors=0,0,0,0");
 			public readonly RunningSupervisor Supervisor = new RunningSupervisor();
 
 			public void Dispose()
@@ -155,6 +162,27 @@ namespace Supervisor.Tests
 				return "touring";
 			}
 
+			/// <summary>
+			/// Two monitors, each showing its own layout (the last selected of its quad layouts, as the monitors section stores
+			/// it): 2x2 with cameras 2 and 1, and 1x1 with camera 3
+			/// </summary>
+			public string ShowLayouts()
+			{
+				string[] layouts = { "2x2", "1x1" };
+				int[][] cameras = { new int[] { 2, 1 }, new int[] { 3 } };
+				for (int i = 0; i < 2; i++)
+				{
+					SpvView view = View(layouts[i], cameras[i], this.UnitPort);
+					SpvMonitorQuadsLayout selected = new SpvMonitorQuadsLayout();
+					selected.Monitor = (FxReference)Monitor("TV " + layouts[i], i == 0 ? this.MonitorPort : this.OtherMonitorPort);
+					selected.View = (FxReference)view.GetCachedVersion();
+					selected.QuadsLayout = view.ViewType;
+					selected.LastSelected = true;
+					selected.Insert();
+				}
+				return "shown";
+			}
+
 			/// <summary>Lets the server's thread run its timer (FrameworkTick) for a second</summary>
 			public static string Pump()
 			{
@@ -190,6 +218,57 @@ namespace Supervisor.Tests
 			Assert.Contains("panel.3: camera=2" + unit + "\n", state);
 		}
 
+		/// <summary>
+		/// The monitors section (SpvTVMonitors) as the main window opens it, in a client domain logged in to the server: all
+		/// the monitors selected (Select all), a global presentation named and saved (the monitors list's save command), then
+		/// chosen in the global presentations' list and applied: each monitor is sent the layout it had when it was saved.
+		/// </summary>
+		[Fact]
+		public void AGlobalPresentationSavedIsAppliedToAllTheMonitors()
+		{
+			int first = this.servers.Unit.MonitorPorts[2], second = this.servers.Unit.MonitorPorts[3];
+			Job job = new Job { UnitPort = this.servers.Unit.Port, MonitorPort = first, OtherMonitorPort = second };
+			Assert.Equal("shown", this.servers.Supervisor.Run(job.ShowLayouts));
+			FxValidator validator = this.servers.Supervisor.Run(() => new FxValidator());
+			AppDomainSetup setup = new AppDomainSetup();
+			setup.ApplicationBase = Path.Combine(ServicesTests.Root, "bin");
+			setup.ConfigurationFile = Path.Combine(ServicesTests.Root, "bin", "supervisorApp.exe.config");
+			AppDomain domain = AppDomain.CreateDomain("SupervisorClient " + Guid.NewGuid().ToString("N"), null, setup);
+			try
+			{
+				MonitorsClient client = (MonitorsClient)domain.CreateInstanceFromAndUnwrap(typeof(MonitorsClient).Assembly.Location, typeof(MonitorsClient).FullName);
+				// The client on a thread of its own, while the server's thread runs its messages (the client's calls reach it so)
+				string done = null;
+				Thread thread = new Thread(() =>
+				{
+					try { done = client.SaveAndApply(validator, "Everything", "http://127.0.0.1:" + this.servers.Unit.Port + "/stand-in/state", new int[] { first, second }); }
+					catch (Exception e) { done = e.ToString(); }
+				});
+				thread.SetApartmentState(ApartmentState.STA);
+				thread.Start();
+				for (int i = 0; i < 120 && thread.IsAlive; i++)
+					this.servers.Supervisor.Run(Job.Pump);
+				Assert.True(thread.Join(1000), "the client did not end");
+				Assert.StartsWith("saved Everything: ", done);
+				Assert.Contains("TV 1x1", done);
+				Assert.Contains("TV 2x2", done);
+				Assert.EndsWith("; told before Apply: nothing; applied", done);
+				string state = this.servers.Unit.WaitMonitor(first, "command: start_quads.py", 20);
+				string unit = " ip=127.0.0.1 http_port=" + this.servers.Unit.Port + " user=administrator login=ok";
+				Assert.Contains("dim: 4\n", state);
+				Assert.Contains("panel.0: camera=2" + unit + "\n", state);
+				Assert.Contains("panel.1: camera=1" + unit + "\n", state);
+				Assert.Contains("panel.2: unset\n", state);
+				state = this.servers.Unit.WaitMonitor(second, "command: start_quads.py", 20);
+				Assert.Contains("dim: 1\n", state);
+				Assert.Contains("panel.0: camera=3" + unit + "\n", state);
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
+			}
+		}
+
 		private string PumpUntil(int port, string text, int seconds)
 		{
 			string state = string.Empty;
@@ -213,6 +292,57 @@ namespace Supervisor.Tests
 			Assert.Contains("panel.3: camera=4 ", state);
 			state = this.PumpUntil(port, "dim: 1\n", 20);
 			Assert.Contains("requests: 3\n", state);
+		}
+	}
+
+	/// <summary>
+	/// supervisorApp's client domain (SpvClient with SpvWinUIManager, logged in as the administrator) with the main
+	/// window's monitors section open
+	/// </summary>
+	public class MonitorsClient : MarshalByRefObject
+	{
+		/// <summary>
+		/// Select all, the name typed, Save; the saved presentation chosen in the global presentations' list, then Apply; what
+		/// was saved, and whether the monitors had been told anything before Apply
+		/// </summary>
+		public string SaveAndApply(FxValidator validator, string name, string standInState, int[] monitorPorts)
+		{
+			using (SpvWinUIManager uiManager = new SpvWinUIManager())
+			using (SpvClient client = new SpvClient(uiManager, null, "Supervisor VS", "Supervisor VS", null, false, null, true, 0))
+			{
+				((FxFramework)client).ExecutionMode = FxExecutionModes.StandAlone;
+				client.SetSession((SpvSession)validator.GetSession(typeof(SpvSession), validator.GetUserList()[0], string.Empty, true));
+				using (SpvTVMonitors window = new SpvTVMonitors())
+				{
+					SpvMonitorlist list = window.MonitorlistAndCameraPanel.Monitorlist;
+					list.SelectAll.SelectAllMonitors();
+					list.SaveGlobalPresentationFrame.GlobalPresentationName = name;
+					list.SaveGlobalPresentationFrame.SaveGlobalPresentation();
+					FxCollection saved = new FxCollection(typeof(SpvGlobalPresentation));
+					saved.AddCondition("Name", FxOperator.IsEqualTo, name);
+					saved.GetObjects();
+					if (!saved.HaveObjects())
+						return "not saved";
+					List<string> monitors = new List<string>();
+					foreach (SpvMonitor monitor in ((SpvGlobalPresentation)saved.Objects[0]).GetSelectedMonitors())
+						monitors.Add(monitor.Name);
+					monitors.Sort();
+					string told = "nothing";
+					using (WebClient web = new WebClient())
+						foreach (int port in monitorPorts)
+							if (!Regex.IsMatch(web.DownloadString(standInState), @"\[monitor " + port + @"\][^\[]*requests: 0\n"))
+								told = "something";
+					window.GlobalPresentations.GlobalPresentation = null;
+					window.GlobalPresentations.GlobalPresentation = (FxReference)(FxDBObject)saved.Objects[0];
+					window.GlobalPresentations.ApplyDeleteButtons.Apply();
+					return "saved " + name + ": " + string.Join(", ", monitors.ToArray()) + "; told before Apply: " + told + "; applied";
+				}
+			}
+		}
+
+		public override object InitializeLifetimeService()
+		{
+			return null;
 		}
 	}
 }

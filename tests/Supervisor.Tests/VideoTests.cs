@@ -3,7 +3,10 @@ using System.Threading;
 using CymeNix.Framework;
 using CymeNix.Framework.Security;
 using CymeNix.Supervisor;
+using CymeNix.Supervisor.Events;
 using CymeNix.Supervisor.Objects;
+using CymeNix.Supervisor.Patrol;
+using CymeNix.Supervisor.RecordedVideo;
 using CymeNix.Supervisor.UI;
 using CymeNix.Supervisor.Video;
 using CymeNix.Supervisor.VS;
@@ -99,11 +102,100 @@ namespace Supervisor.Tests
 				}));
 			}
 
+			/// <summary>
+			/// The day data of the recorded video section (SpvRecordedSection.GetDayData → BeginGetIntervalList): per camera,
+			/// its vmd flag and the minutes of continuous recording, of events and of alarms
+			/// </summary>
+			public string DayData()
+			{
+				FxReference camera;
+				SpvSessionConnection connection = this.Connect(out camera);
+				DateTime day = this.Time;
+				IAsyncResult result = connection.BeginGetIntervalList(day.Year, day.Month, day.Day, null, null);
+				for (int i = 0; i < 150 && !result.IsCompleted; i++)
+					Thread.Sleep(200);
+				SpvRecordedVideoDayData data = connection.EndGetIntervalList(result);
+				return (string)FxFramework.Server.Invoke(new Func<string>(() =>
+				{
+					string text = "";
+					for (int row = 0; row < data.CameraId.Length; row++)
+					{
+						int[] minutes = new int[3];
+						for (int minute = 0; minute < data.DayVideoData.GetLength(1); minute++)
+							for (int kind = 0; kind < 3; kind++)
+								if ((data.DayVideoData[row, minute] & new SpvRecordedVideoType[] { SpvRecordedVideoType.Continuous, SpvRecordedVideoType.Event, SpvRecordedVideoType.Alarm }[kind]) != 0)
+									minutes[kind]++;
+						text += "camera " + ((SpvCamera)data.CameraId[row].GetExcerpt(typeof(SpvCamera))).IdInUnit + " vmd " + data.HaveVmdData[row]
+							+ ": continuous " + minutes[0] + ", events " + minutes[1] + ", alarms " + minutes[2] + "\n";
+					}
+					return text;
+				}));
+			}
+
 			public bool ZoomIn()
 			{
 				FxReference camera;
 				this.Connect(out camera).SendDomeAction(DomeActions.ZoomIn, 3, camera);
 				return true;
+			}
+		}
+
+		/// <summary>What runs in the domain of a running server (not in install mode: its remote video download runs)</summary>
+		[Serializable]
+		public class Download
+		{
+			public int UnitPort;
+			public DateTime From;
+
+			/// <summary>
+			/// Camera 2 of a unit downloaded for two minutes as the download section's Get now does (the camera chosen,
+			/// DownloadVideo, SpvClient.GetRemoteVideo); the server's loop runs until the video event is stored. Its times
+			/// and its video file read back: the frames and the time of a frame.
+			/// </summary>
+			public string GetNow()
+			{
+				VSUnit unit = new VSUnit();
+				unit.Name = "Downloaded";
+				unit.RemotePassword = "pw";
+				unit.ConfirmRemotePassword = "pw";
+				SpvConnectionAddress address = new SpvConnectionAddress();
+				address.Unit = unit;
+				address.Name = "LAN";
+				address.UnitAddress = "127.0.0.1:" + this.UnitPort;
+				unit.InsertChildObject(address);
+				unit.PrimaryAddress = address;
+				VSCamera camera = new VSCamera();
+				camera.Unit = unit;
+				camera.IdInUnit = 2;
+				camera.Name = "Yard";
+				unit.InsertChildObject(camera);
+				unit.Save();
+				SpvDownloadCamera download = new SpvDownloadCamera();
+				download.Unit = (FxReference)(FxDBObject)unit;
+				download.Camera = (FxReference)(FxDBObject)camera;
+				download.Insert();
+				FxValidator validator = new FxValidator();
+				SpvSession session = (SpvSession)validator.GetSession(typeof(SpvSession), validator.GetUserList()[0], string.Empty, true);
+				session.DownloadVideo(download.Unit, (int)SpvDownloadVideoState.GetNow, false, this.From, this.From.AddMinutes(2));
+				session.GetTask(SpvTaskType.VideoDownloading, download.Unit, null, DateTime.MinValue, DateTime.MinValue, null, "Administrator");
+				FxCollection events = new FxCollection(typeof(SpvLocalRecordingEvent));
+				for (DateTime end = DateTime.Now.AddSeconds(90); DateTime.Now < end && !events.HaveObjects(); )
+				{
+					System.Windows.Forms.Application.DoEvents();
+					Thread.Sleep(20);
+					events = new FxCollection(typeof(SpvLocalRecordingEvent));
+					events.GetFullObjects();
+				}
+				if (!events.HaveObjects())
+					return "no video event";
+				SpvLocalRecordingEvent video = (SpvLocalRecordingEvent)events.Objects[0];
+				byte[] avi = System.IO.File.ReadAllBytes(video.VideoFile.FileName);
+				int frames = 0;
+				for (int i = 0; i + 4 < avi.Length; i++)
+					if (avi[i] == '0' && avi[i + 1] == '0' && avi[i + 2] == 'd' && avi[i + 3] == 'c' && avi[i + 8] == 0xFF && avi[i + 9] == 0xD8)
+						frames++;
+				return "camera " + ((SpvCamera)video.Camera.GetFullObject()).IdInUnit + " " + video.StartTime.ToString("HH:mm:ss") + "-" + video.EndTime.ToString("HH:mm:ss")
+					+ ": " + System.Text.Encoding.ASCII.GetString(avi, 0, 4) + " " + frames + " frames, " + BitConverter.ToInt32(avi, 32) / 1000 + " ms a frame";
 			}
 		}
 
@@ -133,6 +225,31 @@ namespace Supervisor.Tests
 			job.Time = DateTime.Now.AddHours(-2);
 			string minute = job.Time.ToString("yyyy-MM-dd HH:mm");
 			Assert.Equal(minute + " camera 03 speed 1 " + minute, this.unit.Domain.Host.Run(new Func<string>(job.PlayRecorded)));
+		}
+
+		[Fact]
+		public void TheDayDataOfRecordedVideoHoldsEachCamerasMinutes()
+		{
+			Job job = this.NewJob(1);
+			job.Time = DateTime.Today.AddDays(-1);
+			// A whole day recorded, a motion event of two minutes every two hours, an alarm of three minutes
+			Assert.Equal("camera 1 vmd 1: continuous 1440, events 24, alarms 3\ncamera 2 vmd 1: continuous 1440, events 24, alarms 3\n"
+				+ "camera 3 vmd 1: continuous 1440, events 24, alarms 3\n", this.unit.Domain.Host.Run(new Func<string>(job.DayData)));
+		}
+
+		[Fact]
+		public void ADownloadedSequenceComesBackAsTheVideoOfAnEvent()
+		{
+			using (StandInUnit standIn = new StandInUnit("name=Downloaded password=pw cameras=Gate,Yard"))
+			using (RunningSupervisor supervisor = new RunningSupervisor())
+			{
+				DateTime from = DateTime.Now.AddMinutes(-4);
+				from = from.AddSeconds(-from.Second).AddMilliseconds(-from.Millisecond);
+				Download download = new Download { UnitPort = standIn.Port, From = from };
+				// The unit lists the sequences of a minute from the first to the last minute asked for, both included: 60 frames each, one a second
+				Assert.Equal("camera 2 " + from.ToString("HH:mm:ss") + "-" + from.AddMinutes(3).ToString("HH:mm:ss") + ": RIFF 180 frames, 1000 ms a frame",
+					supervisor.Run(download.GetNow));
+			}
 		}
 
 		[Fact]

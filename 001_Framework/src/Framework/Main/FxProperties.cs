@@ -41,7 +41,7 @@ namespace CymeNix.Framework
         ListPanel = Transparent,
         Box = Framed,
         GroupBox = Framed,
-        Group = Framed,
+        Group = Sectioned,
         Border = Framed,
         NineBox = Framed,
         ExplorerBar = Framed,

@@ -19,7 +19,7 @@ namespace CymeNix.Framework
         ViewerView = View,
         ViewerEdit = Edit,
         // Nombres usados por el Supervisor
-        Detail = View,
+        Detail = Tree | View,
         ViewObject = View,
         Viewer = View,
         Client = All,

@@ -219,7 +219,8 @@ namespace CymeNix.Framework.Reflection {
 					if ( ! ( classProperty.Name.EndsWith("Visible") 
 						  || classProperty.Name.EndsWith("Enabled") 
 						  || classProperty.Name.EndsWith("Properties") 
-						  || classProperty.Name.EndsWith("Caption"))) {
+						  || classProperty.Name.EndsWith("Caption")
+						  || classProperty.Name.EndsWith("ForeColor"))) {
                         if (classProperty.DeclaringType != typeof(FxObject) && classProperty.DeclaringType.BaseType.GetProperty(classProperty.Name, bindingFlags ^ BindingFlags.DeclaredOnly) != null) {
 							// The property is overriden, so we save its attributes
 							overridenProperties.Add(classProperty.Name,(FxPropertyAttribute)Attribute.GetCustomAttribute(classProperty, typeof(FxPropertyAttribute)));

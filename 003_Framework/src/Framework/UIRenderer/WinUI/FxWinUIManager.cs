@@ -161,6 +161,14 @@ namespace CymeNix.Framework.WinUI
 			{
 				return typeof(FxImageEditorParamsContentViewer);
 			}
+			if (typeof(FxGrid).IsAssignableFrom(contentType))
+			{
+				return typeof(FxGridContentViewer);
+			}
+			if (typeof(FxDetail).IsAssignableFrom(contentType))
+			{
+				return typeof(FxDetailContentViewer);
+			}
 			if (typeof(FxObject).IsAssignableFrom(contentType))
 			{
 				return typeof(FxObjectViewer);

@@ -977,6 +977,8 @@ namespace CymeNix.Supervisor.UI
 
 			if (auxisTour.IsTour())
 			{
+				// Ya insertada: se modifica una copia editable (el cliente no puede volver a guardar el objeto nuevo con sus hijos)
+				newView = (SpvView)newView.GetEditClone();
 				newView.MonitorTour = CreateMonitorTour(newView);
 				newView.Save();
 			}
