@@ -77,7 +77,11 @@ public class FxClientMessages : FxMessages
         dialogBox.TimeOut = timeout;
         using (IFxForm form = FxFramework.Client.GetObjectViewerForm(FxViewerStyle.DeferredEditor, new object[] { dialogBox }, null, false))
         {
-            return form.ShowDialog();
+            // The viewer's accept and cancel buttons give OK and Cancel; captioned Yes and No, the callers ask for Yes and No
+            DialogResult result = form.ShowDialog();
+            if (buttons == MessageBoxButtons.YesNo && (result == DialogResult.OK || result == DialogResult.Cancel))
+                result = result == DialogResult.OK ? DialogResult.Yes : DialogResult.No;
+            return result;
         }
     }
 }

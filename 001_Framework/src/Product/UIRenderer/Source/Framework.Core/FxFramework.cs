@@ -1549,7 +1549,15 @@ namespace CymeNix.Framework
 		public object Invoke(Delegate method, params object[] args)
 		{
 			Trace.WriteLineIf(FxFramework.Traces.TraceThreads, ((FxFramework.IsServer)? "Server": "Client") + ": Calling " + method.Method.DeclaringType.Name + "." + method.Method.Name + " in object of type " + method.Target.GetType().Name);
-			return this.synchronizationControl.Invoke(method, args);
+			try
+			{
+				return this.synchronizationControl.Invoke(method, args);
+			}
+			catch (TargetInvocationException exception)
+			{
+				// Mono's Control.Invoke wraps the method's exception, which .NET's throws as it is (a wrong password's FxValidationException)
+				throw exception.InnerException;
+			}
 		}
 
 		public bool InvokeRequired

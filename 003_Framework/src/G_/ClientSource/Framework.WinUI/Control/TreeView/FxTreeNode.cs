@@ -688,11 +688,15 @@ namespace CymeNix.Framework.WinUI
 
 		public override void Remove(object obj)
 		{
-			int count = this.Count;
-			base.Remove(obj);
-			if (RemoveTreeNode != null && count != this.Count)
+			// ArrayList.Remove calls RemoveAt, which calls this one: removes by index instead
+			int index = this.IndexOf(obj);
+			if (index >= 0)
 			{
-				RemoveTreeNode(obj, EventArgs.Empty);
+				base.RemoveAt(index);
+				if (RemoveTreeNode != null)
+				{
+					RemoveTreeNode(obj, EventArgs.Empty);
+				}
 			}
 		}
 
