@@ -5,6 +5,7 @@ using System.Threading;
 using System.Xml.Serialization;
 using CymeNix.Framework;
 using CymeNix.Framework.Security;
+using CymeNix.Framework.WinUI;
 using CymeNix.Supervisor;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.Security;
@@ -198,11 +199,7 @@ namespace Supervisor.Tests
 		[Fact]
 		public void LocalSettingsSavedAreReadBackOnTheNextStart()
 		{
-			string program = Path.Combine(Path.GetTempPath(), "spvprogram-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(program);
-			foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
-				File.Copy(file, Path.Combine(program, Path.GetFileName(file)));
-			File.Copy(Path.Combine(ServicesTests.Root, "bin", "Supervisor.VS.WinUI.dll"), Path.Combine(program, "Supervisor.VS.WinUI.dll"));
+			string program = CopyProgram();
 			int vavPort = ServicesTests.FreePort(), savedVAVPort = ServicesTests.FreePort();
 			using (SupervisorDomain installed = new SupervisorDomain())
 			{
@@ -224,6 +221,42 @@ namespace Supervisor.Tests
 					try { Directory.Delete(program, true); } catch (IOException) { }
 				}
 			}
+		}
+
+		/// <summary>
+		/// The main window's status bar (SpvRoot.StatusBar) in its palette viewer: the user's button covers the region of
+		/// its palette colour in SpvRootCommandPalette.png, and carries the user and workstation (UserNameAppCaption) in the
+		/// colour of UserNameAppForeColor.
+		/// </summary>
+		[Fact]
+		public void TheStatusBarShowsTheUserInItsPaletteRegion()
+		{
+			using (SupervisorDomain installed = new SupervisorDomain())
+			{
+				string database = installed.ConnectionString("Supervisor VS");
+				installed.Host.Start(FxExecutionModes.StandAlone, true, database, null, null);
+				installed.Host.Stop();
+				string program = CopyProgram();
+				try
+				{
+					Assert.Matches("^96x22 Administrator - .+ White$", InProgram(program, database, client => client.StatusBar()));
+				}
+				finally
+				{
+					try { Directory.Delete(program, true); } catch (IOException) { }
+				}
+			}
+		}
+
+		/// <summary>The program's folder: a copy of the tests' own, with the VS viewers</summary>
+		private static string CopyProgram()
+		{
+			string program = Path.Combine(Path.GetTempPath(), "spvprogram-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(program);
+			foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
+				File.Copy(file, Path.Combine(program, Path.GetFileName(file)));
+			File.Copy(Path.Combine(ServicesTests.Root, "bin", "Supervisor.VS.WinUI.dll"), Path.Combine(program, "Supervisor.VS.WinUI.dll"));
+			return program;
 		}
 
 		private static string SetVAVPort()
@@ -343,6 +376,22 @@ namespace Supervisor.Tests
 				SpvPersistent section = root.LocalConfigurationSection;
 				return "workstation " + section.IdentitySettings.WorkstationName + ", VAV work " + section.MiscellaneousSettings.VAVWorkOption
 					+ ", disconnection " + section.MiscellaneousSettings.DisconnectionTimeOut + ", VAV port " + section.MiscellaneousSettings.VAVPort;
+			});
+		}
+
+		/// <summary>The user's button of the status bar: its size, text and text colour</summary>
+		public string StatusBar()
+		{
+			return this.Run(null, 0, root =>
+			{
+				using (FxCommandPaletteContentViewer viewer = new FxCommandPaletteContentViewer())
+				{
+					viewer.Value = root.StatusBar;
+					foreach (FxCommandPaletteButton button in viewer.Controls)
+						if (button.CommandInfo.Method.Name == "UserNameApp")
+							return button.Width + "x" + button.Height + " " + button.Text + " " + button.Properties.ForeColor;
+					return "no user button";
+				}
 			});
 		}
 

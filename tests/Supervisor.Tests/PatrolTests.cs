@@ -41,11 +41,16 @@ namespace Supervisor.Tests
 			public string PatrolName = "Night round";
 
 			/// <summary>
-			/// A VS unit whose video is downloaded in patrol, and a patrol of every task kind over all units, every hour,
-			/// as the patrol editor saves them; the permanent patrols of the install just ran (not due).
+			/// The VS unit whose video is downloaded in patrol, registered once for the tests that share it; the
+			/// permanent patrols of the install just ran (not due).
 			/// </summary>
-			public string Setup()
+			private void Unit()
 			{
+				FxCollection units = new FxCollection(typeof(VSUnit));
+				units.AddCondition("Name", FxOperator.IsEqualTo, "Patrolled");
+				units.GetObjects();
+				if (units.HaveObjects())
+					return;
 				VSUnit unit = new VSUnit();
 				unit.Name = "Patrolled";
 				unit.RemotePassword = "pw";
@@ -78,6 +83,14 @@ namespace Supervisor.Tests
 					edit.LastExecution = DateTime.Now;
 					edit.Save();
 				}
+			}
+
+			/// <summary>
+			/// The unit, and a patrol of every task kind over all units, every hour, as the patrol editor saves them.
+			/// </summary>
+			public string Setup()
+			{
+				Unit();
 				SpvPatrol patrol = new SpvPatrol();
 				patrol.Name = this.PatrolName;
 				patrol.VerboseReport = true;
@@ -138,6 +151,49 @@ namespace Supervisor.Tests
 				return text.ToString();
 			}
 
+			/// <summary>
+			/// A patrol of the monitoring task over all units, run once, started now and stopped at once (the patrol
+			/// section's Start patrol now and Cancel: the server's ExecuteOrStopPatrolNow), then the daemon's timer ticks
+			/// for a few seconds. The patrol's events as its events history lists them, and whether it is executing.
+			/// </summary>
+			public string StartNowAndStop()
+			{
+				Unit();
+				SpvPatrol patrol = new SpvPatrol();
+				patrol.Name = "Stopped round";
+				patrol.ApplyToAllUnits = true;
+				patrol.Schedule.Frequency = SpvSchedule.SpvScheduleFrequency.once;
+				FxCollection tasks = new FxCollection(typeof(SpvTask));
+				tasks.GetObjects();
+				foreach (SpvTask task in tasks.Objects)
+					if (task.TaskType == SpvTaskType.Monitoring)
+					{
+						SpvPatrolTask patrolTask = new SpvPatrolTask();
+						patrolTask.Task = task;
+						patrolTask.Patrol = patrol;
+						patrol.InsertChildObject(patrolTask);
+					}
+				patrol.Save();
+				SpvServer server = (SpvServer)FxFramework.Server;
+				server.ExecuteOrStopPatrolNow(true, patrol);
+				server.ExecuteOrStopPatrolNow(false, patrol);
+				DateTime end = DateTime.Now.AddSeconds(4);
+				while (DateTime.Now < end)
+				{
+					System.Windows.Forms.Application.DoEvents();
+					System.Threading.Thread.Sleep(20);
+				}
+				StringBuilder text = new StringBuilder();
+				SpvPatrolEventsHistory history = new SpvPatrolEventsHistory(patrol);
+				history.Events.GetFullObjects();
+				if (history.Events.HaveObjects())
+					foreach (SpvPatrolEvent e in history.Events.Objects)
+						text.Append("history: " + e.Description + "\n");
+				SpvPatrol stored = (SpvPatrol)((FxReference)patrol).GetFullObject();
+				text.Append("executing " + (stored.State == (int)SpvPatrolState.Executing));
+				return text.ToString();
+			}
+
 			public static string Translate(string key)
 			{
 				return FxFramework.Framework.Translator.GetLocalizedString(key);
@@ -171,6 +227,13 @@ namespace Supervisor.Tests
 			Assert.Contains("Tasks: <br>\n&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;- Monitoring<br>", result);
 			Assert.DoesNotContain("class=\"error\"", result);
 			Assert.EndsWith("</HTML>\n", result);
+		}
+
+		[Fact]
+		public void APatrolStartedNowAndStoppedIsNotStartedAgain()
+		{
+			Job job = new Job { UnitPort = this.servers.Unit.Port };
+			Assert.Equal("history: Patrol execution ends by user: Stopped round\nexecuting False", this.servers.Supervisor.Run(job.StartNowAndStop));
 		}
 	}
 }

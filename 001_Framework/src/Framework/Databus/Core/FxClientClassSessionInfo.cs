@@ -532,8 +532,8 @@ namespace CymeNix.Framework.Reflection
 								int bottom = bounds.Bottom;
 								bounds.X = Math.Min(bounds.X, x);
 								bounds.Y = Math.Min(bounds.Y, y);
-								bounds.Width = Math.Max(right, x) - bounds.X;
-								bounds.Height = Math.Max(bottom, y) - bounds.Y;
+								bounds.Width = Math.Max(right, x + 1) - bounds.X;
+								bounds.Height = Math.Max(bottom, y + 1) - bounds.Y;
 								info.Bounds = bounds;
 							}
 						}

@@ -121,6 +121,10 @@ namespace CymeNix.Framework.WinUI
 
 		private static Type GetFrameworkViewerType(Type contentType, bool hasOptionsMethod)
 		{
+			if (contentType == typeof(MessageBoxIcon))
+			{
+				return typeof(FxMessageBoxIconContentViewer);
+			}
 			if (hasOptionsMethod || contentType.IsEnum || contentType == typeof(FxReference))
 			{
 				return typeof(FxComboContentViewer);
@@ -140,10 +144,6 @@ namespace CymeNix.Framework.WinUI
 			if (contentType == typeof(DateTime))
 			{
 				return typeof(FxDateTimeContentViewer);
-			}
-			if (contentType == typeof(MessageBoxIcon))
-			{
-				return typeof(FxMessageBoxIconContentViewer);
 			}
 			if (typeof(FxToolBar).IsAssignableFrom(contentType))
 			{

@@ -218,7 +218,7 @@ namespace CymeNix.Supervisor.Patrol
       if (this.ScheduleReference != null)
       {
         this.Schedule = (SpvSchedule)this.ScheduleReference.GetObject();
-        if (this.Schedule.Frequency != SpvSchedule.SpvScheduleFrequency.once)
+        if (this.Schedule.Frequency != SpvSchedule.SpvScheduleFrequency.once && this.Schedule.Frequency != SpvSchedule.SpvScheduleFrequency.never)
         {
           //Obtengo el dia y hora actual
           DateTime actualDateTime = DateTime.Now;

@@ -88,10 +88,30 @@ namespace CymeNix.Framework.WinUI
 			this.Invalidate();
 		}
 
+		/// <summary>
+		/// El boton ocupa la region de su color en la imagen de la paleta: no cambia con el escalado del formulario (AutoScale)
+		/// </summary>
+		protected override void ScaleCore(float dx, float dy)
+		{
+		}
+
 		protected override void OnSizeChanged(EventArgs e)
 		{
 			base.OnSizeChanged(e);
 			this.UpdateStateOffset();
+		}
+
+		/// <summary>
+		/// El texto del comando (su propiedad &lt;Comando&gt;Caption) se pinta sobre la imagen con el color de su propiedad &lt;Comando&gt;ForeColor
+		/// </summary>
+		protected override void OnPaint(PaintEventArgs e)
+		{
+			base.OnPaint(e);
+			if (this.properties != null && this.properties.ForeColor != KnownColor.Transparent)
+			{
+				TextRenderer.DrawText(e.Graphics, this.Text, this.Font, this.ClientRectangle, Color.FromKnownColor(this.properties.ForeColor),
+					TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
+			}
 		}
 
 		protected override void OnVisibleChanged(EventArgs e)

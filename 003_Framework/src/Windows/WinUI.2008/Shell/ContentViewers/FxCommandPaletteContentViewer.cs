@@ -521,7 +521,8 @@ namespace CymeNix.Framework.WinUI
             alertToolTip.ToolTipTitle = title;
             alertToolTip.ToolTipIcon = button.CommandInfo.FxCommandAttribute.ToolTipIcon;
 
-            if (button.Visible)
+            // Mono: ToolTip.Show falla si el control aun no esta en un formulario (.NET no lo muestra)
+            if (button.Visible && TopLevelControl != null)
             {
                 using (Graphics g = GetGraphics(this))
                 {
@@ -700,6 +701,8 @@ namespace CymeNix.Framework.WinUI
 
             SetStyle(ControlStyles.UserPaint, true);
             SetStyle(ControlStyles.AllPaintingInWmPaint, true);
+            // Sin doble buffer: el de Button (Mono) no muestra lo que pinta OnPaint
+            SetStyle(ControlStyles.OptimizedDoubleBuffer, false);
 
             Style = FxControlStyles.Normal;
         }
