@@ -83,6 +83,9 @@ public class FxTranslator
     {
         ArrayList win32Cultures = new ArrayList(CultureInfo.GetCultures(
             CultureTypes.InstalledWin32Cultures));
+        // Mono no da culturas instaladas de Win32: valen las especificas
+        if (win32Cultures.Count == 0)
+            win32Cultures.AddRange(CultureInfo.GetCultures(CultureTypes.SpecificCultures));
         ArrayList neutralCultures = new ArrayList(CultureInfo.GetCultures(
             CultureTypes.NeutralCultures));
 
