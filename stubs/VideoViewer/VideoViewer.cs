@@ -71,7 +71,7 @@ namespace CymeNix.Supervisor.VS
 
 		public VideoViewer(string clsid)
 		{
-			this.SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.UserPaint | ControlStyles.ResizeRedraw, true);
+			this.SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.UserPaint | ControlStyles.ResizeRedraw, true);
 			this.BackColor = Color.Black;
 			this.timer.Interval = period;
 			this.timer.Tick += new EventHandler(this.timer_Tick);

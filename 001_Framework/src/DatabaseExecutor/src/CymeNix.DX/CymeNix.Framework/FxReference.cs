@@ -311,7 +311,7 @@ namespace CymeNix.Framework
 		public FxObject GetObject()
 		{
 			System.Type rightType;
-			if (lastExcerptType != null)
+			if (lastExcerptType != null && type.IsAssignableFrom(lastExcerptType))
 				rightType = lastExcerptType;
 			else
 			{
