@@ -23,13 +23,13 @@ namespace CymeNix.Framework
         ViewForm = ViewButton,
         EditForm = EditButton,
         ControlBox = ToolBar,
-        // Nombres usados por el Supervisor
+        // Nombres usados por el Supervisor (los de menú y de panel de objeto van en barras de herramientas)
         Toolbars = ToolBar,
-        MainMenu = Menu,
-        ContextMenu = Menu,
+        MainMenu = Menu | ToolBar,
+        ContextMenu = Menu | ToolBar,
         Application = CommandPalette,
         Handler = CommandPalette,
-        ObjectPanel = ViewButton,
+        ObjectPanel = ViewButton | ToolBar,
         GridView = ViewButton,
         HTML = ViewButton,
         Client = All,
