@@ -129,6 +129,12 @@ namespace CymeNix.Supervisor.Tour
 			return find;
 		}
 
+		// La ronda se arrastra a la rejilla de video como una camara
+		public override object GetDragObject()
+		{
+			return this;
+		}
+
 		#region ISpvVideoStreamGenerator Members
 		/// <summary>
 		/// Devuelve el video de la ronda, que va cambiando de camara segun sus pasos
