@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using CymeNix.Framework;
 using CymeNix.Framework.Security;
+using CymeNix.Framework.UI;
 using CymeNix.Supervisor;
 using CymeNix.Supervisor.Events;
 using CymeNix.Supervisor.Objects;
@@ -132,6 +133,29 @@ namespace Supervisor.Tests
 				}));
 			}
 
+			/// <summary>
+			/// The unit's branch of the live tree (SpvSingleUnit.GetChildren, after the information panel showed the name of
+			/// its tour) and which children the grid plays when dropped (SpvVideoFrameHolderContentViewer.OnDragDrop)
+			/// </summary>
+			public string TreeBranch()
+			{
+				FxReference camera;
+				this.Connect(out camera);
+				return (string)FxFramework.Server.Invoke(new Func<string>(() =>
+				{
+					FxCollection units = new FxCollection(typeof(VSUnit));
+					units.GetObjects();
+					VSUnit unit = (VSUnit)units.SearchObject("Name", FxOperator.Equal, UnitTests.UnitName);
+					// The tour not read yet: the panel reads only its name
+					FxFramework.Framework.FrameworkCache.RemoveFxObject(unit.VideoTour.GetObject());
+					unit.VideoTour.GetDBObject();
+					string text = "";
+					foreach (IFxNode node in unit.GetChildren())
+						text += node.GetType().Name + (node.GetDragObject() == node ? " played" : "") + "\n";
+					return text;
+				}));
+			}
+
 			public bool ZoomIn()
 			{
 				FxReference camera;
@@ -250,6 +274,13 @@ namespace Supervisor.Tests
 				Assert.Equal("camera 2 " + from.ToString("HH:mm:ss") + "-" + from.AddMinutes(3).ToString("HH:mm:ss") + ": RIFF 180 frames, 1000 ms a frame",
 					supervisor.Run(download.GetNow));
 			}
+		}
+
+		[Fact]
+		public void TheLiveTreeListsAUnitsCamerasDevicesAndTourToPlay()
+		{
+			Assert.Equal("VSCamera played\nVSCamera played\nVSCamera played\nVSInput\nVSInput\nVSOutput\nVSOutput\nSpvTour played\n",
+				this.unit.Domain.Host.Run(new Func<string>(this.NewJob(1).TreeBranch)));
 		}
 
 		[Fact]
