@@ -5,6 +5,7 @@ using System.Threading;
 using System.Xml.Serialization;
 using CymeNix.Framework;
 using CymeNix.Framework.Security;
+using CymeNix.Framework.UI;
 using CymeNix.Framework.WinUI;
 using CymeNix.Supervisor;
 using CymeNix.Supervisor.Objects;
@@ -248,6 +249,31 @@ namespace Supervisor.Tests
 			}
 		}
 
+		/// <summary>
+		/// The Configuration window as SpvRoot.ShowConfiguration opens it (SpvPersistentWrapper in FxViewerStyle.ModalSmallDialog):
+		/// its settings are editors, a yes/no setting is chosen in a list, and OK applies a typed workstation name to the local
+		/// configuration section, which then asks to be saved.
+		/// </summary>
+		[Fact]
+		public void TheConfigurationWindowEditsTheLocalSettings()
+		{
+			using (SupervisorDomain installed = new SupervisorDomain())
+			{
+				string database = installed.ConnectionString("Supervisor VS");
+				installed.Host.Start(FxExecutionModes.StandAlone, true, database, null, null);
+				installed.Host.Stop();
+				string program = CopyProgram();
+				try
+				{
+					Assert.Equal("workstation Control room 3, dirty True, recording FxComboContentViewer", InProgram(program, database, client => client.ConfigurationWindow("Control room 3")));
+				}
+				finally
+				{
+					try { Directory.Delete(program, true); } catch (IOException) { }
+				}
+			}
+		}
+
 		/// <summary>The program's folder: a copy of the tests' own, with the VS viewers</summary>
 		private static string CopyProgram()
 		{
@@ -393,6 +419,30 @@ namespace Supervisor.Tests
 					return "no user button";
 				}
 			});
+		}
+
+		/// <summary>A workstation name typed in the Configuration window, then OK; and the viewer of a yes/no setting</summary>
+		public string ConfigurationWindow(string workstation)
+		{
+			return this.Run(null, 0, root =>
+			{
+				SpvPersistentWrapper wrapper = new SpvPersistentWrapper();
+				wrapper.Configuration = root.LocalConfigurationSection;
+				using (FxForm form = (FxForm)FxFramework.Client.GetObjectViewerForm(FxViewerStyle.ModalSmallDialog, new object[] { wrapper }, null, false))
+				{
+					FxObjectViewer configuration = Settings(form.Viewer, "Configuration");
+					((IFxWrappedPropertyViewer)Settings(configuration, "IdentitySettings").GetPropertyViewer("WorkstationName")).Content.Value = workstation;
+					IFxContentViewer recording = ((IFxWrappedPropertyViewer)Settings(configuration, "MiscellaneousSettings").GetPropertyViewer("RecAlwaysLiveVideo")).Content;
+					((FxObjectViewer)form.Viewer).ApplyChanges();
+					return "workstation " + root.LocalConfigurationSection.IdentitySettings.WorkstationName + ", dirty " + root.LocalConfigurationSection.IsDirty()
+						+ ", recording " + recording.GetType().Name;
+				}
+			});
+		}
+
+		private static FxObjectViewer Settings(IFxObjectViewer viewer, string property)
+		{
+			return (FxObjectViewer)((IFxWrappedPropertyViewer)((FxObjectViewer)viewer).GetPropertyViewer(property)).Content;
 		}
 
 		public override object InitializeLifetimeService()

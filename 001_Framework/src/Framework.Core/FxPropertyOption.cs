@@ -60,6 +60,20 @@ namespace CymeNix.Framework
 			get { return this.imageIndex; }
 		}
 
+		/// <summary>
+		/// Dos opciones son la misma si tienen el mismo valor (los combos rehacen su lista al desplegarse).
+		/// </summary>
+		public override bool Equals(object obj)
+		{
+			FxPropertyOption other = obj as FxPropertyOption;
+			return other != null && Object.Equals(this.value, other.value);
+		}
+
+		public override int GetHashCode()
+		{
+			return this.value == null ? 0 : this.value.GetHashCode();
+		}
+
 		public override string ToString()
 		{
 			return this.Label;

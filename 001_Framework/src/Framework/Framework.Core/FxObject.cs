@@ -687,6 +687,8 @@ namespace CymeNix.Framework
         }
         public virtual void Save(bool checkVersion)
         {
+			// un objeto sin tabla (los de los dialogos de configuracion) no tiene nada que guardar
+			if(classInfo.TopTableInfo==null) return;
 			int id=(int)classInfo.TopTableInfo.IdProperty.GetValue(this);
 			if(id<0)
 			{

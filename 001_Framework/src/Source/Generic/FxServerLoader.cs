@@ -30,7 +30,9 @@ namespace CymeNix.Framework
                 {
                     RemotingConfiguration.ApplicationName = "vsapp";
                 }
-                RemotingConfiguration.RegisterWellKnownServiceType(validatorType, "Validator", WellKnownObjectMode.Singleton);
+                // Mono no deja registrar otra vez la misma Uri: el servidor se vuelve a cargar al reiniciar el cliente
+                if (Array.Find(RemotingConfiguration.GetRegisteredWellKnownServiceTypes(), entry => entry.ObjectUri == "Validator") == null)
+                    RemotingConfiguration.RegisterWellKnownServiceType(validatorType, "Validator", WellKnownObjectMode.Singleton);
                 try
                 {
                     bool enabled = new BooleanSwitch("CustomErrorsOff", null).Enabled;

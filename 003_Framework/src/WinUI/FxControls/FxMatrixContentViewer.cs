@@ -759,6 +759,7 @@ namespace CymeNix.Framework.WinUI
 				lvwObjects.View = View.Details;
 
 				lvwObjects.DoubleClick += new EventHandler(Objects_DoubleClick);
+				lvwObjects.MouseUp += new MouseEventHandler(Objects_MouseUp);
 				lvwObjects.ColumnClick += new ColumnClickEventHandler(lvwObjects_ColumnClick);
 				lvwObjects.ColumnPositionChanged += new EventHandler(lvwObjects_ColumnPositionChanged);
 				lvwObjects.ColumnWidthResized += new FxListViewEventHandler(lvwObjects_ColumnWidthResized);
@@ -1281,6 +1282,20 @@ namespace CymeNix.Framework.WinUI
 		{
 			if (this.ViewerStyle != default(FxViewerStyle))
 				this.currentMatrix.DefaultAction();
+		}
+
+		// Menu de la matriz: las ordenes de fila de la coleccion que se pueden usar
+		private void Objects_MouseUp(object sender, MouseEventArgs e)
+		{
+			FxCollection collection = this.currentMatrix as FxCollection;
+			if (e.Button == MouseButtons.Right && collection != null && this.ViewerStyle != FxViewerStyle.View)
+			{
+				ContextMenu menu = new ContextMenu();
+				if (collection.AddNewRowVisible) menu.MenuItems.Add(FxFramework.Framework.Translator.GetLocalizedString("!strEnumFxMatrixCommandsAddNewRow"), delegate { collection.AddNewRow(); });
+				if (collection.EditRowsVisible && this.currentMatrix.SelectedRows != null && this.currentMatrix.SelectedRows.Count > 0) menu.MenuItems.Add(FxFramework.Framework.Translator.GetLocalizedString("!strEnumFxMatrixCommandsEditRow"), delegate { collection.EditRows(); });
+				if (collection.DeleteRowsVisible && this.currentMatrix.SelectedRows != null && this.currentMatrix.SelectedRows.Count > 0) menu.MenuItems.Add(FxFramework.Framework.Translator.GetLocalizedString("!strEnumFxMatrixCommandsDeleteRow"), delegate { collection.DeleteRows(); });
+				if (menu.MenuItems.Count > 0) menu.Show((Control)sender, new Point(e.X, e.Y));
+			}
 		}
 
 		private void AddRow(FxMatrixContentViewer.FxRowInformation row)

@@ -114,7 +114,8 @@ namespace CymeNix.Framework.WinUI
 			}
 			if (viewerType == null)
 			{
-				viewerType = GetFrameworkViewerType(contentType, hasOptionsMethod);
+				// los booleanos se editan eligiendo Si o No
+				viewerType = GetFrameworkViewerType(contentType, hasOptionsMethod || (contentType == typeof(bool) && viewerStyle != FxViewerStyle.View));
 			}
 			return viewerType;
 		}

@@ -152,6 +152,12 @@ namespace CymeNix.Framework.WinUI
                             options.Add(new FxPropertyOption(value, enumInfo.GetValueLabel(value), enumInfo.GetValueIconIndex(value)));
                         }
                     }
+                    else if (type == typeof(bool))
+                    {
+                        options = new ArrayList();
+                        options.Add(new FxPropertyOption(true, "!strGeneralBooleanTrue"));
+                        options.Add(new FxPropertyOption(false, "!strGeneralBooleanFalse"));
+                    }
                     else if (typeof(FxReference).IsAssignableFrom(type))
                     {
                         options = new ArrayList();

@@ -1645,7 +1645,7 @@ namespace CymeNix.Framework
 									selectedObjects = null;
 								if (FxFramework.IsClient)
 								{
-									foreach (FxObject sel in selectedRows)
+									foreach (FxObject sel in objectsToEdit)
 										sel.ModifyObjectByUser();
 								}
 							}
