@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Text;
 using CymeNix.Framework;
 using CymeNix.Framework.Database;
+using CymeNix.Framework.UI;
 using CymeNix.Supervisor;
 using CymeNix.Supervisor.Events;
 using CymeNix.Supervisor.Objects;
@@ -158,9 +159,14 @@ namespace Supervisor.Tests
 			/// </summary>
 			public string StartNowAndStop()
 			{
+				return StartNowAndStop("Stopped round");
+			}
+
+			private string StartNowAndStop(string name)
+			{
 				Unit();
 				SpvPatrol patrol = new SpvPatrol();
-				patrol.Name = "Stopped round";
+				patrol.Name = name;
 				patrol.ApplyToAllUnits = true;
 				patrol.Schedule.Frequency = SpvSchedule.SpvScheduleFrequency.once;
 				FxCollection tasks = new FxCollection(typeof(SpvTask));
@@ -191,6 +197,34 @@ namespace Supervisor.Tests
 						text.Append("history: " + e.Description + "\n");
 				SpvPatrol stored = (SpvPatrol)((FxReference)patrol).GetFullObject();
 				text.Append("executing " + (stored.State == (int)SpvPatrolState.Executing));
+				return text.ToString();
+			}
+
+			/// <summary>
+			/// The patrol traces as the patrol section shows them, after a patrol started now and stopped: the last trace
+			/// of that patrol selected and Show patrol traces (its filter changed), then the traces the list reads.
+			/// </summary>
+			public string ShowPatrolTraces()
+			{
+				StartNowAndStop("Traced round");
+				SpvPatrolTraces traces = new SpvPatrolTraces();
+				int all = traces.PatrolTraces.GetObjects().Count;
+				SpvPatrolTraceLog selected = null;
+				foreach (SpvPatrolTraceLog trace in traces.PatrolTraces.Objects)
+					if (trace.OwnerPatrolEvent != null)
+						selected = trace;
+				// The list viewer listens to the collection's refreshes (and so the collection to its filter)
+				((IFxMatrix)traces.PatrolTraces).Refreshed += delegate { };
+				traces.PatrolTraces.SelectedRows = new object[] { selected };
+				traces.ShowPatrolTraces();
+				for (int i = 0; i < 50; i++)
+				{
+					System.Windows.Forms.Application.DoEvents();
+					System.Threading.Thread.Sleep(20);
+				}
+				StringBuilder text = new StringBuilder((traces.PatrolTraces.GetObjects().Count < all) + "\n");
+				foreach (SpvPatrolTraceLog trace in traces.PatrolTraces.Objects)
+					text.Append(Equals(trace.OwnerPatrolEvent, selected.OwnerPatrolEvent) + " " + trace.TraceString + "\n");
 				return text.ToString();
 			}
 
@@ -234,6 +268,16 @@ namespace Supervisor.Tests
 		{
 			Job job = new Job { UnitPort = this.servers.Unit.Port };
 			Assert.Equal("history: Patrol execution ends by user: Stopped round\nexecuting False", this.servers.Supervisor.Run(job.StartNowAndStop));
+		}
+
+		[Fact]
+		public void ShowPatrolTracesListsJustTheSelectedPatrolsTraces()
+		{
+			Job job = new Job { UnitPort = this.servers.Unit.Port };
+			string result = this.servers.Supervisor.Run(job.ShowPatrolTraces);
+			Assert.StartsWith("True\n", result);
+			Assert.Contains("True End patrol: Traced round\n", result);
+			Assert.DoesNotContain("False ", result);
 		}
 	}
 }

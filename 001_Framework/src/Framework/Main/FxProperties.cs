@@ -46,7 +46,7 @@ namespace CymeNix.Framework
         NineBox = Framed,
         ExplorerBar = Framed,
         Expanded = Sectioned,
-        Expandable = Sectioned,
+        Expandable = Transparent,
         ExpandableText = Sectioned,
         DescriptionExpanded = Sectioned,
         Collapsable = Sectioned,

@@ -21,6 +21,7 @@ namespace CymeNix.Framework
         private int maxPerRow = 1;
         private int length = 250;
         private bool nullable = true;
+        private FxReferenceCascadeType cascade = FxReferenceCascadeType.CascadeInJet;
         private FxPropertySites? sites;
         private KnownColor foreColor = KnownColor.Transparent;
         private ContentAlignment alignment = ContentAlignment.MiddleLeft;
@@ -44,7 +45,7 @@ namespace CymeNix.Framework
         public bool Nullable { get { return this.nullable; } set { this.nullable = value; } }
         public Type ReferencedClass { get; set; }
         public string ReferencedProperty { get; set; }
-        public FxReferenceCascadeType Cascade { get; set; }
+        public FxReferenceCascadeType Cascade { get { return this.cascade; } set { this.cascade = value; } }
         public FxPropertySettingCategory Setting { get; set; }
         public FxFileType FileType { get; set; }
         public string FileExtension { get; set; }

@@ -5,6 +5,7 @@ using System.Resources;
 using System.Reflection;
 
 using CymeNix.Framework.UI;
+using CymeNix.Framework.Reflection;
 
 namespace CymeNix.Framework.WinUI
 {
@@ -153,5 +154,42 @@ namespace CymeNix.Framework.WinUI
 			}
 		}
 		#endregion
+	}
+
+	/// <summary>
+	/// Visor de las propiedades Image/Bitmap: la imagen en un PictureBox, del tamaño que pide la propiedad
+	/// </summary>
+	public class FxImageContentViewer : FxContentViewer
+	{
+		private PictureBox pictureContent = new PictureBox();
+
+		public FxImageContentViewer()
+		{
+			this.pictureContent.Dock = DockStyle.Fill;
+			this.pictureContent.SizeMode = PictureBoxSizeMode.Zoom;
+			this.pictureContent.Click += delegate { this.FireClicked(); };
+			this.Controls.Add(this.pictureContent);
+			this.TabStop = false;
+		}
+
+		public override int MinWidth
+		{
+			get { return PropertyViewer != null && ((FxClassPropertyInfo)PropertyViewer.Property).FxPropertyAttribute.Width > 0 ? ((FxClassPropertyInfo)PropertyViewer.Property).FxPropertyAttribute.Width : FxViewer.ImageSize.Width; }
+		}
+
+		public override int MinHeight
+		{
+			get { return PropertyViewer != null && ((FxClassPropertyInfo)PropertyViewer.Property).FxPropertyAttribute.Height > 0 ? ((FxClassPropertyInfo)PropertyViewer.Property).FxPropertyAttribute.Height : FxViewer.ImageSize.Height; }
+		}
+
+		public override object Value
+		{
+			get { return base.Value; }
+			set
+			{
+				base.Value = value;
+				this.pictureContent.Image = value as Image;
+			}
+		}
 	}
 }

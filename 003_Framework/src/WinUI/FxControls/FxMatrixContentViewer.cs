@@ -650,6 +650,7 @@ namespace CymeNix.Framework.WinUI
         private DateTime lastRecalculationRequest;
 		private IFxMatrix currentMatrix;
 		private FxMatrixInformation matrixInformation;
+		private FxCommandPanelContentViewer commandPanel;
 
 		public FxMatrixContentViewer()
 		{
@@ -713,9 +714,11 @@ namespace CymeNix.Framework.WinUI
 
 		protected override void OnResize(System.EventArgs e)
 		{
+			if (this.commandPanel != null)
+				this.commandPanel.Height = this.commandPanel.TileVisible ? this.commandPanel.MinHeight : 0;
 			if (this.lvwObjects != null &&
 				this.Height > 0)
-				lvwObjects.Height = this.Height - FxViewer.Separation.Height;
+				lvwObjects.Height = this.Height - FxViewer.Separation.Height - (this.commandPanel != null ? this.commandPanel.Height : 0);
 
 			base.OnResize(e);
 		}
@@ -759,7 +762,6 @@ namespace CymeNix.Framework.WinUI
 				lvwObjects.View = View.Details;
 
 				lvwObjects.DoubleClick += new EventHandler(Objects_DoubleClick);
-				lvwObjects.MouseUp += new MouseEventHandler(Objects_MouseUp);
 				lvwObjects.ColumnClick += new ColumnClickEventHandler(lvwObjects_ColumnClick);
 				lvwObjects.ColumnPositionChanged += new EventHandler(lvwObjects_ColumnPositionChanged);
 				lvwObjects.ColumnWidthResized += new FxListViewEventHandler(lvwObjects_ColumnWidthResized);
@@ -1284,20 +1286,6 @@ namespace CymeNix.Framework.WinUI
 				this.currentMatrix.DefaultAction();
 		}
 
-		// Menu de la matriz: las ordenes de fila de la coleccion que se pueden usar
-		private void Objects_MouseUp(object sender, MouseEventArgs e)
-		{
-			FxCollection collection = this.currentMatrix as FxCollection;
-			if (e.Button == MouseButtons.Right && collection != null && this.ViewerStyle != FxViewerStyle.View)
-			{
-				ContextMenu menu = new ContextMenu();
-				if (collection.AddNewRowVisible) menu.MenuItems.Add(FxFramework.Framework.Translator.GetLocalizedString("!strEnumFxMatrixCommandsAddNewRow"), delegate { collection.AddNewRow(); });
-				if (collection.EditRowsVisible && this.currentMatrix.SelectedRows != null && this.currentMatrix.SelectedRows.Count > 0) menu.MenuItems.Add(FxFramework.Framework.Translator.GetLocalizedString("!strEnumFxMatrixCommandsEditRow"), delegate { collection.EditRows(); });
-				if (collection.DeleteRowsVisible && this.currentMatrix.SelectedRows != null && this.currentMatrix.SelectedRows.Count > 0) menu.MenuItems.Add(FxFramework.Framework.Translator.GetLocalizedString("!strEnumFxMatrixCommandsDeleteRow"), delegate { collection.DeleteRows(); });
-				if (menu.MenuItems.Count > 0) menu.Show((Control)sender, new Point(e.X, e.Y));
-			}
-		}
-
 		private void AddRow(FxMatrixContentViewer.FxRowInformation row)
 		{
 			if (lvwObjects != null)
@@ -1541,6 +1529,18 @@ namespace CymeNix.Framework.WinUI
 					}
 
 					currentMatrix = value;
+
+					// Botones de la sección de resultados: los comandos de la matriz (nuevo, editar, borrar...)
+					if (this.commandPanel == null)
+					{
+						this.commandPanel = new FxCommandPanelContentViewer();
+						this.commandPanel.Dock = DockStyle.Bottom;
+						this.commandPanel.Value = new FxCommandPanel(true, String.Empty);
+						this.commandPanel.LayoutRequired += delegate { this.OnResize(EventArgs.Empty); };
+						this.Controls.Add(this.commandPanel);
+					}
+					((FxCommandPanel)this.commandPanel.Value).Objects = currentMatrix is FxObject ? new object[] { currentMatrix } : null;
+					this.OnResize(EventArgs.Empty);
 
 					if (matrixInformation != null)
 					{

@@ -27,6 +27,7 @@ namespace CymeNix.Supervisor.UI
 				if (news == null) news = new SpvNewsViewer(); 
 				return news;
 			}
+			set { news = value; }
 		}
 	}
 

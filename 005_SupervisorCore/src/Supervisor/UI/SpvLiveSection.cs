@@ -158,7 +158,7 @@ namespace CymeNix.Supervisor.UI
 						SpvVirtualUnit vUnit = (SpvVirtualUnit)this.clientConnection.Unit.GetObject();
 						FxTree tree = new FxTree(new IFxNode[] { vUnit });
 						tree.ExtendedProperties.Add("ExpandConnectedOnly", true);
-						tree.TypesShowed = new Type[] { typeof(SpvCamera), typeof(SpvVirtualUnit), typeof(SpvUnitTree), typeof(SpvTour) };
+						tree.TypesShowed = new Type[] { typeof(SpvCamera), typeof(SpvBinaryInput), typeof(SpvBinaryOutput), typeof(SpvVirtualUnit), typeof(SpvUnitTree), typeof(SpvTour) };
 						tree.SelectedNodeChanged += new EventHandler(this.treeAndInformation_SelectedNodeChanged);
 						tree.MouseMoveOnNode += new FxIFxNodeEventHandler(this.treeAndInformation_MouseMoveOnNode);
 						tree.MouseLeave += new EventHandler(this.Tree_MouseLeave);
@@ -460,12 +460,12 @@ namespace CymeNix.Supervisor.UI
 		}
 
 		/// <summary>
-		/// Muestra la información de la cámara bajo el ratón o seleccionada en el árbol.
+		/// Muestra la información de la cámara o de la unidad bajo el ratón o seleccionada en el árbol.
 		/// </summary>
 		private void ShowInformation(IFxNode node)
 		{
 			IInfoProvider infoProvider = node as IInfoProvider;
-			if (infoProvider != null && node is SpvCamera)
+			if (infoProvider != null)
 			{
 				ArrayList detailCollection = new ArrayList();
 				detailCollection.Add(infoProvider.GetInfoObject());

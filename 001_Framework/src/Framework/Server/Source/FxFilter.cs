@@ -569,12 +569,12 @@ namespace CymeNix.Framework
 			add 
 			{ 
 				FxFramework.Framework.AddEventListener(FxDBOperation.RecordInserted | FxDBOperation.RecordUpdated | FxDBOperation.RecordDeleted, EventFilter, value);
-				FxFramework.Framework.AddEventListener(FxDBOperation.RecordUpdated, this, value);
+				FxFramework.Framework.AddEventListener(FxDBOperation.RecordUpdated, new FxReference(this), value);
 			}
 			remove 
 			{ 
 				FxFramework.Framework.RemoveEventListener(FxDBOperation.RecordInserted | FxDBOperation.RecordUpdated | FxDBOperation.RecordDeleted, EventFilter, value);
-				FxFramework.Framework.RemoveEventListener(FxDBOperation.RecordUpdated, this, value);
+				FxFramework.Framework.RemoveEventListener(FxDBOperation.RecordUpdated, new FxReference(this), value);
 			}
 		}
 

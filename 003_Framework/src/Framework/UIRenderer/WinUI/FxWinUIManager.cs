@@ -142,6 +142,10 @@ namespace CymeNix.Framework.WinUI
 			{
 				return typeof(FxPageCollectionContentViewer);
 			}
+			if (typeof(System.Drawing.Image).IsAssignableFrom(contentType))
+			{
+				return typeof(FxImageContentViewer);
+			}
 			if (contentType == typeof(DateTime))
 			{
 				return typeof(FxDateTimeContentViewer);

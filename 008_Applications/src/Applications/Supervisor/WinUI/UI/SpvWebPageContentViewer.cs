@@ -139,8 +139,15 @@ namespace CymeNix.Supervisor.UI
         /// </summary>
         private void control_ExportRequested(object sender, EventArgs e)
         {
-            if (this.webBrowser != null)
-                webBrowser.ShowSaveAsDialog();
+            // Mono's WebBrowser has no engine (ShowSaveAsDialog is not implemented): the page's file is saved as it is
+            SpvWebPage webPage = this.Value as SpvWebPage;
+            if (webPage != null && System.IO.File.Exists(webPage.FileName))
+                using (SaveFileDialog dialog = new SaveFileDialog())
+                {
+                    dialog.FileName = System.IO.Path.GetFileName(webPage.FileName);
+                    if (dialog.ShowDialog() == DialogResult.OK)
+                        System.IO.File.Copy(webPage.FileName, dialog.FileName, true);
+                }
         }
         /// <summary>
         /// Show print dialog

@@ -580,7 +580,7 @@ namespace CymeNix.Supervisor.UI
 
         private void treeFilter_AfterSelect(object sender, FxTreeViewEventArgs e)
         {
-            FxTreeNode node = sender as FxTreeNode;
+            FxTreeNode node = e.Node;
             if (this.lstListFilter != null)
             {
                 this.lstListFilter.Items.Clear();
