@@ -1357,6 +1357,7 @@ namespace CymeNix.Supervisor.UI
 
 			if (IsTourSelected())
 			{
+				view = (SpvView)view.GetEditClone();
 				view.MonitorTour = (FxReference)CreateMonitorTour(view);
 				view.Save();
 			}
