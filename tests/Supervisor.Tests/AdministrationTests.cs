@@ -232,21 +232,7 @@ namespace Supervisor.Tests
 		[Fact]
 		public void TheStatusBarShowsTheUserInItsPaletteRegion()
 		{
-			using (SupervisorDomain installed = new SupervisorDomain())
-			{
-				string database = installed.ConnectionString("Supervisor VS");
-				installed.Host.Start(FxExecutionModes.StandAlone, true, database, null, null);
-				installed.Host.Stop();
-				string program = CopyProgram();
-				try
-				{
-					Assert.Matches("^96x22 Administrator - .+ White$", InProgram(program, database, client => client.StatusBar()));
-				}
-				finally
-				{
-					try { Directory.Delete(program, true); } catch (IOException) { }
-				}
-			}
+			Assert.Matches("^96x22 Administrator - .+ White$", InNewProgram(client => client.StatusBar()));
 		}
 
 		/// <summary>
@@ -257,6 +243,12 @@ namespace Supervisor.Tests
 		[Fact]
 		public void TheConfigurationWindowEditsTheLocalSettings()
 		{
+			Assert.Equal("workstation Control room 3, dirty True, recording FxComboContentViewer", InNewProgram(client => client.ConfigurationWindow("Control room 3")));
+		}
+
+		/// <summary>What a client of a copy of the program gives on a newly installed database (the copy deleted after)</summary>
+		private static string InNewProgram(Func<SettingsClient, string> job)
+		{
 			using (SupervisorDomain installed = new SupervisorDomain())
 			{
 				string database = installed.ConnectionString("Supervisor VS");
@@ -265,7 +257,7 @@ namespace Supervisor.Tests
 				string program = CopyProgram();
 				try
 				{
-					Assert.Equal("workstation Control room 3, dirty True, recording FxComboContentViewer", InProgram(program, database, client => client.ConfigurationWindow("Control room 3")));
+					return InProgram(program, database, job);
 				}
 				finally
 				{

@@ -59,23 +59,8 @@ namespace Supervisor.Tests
 				unit.DownloadVideo = SpvDownloadVideoState.DownloadInPatrol;
 				unit.InitDownload = DateTime.Now.AddMinutes(-3);
 				unit.EndDownload = DateTime.Now.AddMinutes(-2);
-				SpvConnectionAddress address = new SpvConnectionAddress();
-				address.Unit = unit;
-				address.Name = "LAN";
-				address.UnitAddress = "127.0.0.1:" + this.UnitPort;
-				unit.InsertChildObject(address);
-				unit.PrimaryAddress = address;
-				VSCamera camera = new VSCamera();
-				camera.Unit = unit;
-				camera.IdInUnit = 2;
-				camera.Name = "Camera 2";
-				unit.InsertChildObject(camera);
-				unit.Save();
 				// The download section's choice: camera 2 of the unit
-				SpvDownloadCamera download = new SpvDownloadCamera();
-				download.Unit = (FxReference)(FxDBObject)unit;
-				download.Camera = (FxReference)(FxDBObject)camera;
-				download.Save();
+				StandInUnit.SaveUnitDownloadingCamera2(unit, this.UnitPort, "Camera 2");
 				FxCollection patrols = new FxCollection(typeof(SpvPatrol));
 				patrols.GetObjects();
 				foreach (SpvPatrol permanent in patrols.Objects)

@@ -7,6 +7,8 @@ using System.Net;
 using System.Text.RegularExpressions;
 using System.Threading;
 using CymeNix.Framework;
+using CymeNix.Supervisor.Objects;
+using CymeNix.Supervisor.VS;
 
 namespace Supervisor.Tests
 {
@@ -76,6 +78,31 @@ namespace Supervisor.Tests
 		{
 			try { this.process.Kill(); } catch (InvalidOperationException) { }
 			this.process.Dispose();
+		}
+
+		/// <summary>
+		/// Saves a new VS unit reached at a stand-in's port (its LAN address) with its camera 2, and chooses that camera in the
+		/// unit's download section as the section does (SpvDownloadCamera). Runs in the Supervisor's domain.
+		/// </summary>
+		public static SpvDownloadCamera SaveUnitDownloadingCamera2(VSUnit unit, int port, string cameraName)
+		{
+			SpvConnectionAddress address = new SpvConnectionAddress();
+			address.Unit = unit;
+			address.Name = "LAN";
+			address.UnitAddress = "127.0.0.1:" + port;
+			unit.InsertChildObject(address);
+			unit.PrimaryAddress = address;
+			VSCamera camera = new VSCamera();
+			camera.Unit = unit;
+			camera.IdInUnit = 2;
+			camera.Name = cameraName;
+			unit.InsertChildObject(camera);
+			unit.Save();
+			SpvDownloadCamera download = new SpvDownloadCamera();
+			download.Unit = (FxReference)(FxDBObject)unit;
+			download.Camera = (FxReference)(FxDBObject)camera;
+			download.Insert();
+			return download;
 		}
 	}
 
