@@ -9,7 +9,8 @@
 //   live (PlayLive): now, with the session id given;
 //   recorded (PlayRecordedTss): from the requested tss, moving with the requested speed (1, 4, 8, 16; negative:
 //   backwards), within the requested day and never past now; with key_frames_only and a speed of 1 or -1 it shows the
-//   frame at tss and stays there (the Supervisor sets its own speed to 0 after such calls), and
+//   frame at tss and stays there (the Supervisor sets its own speed to 0 after such calls), as it does with a range
+//   whose start and end are equal (that frame after tss: 0, the frame at tss; 1, the next one), and
 //   PlayRecordedTss_AllFrames shows the frame before tss (frame by frame backwards).
 // Recorded video is taken to exist at every past moment: a key frame every second, an event every 10 minutes (the
 // Get…Tss calls answer from these rules and from the clock). Timestamps (tss) are as the control gave them through COM:
@@ -572,7 +573,10 @@ namespace CymeNix.Supervisor.VS
 		short _VideoViewer.PlayRecordedTss(string host, short port, string type, short camera, short year, short month, short day, object tss, short speed, short range_start, short range_end, short key_frames_only)
 		{
 			long ms = ToMs(tss);
-			bool still = key_frames_only != 0 && Math.Abs((int)speed) == 1;
+			// range_start == range_end: only that frame after tss (0, 0: the frame at tss; 1, 1: the next one), and it stays there
+			bool still = (key_frames_only != 0 && Math.Abs((int)speed) == 1) || range_start == range_end;
+			if (range_start == range_end && ms > 0)
+				ms += range_start * period;
 			this.PlayRecorded(host, port, type, camera, year, month, day, ms, speed, !still);
 			return (short)(ms > 0 ? 0 : -1);
 		}

@@ -85,7 +85,7 @@ namespace Supervisor.Tests
 				}));
 			}
 
-			/// <summary>Recorded video of the time asked for, played forward: the time of the viewer's frame, then its speed</summary>
+			/// <summary>Recorded video of the time asked for, then played: the time of the viewer's frame, then its speed</summary>
 			public string PlayRecorded()
 			{
 				FxReference camera;
@@ -95,6 +95,10 @@ namespace Supervisor.Tests
 				{
 					AxVideoViewer viewer = (AxVideoViewer)Activator.CreateInstance(stream.ViewerType);
 					stream.AddViewer(viewer);
+					stream.Speed = (int)SpvVideoStreamSpeed.Forward;
+					// That frame is shown; then Play, as the playback palette does (DoPlay)
+					stream.StartPosition = 1;
+					stream.EndPosition = -1;
 					stream.Speed = (int)SpvVideoStreamSpeed.Forward;
 					string played = viewer.CurrentTime.ToString("yyyy-MM-dd HH:mm") + " camera " + viewer.Camera + " speed " + viewer.Speed + " " + stream.CurrentFrameDate.ToString("yyyy-MM-dd HH:mm");
 					stream.RemoveViewer(viewer, null);
@@ -154,6 +158,15 @@ namespace Supervisor.Tests
 						text += node.GetType().Name + (node.GetDragObject() == node ? " played" : "") + "\n";
 					return text;
 				}));
+			}
+
+			/// <summary>The names of the recorded video timeline's rows, as CamerasViewer reads them: alarm, event and time-lapse recordings</summary>
+			public string TimelineRows()
+			{
+				string text = "";
+				foreach (SpvRecordedVideoType kind in new SpvRecordedVideoType[] { SpvRecordedVideoType.Alarm, SpvRecordedVideoType.Event, SpvRecordedVideoType.TimeLaps })
+					text += FxFramework.Framework.Translator.GetLocalizedString(CymeNix.Framework.Reflection.FxEnumInfo._GetValueLabel(kind)) + "\n";
+				return text;
 			}
 
 			public bool ZoomIn()
@@ -266,6 +279,13 @@ namespace Supervisor.Tests
 		{
 			Assert.Equal("VSCamera played\nVSCamera played\nVSCamera played\nVSInput\nVSInput\nVSOutput\nVSOutput\nSpvTour played\n",
 				this.unit.Domain.Host.Run(new Func<string>(this.NewJob(1).TreeBranch)));
+		}
+
+		[Fact]
+		public void TheTimelineNamesEachKindOfRecordingOnce()
+		{
+			// The kinds have other names for the same values (TimeLaps, Continuous...): each row shows one name, not a list of them
+			Assert.Equal("Alarm\nEvent\nTime lapse\n", this.unit.Domain.Host.Run(new Func<string>(this.NewJob(1).TimelineRows)));
 		}
 
 		[Fact]

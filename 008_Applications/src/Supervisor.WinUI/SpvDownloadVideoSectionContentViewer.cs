@@ -586,10 +586,8 @@ using System.Collections.Generic;
                                 }
                             }
 
-                            DateTime initDate = FxStringOperation.ConvertStringdateFormatToDatetime(
-                                this.initDate.Text.Replace("-", CultureInfo.CurrentUICulture.DateTimeFormat.DateSeparator),
-                                "dd/MM/yyyy",
-                                true);
+                            // la fecha se lee como se muestra (ToShortDateString, en la cultura actual), como hace el calendario
+                            DateTime initDate = DateTime.Parse(this.initDate.Text.Replace("-", CultureInfo.CurrentUICulture.DateTimeFormat.DateSeparator));
 
                             DateTime auxTimeDate = DateTime.ParseExact(this.initHour.Text, "HH:mm", CultureInfo.CurrentCulture);
 

@@ -23,14 +23,14 @@ namespace CymeNix.Framework
         ViewForm = ViewButton,
         EditForm = EditButton,
         ControlBox = ToolBar,
-        // Nombres usados por el Supervisor (los de menú y de panel de objeto van en barras de herramientas)
+        // Nombres usados por el Supervisor (los de menú, de panel de objeto y de rejilla van en barras de herramientas)
         Toolbars = ToolBar,
         MainMenu = Menu | ToolBar,
         ContextMenu = Menu | ToolBar,
         Application = CommandPalette,
         Handler = CommandPalette,
         ObjectPanel = ViewButton | ToolBar,
-        GridView = ViewButton,
+        GridView = ViewButton | ToolBar,
         HTML = ViewButton,
         Client = All,
         Properties = ViewButton | EditButton,

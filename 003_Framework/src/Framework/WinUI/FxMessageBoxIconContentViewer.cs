@@ -187,9 +187,19 @@ namespace CymeNix.Framework.WinUI
 			get { return base.Value; }
 			set
 			{
+				if (base.Value is FxEditableImage)
+					((FxEditableImage)base.Value).ImageChanged -= new System.EventHandler(this.editableImage_ImageChanged);
 				base.Value = value;
-				this.pictureContent.Image = value as Image;
+				// una imagen editable (la de un informe) muestra su imagen, también cuando se edita
+				if (value is FxEditableImage)
+					((FxEditableImage)value).ImageChanged += new System.EventHandler(this.editableImage_ImageChanged);
+				this.pictureContent.Image = value is FxEditableImage ? ((FxEditableImage)value).Image : value as Image;
 			}
+		}
+
+		private void editableImage_ImageChanged(object sender, System.EventArgs e)
+		{
+			this.pictureContent.Image = ((FxEditableImage)sender).Image;
 		}
 	}
 }

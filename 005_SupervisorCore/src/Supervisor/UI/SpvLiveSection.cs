@@ -770,6 +770,8 @@ namespace CymeNix.Supervisor.UI
 			try
 			{
 				this.fullScreen.ClientConnection = this.clientConnection;
+				// Las cámaras de cada rejilla de la sección, aún sin guardar, pasan a la pantalla completa
+				this.fullScreen.QuadsToolbar.VideoQuadsControl.VirtualUnitSecurityGroup = this.VideoQuadsControl.VirtualUnitSecurityGroup;
 				this.fullScreen.SelectedQuadWhenLoad = selectedQuad;
 				this.fullScreen.RecordAlwaysVideo = this.recordAlwaysVideo;
 

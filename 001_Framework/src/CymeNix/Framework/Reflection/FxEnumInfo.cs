@@ -273,9 +273,12 @@ namespace CymeNix.Framework.Reflection {
 				ArrayList alFormatParams = null;
 				int formatPos = 0;
 				int iType = (int)_value;
+				int lastValue = -1;
 				foreach(object _valueFlag in Enum.GetValues(this.enumType)) {
 					int iValue = (int)_valueFlag;
-					if((iValue == 0 ? iType == 0 : (iType & iValue) == iValue)) {
+					// Los alias de un valor (mismo valor, otro nombre) no se repiten en la etiqueta
+					if(iValue != lastValue && (iValue == 0 ? iType == 0 : (iType & iValue) == iValue)) {
+						lastValue = iValue;
 						string formatParam = FxTranslator.LocalizablePrefix + "Enum" + this.enumType.Name + Enum.GetName(this.enumType, _valueFlag);
 						if(formatString == null) {
 							formatString = formatParam;

@@ -142,7 +142,7 @@ namespace CymeNix.Framework.WinUI
 			{
 				return typeof(FxPageCollectionContentViewer);
 			}
-			if (typeof(System.Drawing.Image).IsAssignableFrom(contentType))
+			if (typeof(System.Drawing.Image).IsAssignableFrom(contentType) || contentType == typeof(FxEditableImage))
 			{
 				return typeof(FxImageContentViewer);
 			}

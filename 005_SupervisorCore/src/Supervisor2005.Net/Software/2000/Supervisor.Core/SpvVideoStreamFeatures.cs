@@ -17,7 +17,8 @@ namespace CymeNix.Supervisor.Video
 		CanTakePhoto = 0x0080,
 		CanSeekFromNoVideo = 0x0100,
 		None = 0,
-		Video = CanSeek,
+		// con imagen: se busca en ella, se calibra, se fotografía y se graba en local (a velocidad 4, como el vídeo en directo)
+		Video = CanSeek | CanChangeImageValues | CanTakePhoto | CanRecordLiveVideoLocally,
 		Events = CanSeekFromNoVideo,
 		Backward = CanChangeSpeed,
 		FastBackward = CanChangeSpeed,
