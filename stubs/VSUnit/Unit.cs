@@ -228,7 +228,7 @@ namespace CymeNix.Stubs.VSUnit
 					StringBuilder lines = new StringBuilder();
 					foreach (KeyValuePair<DateTime, string> trace in traces)
 						if (UnixSeconds(trace.Key) > since)
-							lines.Append(trace.Key.ToString("yyyy-MM-dd HH:mm:ss") + " " + Name + ": " + trace.Value + "\n");
+							lines.Append(trace.Key.ToString("yyyy'/'MM'/'dd HH:mm:ss") + " " + Name + ": " + trace.Value + "\n");
 					return Reply.Text(200, lines.Append("\n").ToString());
 			}
 			Reply recorded = Recorded(path, query);

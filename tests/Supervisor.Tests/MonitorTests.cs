@@ -24,7 +24,7 @@ namespace Supervisor.Tests
 	{
 		public class Servers : IDisposable
 		{
-			public readonly StandInUnit Unit = new StandInUnit("name=Monitored serial=MON-1 password=pw cameras=4 monitors=0,0,0,0");
+			public readonly StandInUnit Unit = new StandInUnit("name=Monitored serial=MON-1 password=pw cameras=4 monitors=0,0,0,0,0");
 			public readonly RunningSupervisor Supervisor = new RunningSupervisor();
 
 			public void Dispose()
@@ -183,6 +183,19 @@ namespace Supervisor.Tests
 				return "shown";
 			}
 
+			/// <summary>A monitor showing an empty 2x2 view (its last selected quad layout)</summary>
+			public string ShowEmpty()
+			{
+				SpvView view = View("2x2", new int[0], this.UnitPort);
+				SpvMonitorQuadsLayout selected = new SpvMonitorQuadsLayout();
+				selected.Monitor = (FxReference)Monitor("TV drop", this.MonitorPort);
+				selected.View = (FxReference)view.GetCachedVersion();
+				selected.QuadsLayout = view.ViewType;
+				selected.LastSelected = true;
+				selected.Insert();
+				return "shown";
+			}
+
 			/// <summary>Lets the server's thread run its timer (FrameworkTick) for a second</summary>
 			public static string Pump()
 			{
@@ -269,6 +282,45 @@ namespace Supervisor.Tests
 			}
 		}
 
+		/// <summary>
+		/// The monitors section with a monitor selected: a camera dropped on the first pane of its view (what the pane's
+		/// viewer does on a drop) is stored in the pane and sent to the monitor.
+		/// </summary>
+		[Fact]
+		public void ACameraDroppedOnAPaneIsSentToTheMonitor()
+		{
+			int port = this.servers.Unit.MonitorPorts[4];
+			Job job = new Job { UnitPort = this.servers.Unit.Port, MonitorPort = port };
+			Assert.Equal("shown", this.servers.Supervisor.Run(job.ShowEmpty));
+			FxValidator validator = this.servers.Supervisor.Run(() => new FxValidator());
+			AppDomainSetup setup = new AppDomainSetup();
+			setup.ApplicationBase = Path.Combine(ServicesTests.Root, "bin");
+			setup.ConfigurationFile = Path.Combine(ServicesTests.Root, "bin", "supervisorApp.exe.config");
+			AppDomain domain = AppDomain.CreateDomain("SupervisorClient " + Guid.NewGuid().ToString("N"), null, setup);
+			try
+			{
+				MonitorsClient client = (MonitorsClient)domain.CreateInstanceFromAndUnwrap(typeof(MonitorsClient).Assembly.Location, typeof(MonitorsClient).FullName);
+				string done = null;
+				Thread thread = new Thread(() =>
+				{
+					try { done = client.DropCamera(validator, "TV drop", 3); }
+					catch (Exception e) { done = e.ToString(); }
+				});
+				thread.SetApartmentState(ApartmentState.STA);
+				thread.Start();
+				for (int i = 0; i < 120 && thread.IsAlive; i++)
+					this.servers.Supervisor.Run(Job.Pump);
+				Assert.True(thread.Join(1000), "the client did not end");
+				Assert.Equal("dropped", done);
+				string state = this.servers.Unit.WaitMonitor(port, "command: change_single_viewer_params.py", 20);
+				Assert.Contains("panel.0: camera=3 ip=127.0.0.1 http_port=" + this.servers.Unit.Port + " user=administrator login=ok\n", state);
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
+			}
+		}
+
 		private string PumpUntil(int port, string text, int seconds)
 		{
 			string state = string.Empty;
@@ -336,6 +388,40 @@ namespace Supervisor.Tests
 					window.GlobalPresentations.GlobalPresentation = (FxReference)(FxDBObject)saved.Objects[0];
 					window.GlobalPresentations.ApplyDeleteButtons.Apply();
 					return "saved " + name + ": " + string.Join(", ", monitors.ToArray()) + "; told before Apply: " + told + "; applied";
+				}
+			}
+		}
+
+		/// <summary>The monitor selected in the list, the camera of the unit dropped on the first pane of its view</summary>
+		public string DropCamera(FxValidator validator, string monitorName, int cameraId)
+		{
+			using (SpvWinUIManager uiManager = new SpvWinUIManager())
+			using (SpvClient client = new SpvClient(uiManager, null, "Supervisor VS", "Supervisor VS", null, false, null, true, 0))
+			{
+				((FxFramework)client).ExecutionMode = FxExecutionModes.StandAlone;
+				client.SetSession((SpvSession)validator.GetSession(typeof(SpvSession), validator.GetUserList()[0], string.Empty, true));
+				using (SpvTVMonitors window = new SpvTVMonitors())
+				{
+					FxCollection monitors = new FxCollection(typeof(SpvMonitor));
+					monitors.GetObjects();
+					SpvGlobalPresentationMonitor row = new SpvGlobalPresentationMonitor();
+					row.Monitor = (FxReference)(FxDBObject)monitors.SearchObject("Name", FxOperator.Equal, monitorName);
+					window.MonitorlistAndCameraPanel.Monitorlist.SelectedMonitor = row;
+					SpvViewWrapper wrapper = window.MonitorlistAndCameraPanel.CamerasConfigurationPanel.CamerasPanel.ViewWrapper;
+					if (wrapper.View == null)
+						return "no view";
+					FxCollection panels = new FxCollection(typeof(SpvViewPanel));
+					panels.AddCondition("View", FxOperator.Equal, wrapper.View);
+					panels.GetObjects();
+					FxCollection units = new FxCollection(typeof(VSUnit));
+					units.GetObjects();
+					FxCollection cameras = new FxCollection(typeof(VSCamera));
+					cameras.AddCondition("Unit", FxOperator.Equal, units.SearchObject("Name", FxOperator.Equal, "Monitored"));
+					cameras.GetObjects();
+					SpvCamera camera = (SpvCamera)cameras.SearchObject("IdInUnit", FxOperator.Equal, cameraId);
+					SpvViewPanel pane = (SpvViewPanel)panels.Objects[0];
+					wrapper.ChangeViewPanelCamera(pane, pane.Camera, (FxReference)camera);
+					return "dropped";
 				}
 			}
 		}

@@ -213,6 +213,60 @@ namespace Supervisor.Tests
 				return text.ToString();
 			}
 
+			/// <summary>
+			/// A patrol of the log task over all units started now twice (the patrol section's Start patrol now): the
+			/// second run asks the unit for the log from the last line that the first one stored. The second report.
+			/// </summary>
+			public string LogTwice()
+			{
+				Unit();
+				SpvPatrol patrol = new SpvPatrol();
+				patrol.Name = "Log round";
+				patrol.VerboseReport = true;
+				patrol.ApplyToAllUnits = true;
+				FxCollection tasks = new FxCollection(typeof(SpvTask));
+				tasks.GetObjects();
+				foreach (SpvTask task in tasks.Objects)
+					if (task.TaskType == SpvTaskType.Log)
+					{
+						SpvPatrolTask patrolTask = new SpvPatrolTask();
+						patrolTask.Task = task;
+						patrolTask.Patrol = patrol;
+						patrol.InsertChildObject(patrolTask);
+					}
+				patrol.Save();
+				string report = "";
+				for (int run = 1; run <= 2; run++)
+				{
+					((SpvServer)FxFramework.Server).ExecuteOrStopPatrolNow(true, patrol);
+					DateTime end = DateTime.Now.AddSeconds(60);
+					while (DateTime.Now < end)
+					{
+						System.Windows.Forms.Application.DoEvents();
+						System.Threading.Thread.Sleep(20);
+						SpvPatrolEventsHistory history = new SpvPatrolEventsHistory(patrol);
+						history.Events.GetFullObjects();
+						int ended = 0;
+						DateTime last = DateTime.MinValue;
+						if (history.Events.HaveObjects())
+							foreach (SpvPatrolEvent e in history.Events.Objects)
+								if (e.State != (int)SpvPatrolEventStates.InProgress && File.Exists(e.ReportFile.FileName)
+									&& File.ReadAllText(e.ReportFile.FileName).Contains("</HTML>"))
+								{
+									ended++;
+									if (e.InitDateTime > last)
+									{
+										last = e.InitDateTime;
+										report = File.ReadAllText(e.ReportFile.FileName);
+									}
+								}
+						if (ended == run)
+							break;
+					}
+				}
+				return report;
+			}
+
 			public static string Translate(string key)
 			{
 				return FxFramework.Framework.Translator.GetLocalizedString(key);
@@ -253,6 +307,15 @@ namespace Supervisor.Tests
 		{
 			Job job = new Job { UnitPort = this.servers.Unit.Port };
 			Assert.Equal("history: Patrol execution ends by user: Stopped round\nexecuting False", this.servers.Supervisor.Run(job.StartNowAndStop));
+		}
+
+		[Fact]
+		public void APatrolsSecondRunGetsTheUnitsLogFromItsLastLine()
+		{
+			Job job = new Job { UnitPort = this.servers.Unit.Port };
+			string result = this.servers.Supervisor.Run(job.LogTwice);
+			Assert.Contains("[Patrolled]: Start get log info task</p>", result);
+			Assert.DoesNotContain("class=\"error\"", result);
 		}
 
 		[Fact]

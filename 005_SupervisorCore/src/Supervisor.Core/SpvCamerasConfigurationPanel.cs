@@ -56,7 +56,7 @@ namespace CymeNix.Supervisor.UI
 		}
 
 		FxReference monitorConfiguration = null;
-		[FxProperty(NoDB=true, ReferencedClass=typeof(SpvConfigurationMonitor))]
+		[FxProperty(NoDB=true, ReferencedClass=typeof(SpvConfigurationMonitor), EditInViewers=true)]
 		public FxReference MonitorConfiguration
 		{
 			get

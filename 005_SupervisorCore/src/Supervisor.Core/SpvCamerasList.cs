@@ -44,7 +44,7 @@ namespace CymeNix.Supervisor.UI
 		public event EventHandler InfoObjectChanged;
 
 		FxTree tree = null;
-		[FxProperty(Wrapper = FxPropertyWrapperStyle.FxObject, ShowLines = true, ShowSelection = true, Width = 220, Height = 540, HideRootNodes=true, IgnoreFocus = true)]
+		[FxProperty(Wrapper = FxPropertyWrapperStyle.FxObject, EditInViewers = true, ShowLines = true, ShowSelection = true, Width = 220, Height = 540, HideRootNodes=true, IgnoreFocus = true)]
 		public FxTree Tree
 		{
 			get

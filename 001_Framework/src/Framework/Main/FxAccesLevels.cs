@@ -20,7 +20,8 @@ namespace CymeNix.Framework
         ReadViewItem = ReadAccess,
         EditProperties = UpdateAccess,
         // Nombres usados por el Supervisor
-        NotAccess = NoAccess,
+        // NotAccess: el nivel que se concede a quien tiene el permiso (guardar y quitar configuraciones de monitor)
+        NotAccess = UpdateAccess,
         Read = ReadAccess,
         View = ReadAccess,
         Browse = ReadAccess,

@@ -5,15 +5,16 @@ namespace CymeNix.Framework
     [Serializable]
     public enum FxMonitorVAVState
     {
-        None,
-        Default,
-        CaptureVAV,
-        RetrieveConf,
-        CancelCapture,
-        // Cliente: captura de los monitores para los VAV; servidor: vídeo de alarma mostrado en los monitores
-        Unknow = None, LetVAVsArrive = Default, CaptureMonitor = CaptureVAV, CancelMonitor = CancelCapture,
-        WaitingMonitorCreation, WaitingMonitor = WaitingMonitorCreation, Processed, CancelAVA,
-        NotConnected, Disconnected = NotConnected, NoVavInMonitors, HaveToHide = NoVavInMonitors,
-        Vav, HaveToShow = Vav, ShowingVavVideo, Showing = ShowingVavVideo, VavCacheNotFound,
+        // Servidor: vídeo de alarma mostrado en los monitores; al empezar, ninguno
+        NotConnected,
+        NoVavInMonitors,
+        Vav,
+        ShowingVavVideo,
+        VavCacheNotFound,
+        Processed,
+        Disconnected = NotConnected, HaveToHide = NoVavInMonitors, HaveToShow = Vav, Showing = ShowingVavVideo,
+        // Cliente: captura de los monitores para los VAV; el estado viaja por la sesión, así que son los mismos valores
+        Unknow = NotConnected, CancelMonitor = NotConnected, LetVAVsArrive = NoVavInMonitors,
+        CaptureMonitor = Vav, CancelAVA = Vav, WaitingMonitorCreation = ShowingVavVideo, WaitingMonitor = ShowingVavVideo,
     }
 }

@@ -86,5 +86,12 @@ namespace CymeNix.Framework.WinUI
 			base.OnSizeChanged(e);
 			this.AdjustPropertyViewer();
 		}
+
+		// El marco (Dock = Fill) se recoloca en el layout, que puede llegar despues de OnSizeChanged
+		protected override void OnLayout(LayoutEventArgs e)
+		{
+			base.OnLayout(e);
+			this.AdjustPropertyViewer();
+		}
 	}
 }

@@ -263,6 +263,8 @@ namespace CymeNix.Framework.WinUI
                     sf.Alignment = StringAlignment.Near;
                     sf.Trimming = StringTrimming.EllipsisCharacter;
                     sf.FormatFlags |= StringFormatFlags.NoWrap;
+                    // Clipped text is lost in Mono's printing (PostScript): the cells are wide enough
+                    sf.FormatFlags |= StringFormatFlags.NoClip;
                     // Some local variables
                     Graphics g = e.Graphics;
                     g.PageUnit = this.lvwObjects.CreateGraphics().PageUnit;

@@ -672,6 +672,8 @@ namespace CymeNix.Framework.WinUI
 					matrixInformation.Dispose();
 					this.matrixInformation = null;
 				}
+				if (currentMatrix is FxObject && ((FxObject)currentMatrix).Viewers.Contains(this))
+					((FxObject)currentMatrix).RemoveViewer(this);
 			}
 			base.Dispose(disposing);
 		}
@@ -1526,9 +1528,14 @@ namespace CymeNix.Framework.WinUI
 						    currentMatrix.LockedViewerChanged -= new EventHandler(Matrix_LockedViewerChanged);
 						}
 						this.currentMatrix.SelectedRows = null;
+						if (currentMatrix is FxObject && ((FxObject)currentMatrix).Viewers.Contains(this))
+							((FxObject)currentMatrix).RemoveViewer(this);
 					}
 
 					currentMatrix = value;
+					// La colección conoce su visor (sus órdenes Exportar, Imprimir... lo usan)
+					if (currentMatrix is FxObject)
+						((FxObject)currentMatrix).AddViewer(this);
 
 					// Botones de la sección de resultados: los comandos de la matriz (nuevo, editar, borrar...)
 					if (this.commandPanel == null)

@@ -645,7 +645,8 @@ namespace CymeNix.Supervisor.Patrol
 		GetCamerasInfo = Diagnostic,
 		VideoTest = Diagnostic,
 		ConfigurationCheck = ConfigurationReport,
-		ConfigTransitionsScript = ConfigurationReport
+		// La tarea del script de transiciones es otra (no se instala): no la del informe de configuración
+		ConfigTransitionsScript = 32
 	}
 	#endregion
 }

@@ -841,9 +841,10 @@ namespace CymeNix.Supervisor.UI
 					ChangeCamera(newViewPanel);
 
 					camerasSelection.RemoveCameraFromList(e.OldCamera);
-					camerasSelection.AddCameraToList(newViewPanel.Camera, false);
+					// La version en cache recibe la camara cuando llega el aviso del servidor: se usa la camara soltada
+					camerasSelection.AddCameraToList(e.NewCamera, false);
 					changeCameraAvailable = false;
-					SpvCamera spvSelectedCamera = (SpvCamera)newViewPanel.Camera.GetObject();
+					SpvCamera spvSelectedCamera = (SpvCamera)e.NewCamera.GetObject();
 
 					CamerasList.Tree.ExpandNode((IFxNode)spvSelectedCamera.Unit.GetObject());
 					CamerasList.Tree.SelectedNode = spvSelectedCamera;

@@ -1985,11 +1985,10 @@ namespace CymeNix.Framework
 				}
 				if (definedAction)
 				{
-					foreach(IFxObjectViewer viewer in Viewers)
+					foreach(IFxViewer viewer in Viewers)
 					{
-						IFxPropertyViewer pc = viewer.GetPropertyViewer("Matrix");
-						IFxWrappedPropertyViewer wc = pc as IFxWrappedPropertyViewer;
-						IFxContentViewer cc = wc.Content;
+						// Un visor de objeto de la colección o el visor de matriz que la muestra
+						IFxContentViewer cc = viewer is IFxObjectViewer ? ((IFxWrappedPropertyViewer)((IFxObjectViewer)viewer).GetPropertyViewer("Matrix")).Content : (IFxContentViewer)viewer;
 						Type tc = cc.GetType();
 						mi = tc.GetMethod("Export");
 						mi.Invoke(cc, null);
@@ -2063,11 +2062,10 @@ namespace CymeNix.Framework
 			}
 			if (definedAction)
 			{
-				foreach(IFxObjectViewer viewer in Viewers)
+				foreach(IFxViewer viewer in Viewers)
 				{
-					IFxPropertyViewer pc = viewer.GetPropertyViewer("Matrix");
-					IFxWrappedPropertyViewer wc = pc as IFxWrappedPropertyViewer;
-					IFxContentViewer cc = wc.Content;
+					// Un visor de objeto de la colección o el visor de matriz que la muestra
+					IFxContentViewer cc = viewer is IFxObjectViewer ? ((IFxWrappedPropertyViewer)((IFxObjectViewer)viewer).GetPropertyViewer("Matrix")).Content : (IFxContentViewer)viewer;
 					Type tc = cc.GetType();
 					mi = tc.GetMethod("Print");
 					mi.Invoke(cc, null);
@@ -2119,11 +2117,10 @@ namespace CymeNix.Framework
 		[FxCommand(LayoutAtEnd=true, Sites=FxCommandSites.EditButton)]
 		public void Search()
 		{
-			foreach(IFxObjectViewer viewer in Viewers)
+			foreach(IFxViewer viewer in Viewers)
 			{
-				IFxPropertyViewer pc = viewer.GetPropertyViewer("Matrix");
-				IFxWrappedPropertyViewer wc = pc as IFxWrappedPropertyViewer;
-				IFxContentViewer cc = wc.Content;
+				// Un visor de objeto de la colección o el visor de matriz que la muestra
+				IFxContentViewer cc = viewer is IFxObjectViewer ? ((IFxWrappedPropertyViewer)((IFxObjectViewer)viewer).GetPropertyViewer("Matrix")).Content : (IFxContentViewer)viewer;
 				Type tc = cc.GetType();
 				MethodInfo mi = tc.GetMethod("Search");
 				mi.Invoke(cc, null);
@@ -2173,11 +2170,10 @@ namespace CymeNix.Framework
 		[FxCommand(LayoutAtEnd=true, Sites=FxCommandSites.EditButton)]
 		public void SelectAll()
 		{
-			foreach(IFxObjectViewer viewer in Viewers)
+			foreach(IFxViewer viewer in Viewers)
 			{
-				IFxPropertyViewer pc = viewer.GetPropertyViewer("Matrix");
-				IFxWrappedPropertyViewer wc = pc as IFxWrappedPropertyViewer;
-				IFxContentViewer cc = wc.Content;
+				// Un visor de objeto de la colección o el visor de matriz que la muestra
+				IFxContentViewer cc = viewer is IFxObjectViewer ? ((IFxWrappedPropertyViewer)((IFxObjectViewer)viewer).GetPropertyViewer("Matrix")).Content : (IFxContentViewer)viewer;
 				Type tc = cc.GetType();
 				MethodInfo mi = tc.GetMethod("SelectAll");
 				mi.Invoke(cc, null);
@@ -2226,11 +2222,10 @@ namespace CymeNix.Framework
 		[FxCommand(LayoutAtEnd=true, Sites=FxCommandSites.EditButton)]
 		public void SelectNone()
 		{
-			foreach(IFxObjectViewer viewer in Viewers)
+			foreach(IFxViewer viewer in Viewers)
 			{
-				IFxPropertyViewer pc = viewer.GetPropertyViewer("Matrix");
-				IFxWrappedPropertyViewer wc = pc as IFxWrappedPropertyViewer;
-				IFxContentViewer cc = wc.Content;
+				// Un visor de objeto de la colección o el visor de matriz que la muestra
+				IFxContentViewer cc = viewer is IFxObjectViewer ? ((IFxWrappedPropertyViewer)((IFxObjectViewer)viewer).GetPropertyViewer("Matrix")).Content : (IFxContentViewer)viewer;
 				Type tc = cc.GetType();
 				MethodInfo mi = tc.GetMethod("SelectNone");
 				mi.Invoke(cc, null);

@@ -27,7 +27,7 @@ namespace CymeNix.Supervisor.UI
 
         }
 
-        [FxProperty(NoDB = true, ReferencedClass = typeof(SpvGlobalPresentation))]
+        [FxProperty(NoDB = true, ReferencedClass = typeof(SpvGlobalPresentation), EditInViewers = true)]
         public FxReference GlobalPresentation
         {
             get

@@ -154,8 +154,26 @@ namespace CymeNix.Supervisor.UI
         /// </summary>
         private void control_PrintRequested(object sender, EventArgs e)
         {
-            if (this.webBrowser != null)
-                webBrowser.ShowPrintDialog();
+            // Mono's WebBrowser has no engine (ShowPrintDialog is not implemented): the page's text is printed
+            SpvWebPage webPage = this.Value as SpvWebPage;
+            if (webPage != null && System.IO.File.Exists(webPage.FileName))
+            {
+                string html = System.IO.File.ReadAllText(webPage.FileName);
+                int body = html.IndexOf("<BODY", StringComparison.OrdinalIgnoreCase);
+                string[] lines = System.Net.WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Replace(
+                    html.Substring(Math.Max(body, 0)), "<[^>]*>", "")).Split('\n');
+                int next = 0;
+                using (FxPrintControl printControl = new FxPrintControl(this))
+                {
+                    printControl.BeginPrintDocument += delegate(object s, System.Drawing.Printing.PrintPageEventArgs page)
+                    {
+                        for (float y = page.MarginBounds.Top; next < lines.Length && y + this.Font.Height < page.MarginBounds.Bottom; next++, y += this.Font.Height)
+                            page.Graphics.DrawString(lines[next].TrimEnd(), this.Font, Brushes.Black, page.MarginBounds.Left, y);
+                        page.HasMorePages = next < lines.Length;
+                    };
+                    printControl.PrintDocument();
+                }
+            }
         }
         /// <summary>
         /// Load webbrowser when is visible
