@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -8,6 +9,10 @@ namespace CymeNix.Framework.WinUI
         public FxDateTimeContentViewer()
         {
             this.InitializeComponent();
+            // Fecha y hora con los formatos cortos de la cultura, como en las listas
+            this.dtpDatePicker.Format = DateTimePickerFormat.Custom;
+            this.dtpDatePicker.CustomFormat = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern + " " + System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.LongTimePattern;
+            this.dtpDatePicker.ValueChanged += new System.EventHandler(this.dtpDatePicker_ValueChanged);
         }
         #region Sizes
 
@@ -80,7 +85,19 @@ namespace CymeNix.Framework.WinUI
             set
             {
                 base.Value = value;
+                if (value is DateTime && (DateTime)value >= DateTimePicker.MinimumDateTime && (DateTime)value <= DateTimePicker.MaximumDateTime)
+                {
+                    this.DisableValueChanged();
+                    this.dtpDatePicker.Value = (DateTime)value;
+                    this.EnableValueChanged();
+                }
             }
+        }
+
+        private void dtpDatePicker_ValueChanged(object sender, System.EventArgs e)
+        {
+            base.Value = this.dtpDatePicker.Value;
+            this.FireValueChanged(this, e);
         }
         public override CymeNix.Framework.UI.FxViewerStyle ViewerStyle
         {

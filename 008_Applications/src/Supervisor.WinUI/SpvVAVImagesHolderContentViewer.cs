@@ -6,6 +6,7 @@ using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using CymeNix.Framework;
+using CymeNix.Framework.Reflection;
 using CymeNix.Framework.UI;
 using CymeNix.Framework.WinUI;
 using CymeNix.Supervisor.UI;
@@ -13,8 +14,8 @@ using CymeNix.Supervisor.UI;
 namespace CymeNix.Supervisor.WinUI
 {
 	/// <summary>
-	/// Visor de las imágenes de un evento VAV (SpvVAVImagesHolder): muestra las miniaturas de los ficheros de imagen
-	/// en una fila y, al hacer clic en una, la pone como imagen seleccionada del contenedor.
+	/// Visor de las imágenes de un evento VAV (SpvVAVImagesHolder): muestra la imagen seleccionada en grande y debajo
+	/// las miniaturas de los ficheros de imagen en una fila; al hacer clic en una, la pone como imagen seleccionada del contenedor.
 	/// </summary>
 	public class SpvVAVImagesHolderContentViewer : FxContentViewer
 	{
@@ -65,6 +66,7 @@ namespace CymeNix.Supervisor.WinUI
 		#region Atributos privados
 		private const int margin = 4;
 		private const int imagesPerRow = 5;
+		private const int rowHeight = 96;
 		private List<Image> images = new List<Image>();
 		#endregion
 
@@ -96,7 +98,7 @@ namespace CymeNix.Supervisor.WinUI
 
 		public override int MinWidth
 		{
-			get { return 200; }
+			get { return PropertyViewer != null && ((FxClassPropertyInfo)PropertyViewer.Property).FxPropertyAttribute.Width > 0 ? ((FxClassPropertyInfo)PropertyViewer.Property).FxPropertyAttribute.Width : 200; }
 		}
 
 		public override int MinHeight
@@ -187,13 +189,27 @@ namespace CymeNix.Supervisor.WinUI
 		}
 
 		/// <summary>
-		/// Rectángulo de la miniatura del índice indicado.
+		/// Rectángulo de la miniatura del índice indicado (en la fila de abajo).
 		/// </summary>
 		private Rectangle GetImageBounds(int index)
 		{
 			int cellWidth = Math.Max(1, (this.ClientSize.Width - margin) / imagesPerRow);
-			int cellHeight = Math.Max(1, this.ClientSize.Height - 2 * margin);
-			return new Rectangle(margin + index * cellWidth, margin, cellWidth - margin, cellHeight);
+			int top = Math.Max(0, this.ClientSize.Height - rowHeight);
+			int cellHeight = Math.Max(1, this.ClientSize.Height - top - 2 * margin);
+			return new Rectangle(margin + index * cellWidth, top + margin, cellWidth - margin, cellHeight);
+		}
+
+		/// <summary>
+		/// Dibuja la imagen en el rectángulo manteniendo la proporción y devuelve dónde la ha dibujado.
+		/// </summary>
+		private static Rectangle DrawScaled(Graphics g, Image image, Rectangle cell)
+		{
+			float scale = Math.Min((float)cell.Width / image.Width, (float)cell.Height / image.Height);
+			int width = (int)(image.Width * scale);
+			int height = (int)(image.Height * scale);
+			Rectangle dest = new Rectangle(cell.X + (cell.Width - width) / 2, cell.Y + (cell.Height - height) / 2, width, height);
+			g.DrawImage(image, dest);
+			return dest;
 		}
 		#endregion
 
@@ -204,17 +220,16 @@ namespace CymeNix.Supervisor.WinUI
 			g.FillRectangle(FxViewer.Skin.GetBrush(FxViewer.Skin.GetBackColor(FxControlStyles.FieldEnabled)), this.ClientRectangle);
 
 			SpvVAVImagesHolder holder = base.Value as SpvVAVImagesHolder;
+
+			// La imagen seleccionada en grande, encima de las miniaturas
+			Rectangle large = new Rectangle(margin, margin, this.ClientSize.Width - 2 * margin, this.ClientSize.Height - rowHeight - margin);
+			if (holder != null && holder.CurrentIndexImage >= 0 && holder.CurrentIndexImage < this.images.Count && large.Width > 0 && large.Height > 0)
+				DrawScaled(g, this.images[holder.CurrentIndexImage], large);
+
 			for (int i = 0; i < this.images.Count; i++)
 			{
-				Rectangle cell = this.GetImageBounds(i);
-				Image image = this.images[i];
-
 				// Miniatura manteniendo la proporción
-				float scale = Math.Min((float)cell.Width / image.Width, (float)cell.Height / image.Height);
-				int width = (int)(image.Width * scale);
-				int height = (int)(image.Height * scale);
-				Rectangle dest = new Rectangle(cell.X + (cell.Width - width) / 2, cell.Y + (cell.Height - height) / 2, width, height);
-				g.DrawImage(image, dest);
+				Rectangle dest = DrawScaled(g, this.images[i], this.GetImageBounds(i));
 
 				if (holder != null && holder.CurrentIndexImage == i)
 				{

@@ -187,19 +187,220 @@ namespace CymeNix.Framework.WinUI
 			get { return base.Value; }
 			set
 			{
-				if (base.Value is FxEditableImage)
-					((FxEditableImage)base.Value).ImageChanged -= new System.EventHandler(this.editableImage_ImageChanged);
 				base.Value = value;
-				// una imagen editable (la de un informe) muestra su imagen, también cuando se edita
-				if (value is FxEditableImage)
-					((FxEditableImage)value).ImageChanged += new System.EventHandler(this.editableImage_ImageChanged);
-				this.pictureContent.Image = value is FxEditableImage ? ((FxEditableImage)value).Image : value as Image;
+				this.pictureContent.Image = value as Image;
+			}
+		}
+	}
+
+	/// <summary>
+	/// Visor de FxEditableImage (la imagen de un informe): la imagen ajustada al visor manteniendo la proporción
+	/// y la selección, que se marca arrastrando el ratón, sobre la que trabaja el panel de edición
+	/// </summary>
+	public class FxEditableImageContentViewer : FxContentViewer
+	{
+		private Point selectionStart;
+
+		public FxEditableImageContentViewer()
+		{
+			this.SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.ResizeRedraw | ControlStyles.UserPaint, true);
+			this.TabStop = false;
+		}
+
+		public override int MinWidth
+		{
+			get { return PropertyViewer != null && ((FxClassPropertyInfo)PropertyViewer.Property).FxPropertyAttribute.Width > 0 ? ((FxClassPropertyInfo)PropertyViewer.Property).FxPropertyAttribute.Width : FxViewer.ImageSize.Width; }
+		}
+
+		public override int MinHeight
+		{
+			get { return PropertyViewer != null && ((FxClassPropertyInfo)PropertyViewer.Property).FxPropertyAttribute.Height > 0 ? ((FxClassPropertyInfo)PropertyViewer.Property).FxPropertyAttribute.Height : FxViewer.ImageSize.Height; }
+		}
+
+		public override object Value
+		{
+			get { return base.Value; }
+			set
+			{
+				FxEditableImage editable = base.Value as FxEditableImage;
+				if (editable != null)
+				{
+					editable.ImageChanged -= new System.EventHandler(this.editable_Changed);
+					editable.SelectionChanged -= new System.EventHandler(this.editable_Changed);
+				}
+				base.Value = value;
+				editable = value as FxEditableImage;
+				if (editable != null)
+				{
+					editable.ImageChanged += new System.EventHandler(this.editable_Changed);
+					editable.SelectionChanged += new System.EventHandler(this.editable_Changed);
+				}
+				this.Invalidate();
 			}
 		}
 
-		private void editableImage_ImageChanged(object sender, System.EventArgs e)
+		private void editable_Changed(object sender, System.EventArgs e)
 		{
-			this.pictureContent.Image = ((FxEditableImage)sender).Image;
+			this.Invalidate();
+		}
+
+		private Rectangle GetImageBounds(Image image)
+		{
+			float scale = System.Math.Min((float)this.ClientSize.Width / image.Width, (float)this.ClientSize.Height / image.Height);
+			int width = (int)(image.Width * scale);
+			int height = (int)(image.Height * scale);
+			return new Rectangle((this.ClientSize.Width - width) / 2, (this.ClientSize.Height - height) / 2, width, height);
+		}
+
+		/// <summary>
+		/// Punto de la imagen bajo el ratón, dentro de sus límites
+		/// </summary>
+		private Point ToImage(Image image, Point point)
+		{
+			Rectangle bounds = this.GetImageBounds(image);
+			float scale = (float)image.Width / System.Math.Max(1, bounds.Width);
+			return new Point(System.Math.Max(0, System.Math.Min(image.Width, (int)((point.X - bounds.X) * scale))),
+				System.Math.Max(0, System.Math.Min(image.Height, (int)((point.Y - bounds.Y) * scale))));
+		}
+
+		protected override void OnPaint(PaintEventArgs e)
+		{
+			base.OnPaint(e);
+			FxEditableImage editable = base.Value as FxEditableImage;
+			if (editable != null && editable.Image != null)
+			{
+				Rectangle bounds = this.GetImageBounds(editable.Image);
+				e.Graphics.DrawImage(editable.Image, bounds);
+				if (!editable.Selection.IsEmpty)
+				{
+					float scale = (float)bounds.Width / editable.Image.Width;
+					using (Pen pen = new Pen(editable.SelectionColor))
+						e.Graphics.DrawRectangle(pen, bounds.X + editable.Selection.X * scale, bounds.Y + editable.Selection.Y * scale, editable.Selection.Width * scale, editable.Selection.Height * scale);
+				}
+			}
+		}
+
+		protected override void OnMouseDown(MouseEventArgs e)
+		{
+			base.OnMouseDown(e);
+			FxEditableImage editable = base.Value as FxEditableImage;
+			if (editable != null && editable.Image != null && e.Button == MouseButtons.Left)
+				this.selectionStart = this.ToImage(editable.Image, e.Location);
+		}
+
+		protected override void OnMouseMove(MouseEventArgs e)
+		{
+			base.OnMouseMove(e);
+			FxEditableImage editable = base.Value as FxEditableImage;
+			if (editable != null && editable.Image != null && e.Button == MouseButtons.Left)
+			{
+				Point end = this.ToImage(editable.Image, e.Location);
+				if (editable.FixedProportions)
+				{
+					// La selección con la proporción de la imagen (zoom)
+					int height = System.Math.Abs(end.X - this.selectionStart.X) * editable.Image.Height / editable.Image.Width;
+					end.Y = this.selectionStart.Y + (end.Y < this.selectionStart.Y ? -height : height);
+				}
+				editable.Selection = Rectangle.FromLTRB(System.Math.Min(this.selectionStart.X, end.X), System.Math.Min(this.selectionStart.Y, end.Y),
+					System.Math.Max(this.selectionStart.X, end.X), System.Math.Max(this.selectionStart.Y, end.Y));
+			}
+		}
+	}
+
+	/// <summary>
+	/// Visor de FxTypedObject (el valor de una condición de filtro): dentro, el visor de la propiedad filtrada,
+	/// que se cambia con ella, con su valor
+	/// </summary>
+	public class FxTypedObjectContentViewer : FxContentViewer
+	{
+		private FxWrappedPropertyViewer inner;
+
+		public FxTypedObjectContentViewer()
+		{
+			this.TabStop = false;
+		}
+
+		public override int MinHeight
+		{
+			get { return FxViewer.TextSize.Height; }
+		}
+
+		public override object Value
+		{
+			get { return base.Value; }
+			set
+			{
+				FxTypedObject typed = base.Value as FxTypedObject;
+				if (typed != null)
+				{
+					typed.PropertyInfoChanged -= new System.EventHandler(this.typed_PropertyInfoChanged);
+				}
+				base.Value = value;
+				typed = value as FxTypedObject;
+				if (typed != null)
+				{
+					typed.PropertyInfoChanged += new System.EventHandler(this.typed_PropertyInfoChanged);
+				}
+				this.CreateInnerViewer();
+			}
+		}
+
+		private void typed_PropertyInfoChanged(object sender, System.EventArgs e)
+		{
+			this.CreateInnerViewer();
+		}
+
+		private void CreateInnerViewer()
+		{
+			if (this.inner != null)
+			{
+				this.inner.ValueChanged -= new System.EventHandler(this.inner_ValueChanged);
+				this.Controls.Remove(this.inner);
+				this.inner.Dispose();
+				this.inner = null;
+			}
+			FxTypedObject typed = base.Value as FxTypedObject;
+			if (typed != null && typed.PropertyInfo != null)
+			{
+				this.inner = (FxWrappedPropertyViewer)FxFramework.Client.UiManager.GetNewPropertyViewer(this.ViewerStyle, typed.PropertyInfo, FxPropertyWrapperStyle.Transparent, true);
+				this.inner.Dock = DockStyle.Fill;
+				this.inner.Value = typed.Value;
+				this.inner.ValueChanged += new System.EventHandler(this.inner_ValueChanged);
+				this.Controls.Add(this.inner);
+				this.TabStop = this.inner.TabStop;
+			}
+		}
+
+		private void inner_ValueChanged(object sender, System.EventArgs e)
+		{
+			this.ApplyChanges();
+			this.FireValueChanged(this, e);
+		}
+
+		/// <summary>
+		/// Pasa al FxTypedObject el valor del visor de la propiedad, del tipo de la propiedad
+		/// </summary>
+		public override void ApplyChanges()
+		{
+			base.ApplyChanges();
+			FxTypedObject typed = base.Value as FxTypedObject;
+			if (this.inner != null && typed != null)
+			{
+				this.inner.ApplyChanges();
+				object value = this.inner.Value;
+				System.Type type = ((FxClassPropertyInfo)typed.PropertyInfo).Property.PropertyType;
+				if (value is string && type != typeof(string) && typeof(System.IConvertible).IsAssignableFrom(type))
+				{
+					try
+					{
+						value = System.Convert.ChangeType(value, type);
+					}
+					catch (System.Exception)
+					{
+					}
+				}
+				typed.Value = value;
+			}
 		}
 	}
 }

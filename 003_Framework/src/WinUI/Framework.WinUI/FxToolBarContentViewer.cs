@@ -439,8 +439,7 @@ namespace CymeNix.Framework.WinUI
 
         public FxToolBarButton()
         {
-            CreateControl();
-
+            // La ventana se crea al añadirlo a la barra: en Mono, creada antes sin padre, un botón añadido oculto no se muestra nunca
             TabStop = false;
         }
 

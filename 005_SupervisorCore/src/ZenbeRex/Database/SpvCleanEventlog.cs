@@ -29,8 +29,17 @@ namespace CymeNix.Supervisor.Database
         public int CurrentEventsNumber
         {
             get { return currentEventsNumber; }
-            set { currentEventsNumber = value; }
+            set
+            {
+                if (currentEventsNumber != value)
+                {
+                    currentEventsNumber = value;
+                    if (CurrentEventsNumberChanged != null)
+                        CurrentEventsNumberChanged(this, EventArgs.Empty);
+                }
+            }
         }
+        public event EventHandler CurrentEventsNumberChanged;
 
         string currentEventlogSize;
         [FxProperty(

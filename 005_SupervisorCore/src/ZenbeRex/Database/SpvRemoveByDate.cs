@@ -16,6 +16,7 @@ namespace CymeNix.Supervisor.Database
         DateTime maxDateToDelete = DateTime.Now;
         [FxProperty(
             NoDB = true,
+            EditInViewers = true,
             Label = "!strPropertySpvCleanEventlogMaxDateToDeleteLabel")]
         public DateTime MaxDateToDelete
         {

@@ -414,7 +414,7 @@ namespace CymeNix.Framework.UI
 		}
 
 		FxTree tree;
-		[FxProperty (Section = "!strSectionFxSelectorTree", Wrapper=FxPropertyWrapperStyle.Transparent, ShowLines=true, ShowSelection=true)]
+		[FxProperty (Section = "!strSectionFxSelectorTree", Wrapper=FxPropertyWrapperStyle.Transparent, ShowLines=true, ShowSelection=true, EditInViewers=true)]
 		public FxTree Tree
 		{
 			get { return tree; }

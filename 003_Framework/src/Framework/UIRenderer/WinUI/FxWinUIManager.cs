@@ -142,9 +142,17 @@ namespace CymeNix.Framework.WinUI
 			{
 				return typeof(FxPageCollectionContentViewer);
 			}
-			if (typeof(System.Drawing.Image).IsAssignableFrom(contentType) || contentType == typeof(FxEditableImage))
+			if (typeof(System.Drawing.Image).IsAssignableFrom(contentType))
 			{
 				return typeof(FxImageContentViewer);
+			}
+			if (typeof(FxEditableImage).IsAssignableFrom(contentType))
+			{
+				return typeof(FxEditableImageContentViewer);
+			}
+			if (contentType == typeof(FxTypedObject))
+			{
+				return typeof(FxTypedObjectContentViewer);
 			}
 			if (contentType == typeof(DateTime))
 			{

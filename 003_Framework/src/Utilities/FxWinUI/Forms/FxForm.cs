@@ -353,6 +353,14 @@ namespace CymeNix.Framework.WinUI
 			{
 				TopMost = false;
 			}
+			// Con las pestañas ya creadas se conoce su altura (Mono no la da antes): se agranda si no cabe
+			if (viewer != null && MinHeight > Height)
+			{
+				int height = MinHeight;
+				MaximumSize = new Size(MaximumSize.Width, Math.Max(MaximumSize.Height, height));
+				MinimumSize = new Size(MinimumSize.Width, height);
+				Height = height;
+			}
 			base.OnShown(e);
 		}
 
