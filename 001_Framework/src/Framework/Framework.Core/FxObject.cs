@@ -754,6 +754,8 @@ namespace CymeNix.Framework
                     else
                     {
                         FxFramework.Client.UpdateDatabase(databaseCommand, checkVersion);
+                        // como en el servidor: la cache del cliente toma ya la version guardada de un clon de edicion
+                        if (isEditClone && IsPersistent) FxFramework.Framework.FrameworkCache.AddFxObject(GetCacheableClone());
                     }
 				}
 				else

@@ -462,10 +462,11 @@ namespace CymeNix.Supervisor
             this.licenseManagement.UpdateFreewareModeChanged += new FxFreewareEventHandler(licenseManagement_UpdateFreewareModeChanged);
             ArrayList list = new ArrayList();
             list.Add(licenseManagement);
-            using (FxForm viewer = (FxForm)FxFramework.Client.GetObjectViewerForm(FxViewerStyle.Edit, list, null, false))
+            using (FxForm viewer = (FxForm)FxFramework.Client.GetObjectViewerForm(FxViewerStyle.List, list, null, false))
             {
                 DialogResult dialogResult = viewer.ShowDialog();
-                if (dialogResult == DialogResult.OK || dialogResult == DialogResult.Yes)
+                // con Aceptar/Cancelar, como al arrancar; como FxLicenseManagement.Save, nada se fija en modo freeware
+                if ((dialogResult == DialogResult.OK || dialogResult == DialogResult.Yes) && !FxFramework.Client.FreewareModeActivated)
                 {
                     FxFramework.Client.LicenseString=licenseManagement.LicenseString;
                     FxFramework.Client.HardwareKey=licenseManagement.HardwareKey;

@@ -346,10 +346,10 @@ namespace CymeNix.Supervisor.WinUI
 			{
 				bool isDownloaded = true;
 				
-				if(versionList.Items!=null)
-					if(versionList.Items.Count>0)
-						if(versionList.Items.Count==spvUpgrades.UpdateVersionList.UpdateVersionList.Count)
-							if(this.lastVersionFile == spvUpgrades.UpdateVersionList.Version)
+				// una sola condicion: el else (rehacer la lista) es de todas, no solo de la ultima
+				if(versionList.Items!=null && versionList.Items.Count>0
+					&& versionList.Items.Count==spvUpgrades.UpdateVersionList.UpdateVersionList.Count
+					&& this.lastVersionFile == spvUpgrades.UpdateVersionList.Version)
 				{
 					foreach (SpvUpdateVersion updateversion in spvUpgrades.UpdateVersionList.UpdateVersionList)
 					{
