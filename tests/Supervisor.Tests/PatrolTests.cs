@@ -1,16 +1,20 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using CymeNix.Framework;
 using CymeNix.Framework.Database;
 using CymeNix.Framework.UI;
+using CymeNix.Framework.WinUI;
 using CymeNix.Supervisor;
 using CymeNix.Supervisor.Events;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.Patrol;
 using CymeNix.Supervisor.UI;
 using CymeNix.Supervisor.VS;
+using CymeNix.Supervisor.WinUI;
 using Xunit;
 
 namespace Supervisor.Tests
@@ -326,6 +330,96 @@ namespace Supervisor.Tests
 			Assert.StartsWith("True\n", result);
 			Assert.Contains("True End patrol: Traced round\n", result);
 			Assert.DoesNotContain("False ", result);
+		}
+
+		/// <summary>
+		/// The patrol section shows a patrol's tasks (SpvPatrolTasksContentViewer); a task given to another patrol
+		/// (its SpvPatrolTask stored) is not added to the tasks shown.
+		/// </summary>
+		[Fact]
+		public void APatrolsTasksViewerShowsNoTaskOfAnotherPatrol()
+		{
+			FxValidator validator = this.servers.Supervisor.Run(() => new FxValidator());
+			AppDomainSetup setup = new AppDomainSetup();
+			setup.ApplicationBase = Path.Combine(ServicesTests.Root, "bin");
+			setup.ConfigurationFile = Path.Combine(ServicesTests.Root, "bin", "supervisorApp.exe.config");
+			AppDomain domain = AppDomain.CreateDomain("SupervisorClient " + Guid.NewGuid().ToString("N"), null, setup);
+			try
+			{
+				PatrolsClient client = (PatrolsClient)domain.CreateInstanceFromAndUnwrap(typeof(PatrolsClient).Assembly.Location, typeof(PatrolsClient).FullName);
+				string done = null;
+				Thread thread = new Thread(() =>
+				{
+					try { done = client.TasksShown(validator); }
+					catch (Exception e) { done = e.ToString(); }
+				});
+				thread.SetApartmentState(ApartmentState.STA);
+				thread.Start();
+				for (int i = 0; i < 600 && thread.IsAlive; i++)
+					this.servers.Supervisor.Run(() => { System.Windows.Forms.Application.DoEvents(); Thread.Sleep(50); return ""; });
+				Assert.True(thread.Join(1000), "the client did not end");
+				Assert.Equal("Monitoring / Monitoring", done);
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
+			}
+		}
+	}
+
+	/// <summary>supervisorApp's client domain (SpvClient with SpvWinUIManager, logged in as the administrator)</summary>
+	public class PatrolsClient : MarshalByRefObject
+	{
+		/// <summary>
+		/// The tasks that the viewer shows for the permanent monitoring patrol, then again after the log task is given
+		/// to the permanent video downloading patrol (the relation removed after)
+		/// </summary>
+		public string TasksShown(FxValidator validator)
+		{
+			using (SpvWinUIManager uiManager = new SpvWinUIManager())
+			using (SpvClient client = new SpvClient(uiManager, null, "Supervisor VS", "Supervisor VS", null, false, null, true, 0))
+			{
+				((FxFramework)client).ExecutionMode = FxExecutionModes.StandAlone;
+				client.SetSession((SpvSession)validator.GetSession(typeof(SpvSession), validator.GetUserList()[0], string.Empty, true));
+				FxCollection patrols = new FxCollection(typeof(SpvPatrol));
+				patrols.AddCondition("PatrolIsPermanent", FxOperator.IsEqualTo, true);
+				patrols.GetObjects();
+				FxCollection tasks = new FxCollection(typeof(SpvTask));
+				tasks.AddCondition("TaskType", FxOperator.IsEqualTo, SpvTaskType.Log);
+				tasks.GetObjects();
+				using (SpvPatrolTasksContentViewer viewer = new SpvPatrolTasksContentViewer())
+				{
+					// As the patrol section prepares the patrol for its view (SpvPatrol.PrepareForView)
+					SpvPatrol shown = (SpvPatrol)patrols.Objects[0];
+					shown.TasksSelection.Patrol = shown;
+					viewer.Value = shown.TasksSelection;
+					string before = Tasks(viewer);
+					SpvPatrolTask other = new SpvPatrolTask();
+					other.Patrol = (SpvPatrol)patrols.Objects[1];
+					other.Task = (SpvTask)tasks.Objects[0];
+					other.Insert();
+					for (DateTime end = DateTime.Now.AddSeconds(5); DateTime.Now < end; Thread.Sleep(20))
+						System.Windows.Forms.Application.DoEvents();
+					string after = Tasks(viewer);
+					other.Delete();
+					return before + " / " + after;
+				}
+			}
+		}
+
+		private static string Tasks(SpvPatrolTasksContentViewer viewer)
+		{
+			List<string> names = new List<string>();
+			foreach (System.Windows.Forms.Control control in viewer.Controls)
+				if (control.Name == "SelectedTasks")
+					foreach (FxListViewItem item in ((FxListView)control).Items)
+						names.Add(item.Text);
+			return string.Join(", ", names.ToArray());
+		}
+
+		public override object InitializeLifetimeService()
+		{
+			return null;
 		}
 	}
 }

@@ -257,7 +257,8 @@ namespace CymeNix.Supervisor.UI
             {
                 SpvPatrolTask patrolTask = e.Record.GetObject() as SpvPatrolTask;
 
-                if(patrolTask != null)
+                // Only the relations of the patrol shown
+                if(patrolTask != null && patrolTask.Patrol != null && patrolTask.Patrol.Equals(this.currentPatrol))
                 {
                     // Recherche la tarea en la lista
                     SpvTask task = patrolTask.Task.GetObject() as SpvTask;
