@@ -24,7 +24,7 @@ namespace Supervisor.Tests
 	{
 		public class Servers : IDisposable
 		{
-			public readonly StandInUnit Unit = new StandInUnit("name=Monitored serial=MON-1 password=pw cameras=4 monitors=0,0,0,0,0");
+			public readonly StandInUnit Unit = new StandInUnit("name=Monitored serial=MON-1 password=pw monitors=0,0,0,0,0,0");
 			public readonly RunningSupervisor Supervisor = new RunningSupervisor();
 
 			public void Dispose()
@@ -53,6 +53,7 @@ namespace Supervisor.Tests
 					return unit;
 				unit = new VSUnit();
 				unit.Name = "Monitored";
+				unit.SerialNum = "MON-1";
 				unit.RemotePassword = "pw";
 				SpvConnectionAddress address = new SpvConnectionAddress();
 				address.Unit = unit;
@@ -196,6 +197,28 @@ namespace Supervisor.Tests
 				return "shown";
 			}
 
+			/// <summary>
+			/// A monitor that shows the alarm video, showing a 2x2 view with camera 3 (its last selected quad layout); the
+			/// alarm video kept on it for 3 s. Returns the server's VAV port.
+			/// </summary>
+			public int ShowForAlarms()
+			{
+				SpvView view = View("2x2", new int[] { 3 }, this.UnitPort);
+				SpvMonitor monitor = new SpvMonitor();
+				monitor.Name = "TV alarm";
+				monitor.IPAddressString = "127.0.0.1:" + this.MonitorPort;
+				monitor.ShowAlarmVideo = true;
+				monitor.Save();
+				SpvMonitorQuadsLayout selected = new SpvMonitorQuadsLayout();
+				selected.Monitor = (FxReference)(SpvMonitor)monitor.GetCachedVersion();
+				selected.View = (FxReference)view.GetCachedVersion();
+				selected.QuadsLayout = view.ViewType;
+				selected.LastSelected = true;
+				selected.Insert();
+				FxFramework.Server.KeepVAVInMonitor = 3;
+				return ((SpvServer)FxFramework.Server).VAVPort;
+			}
+
 			/// <summary>Lets the server's thread run its timer (FrameworkTick) for a second</summary>
 			public static string Pump()
 			{
@@ -330,6 +353,24 @@ namespace Supervisor.Tests
 				state = this.servers.Unit.MonitorState(port);
 			}
 			return state;
+		}
+
+		/// <summary>
+		/// A VAV alarm of the unit's camera 2, sent by the stand-in to the server's VAV listener, puts the camera on the monitor
+		/// that shows alarm videos; after the "Keep VAV in monitor" seconds the monitor gets its layout back.
+		/// </summary>
+		[Fact]
+		public void AVAVAlarmIsShownOnTheMonitorThenItsLayoutComesBack()
+		{
+			int port = this.servers.Unit.MonitorPorts[5];
+			Job job = new Job { UnitPort = this.servers.Unit.Port, MonitorPort = port };
+			int vavPort = this.servers.Supervisor.Run(job.ShowForAlarms);
+			using (WebClient web = new WebClient())
+				Assert.Equal("OK", web.DownloadString("http://127.0.0.1:" + this.servers.Unit.Port + "/stand-in/send_vav?port=" + vavPort + "&camera=2").Trim());
+			string state = this.PumpUntil(port, "dim: 1\n", 20);
+			Assert.Contains("panel.0: camera=2 ", state);
+			state = this.PumpUntil(port, "dim: 4\n", 20);
+			Assert.Contains("panel.0: camera=3 ", state);
 		}
 
 		[Fact]
