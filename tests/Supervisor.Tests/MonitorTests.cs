@@ -219,17 +219,6 @@ namespace Supervisor.Tests
 				return ((SpvServer)FxFramework.Server).VAVPort;
 			}
 
-			/// <summary>Lets the server's thread run its timer (FrameworkTick) for a second</summary>
-			public static string Pump()
-			{
-				DateTime end = DateTime.Now.AddSeconds(1);
-				while (DateTime.Now < end)
-				{
-					System.Windows.Forms.Application.DoEvents();
-					System.Threading.Thread.Sleep(20);
-				}
-				return "pumped";
-			}
 		}
 
 		private readonly Servers servers;
@@ -265,44 +254,21 @@ namespace Supervisor.Tests
 			int first = this.servers.Unit.MonitorPorts[2], second = this.servers.Unit.MonitorPorts[3];
 			Job job = new Job { UnitPort = this.servers.Unit.Port, MonitorPort = first, OtherMonitorPort = second };
 			Assert.Equal("shown", this.servers.Supervisor.Run(job.ShowLayouts));
-			FxValidator validator = this.servers.Supervisor.Run(() => new FxValidator());
-			AppDomainSetup setup = new AppDomainSetup();
-			setup.ApplicationBase = Path.Combine(ServicesTests.Root, "bin");
-			setup.ConfigurationFile = Path.Combine(ServicesTests.Root, "bin", "supervisorApp.exe.config");
-			AppDomain domain = AppDomain.CreateDomain("SupervisorClient " + Guid.NewGuid().ToString("N"), null, setup);
-			try
-			{
-				MonitorsClient client = (MonitorsClient)domain.CreateInstanceFromAndUnwrap(typeof(MonitorsClient).Assembly.Location, typeof(MonitorsClient).FullName);
-				// The client on a thread of its own, while the server's thread runs its messages (the client's calls reach it so)
-				string done = null;
-				Thread thread = new Thread(() =>
-				{
-					try { done = client.SaveAndApply(validator, "Everything", "http://127.0.0.1:" + this.servers.Unit.Port + "/stand-in/state", new int[] { first, second }); }
-					catch (Exception e) { done = e.ToString(); }
-				});
-				thread.SetApartmentState(ApartmentState.STA);
-				thread.Start();
-				for (int i = 0; i < 120 && thread.IsAlive; i++)
-					this.servers.Supervisor.Run(Job.Pump);
-				Assert.True(thread.Join(1000), "the client did not end");
-				Assert.StartsWith("saved Everything: ", done);
-				Assert.Contains("TV 1x1", done);
-				Assert.Contains("TV 2x2", done);
-				Assert.EndsWith("; told before Apply: nothing; applied", done);
-				string state = this.servers.Unit.WaitMonitor(first, "command: start_quads.py", 20);
-				string unit = " ip=127.0.0.1 http_port=" + this.servers.Unit.Port + " user=administrator login=ok";
-				Assert.Contains("dim: 4\n", state);
-				Assert.Contains("panel.0: camera=2" + unit + "\n", state);
-				Assert.Contains("panel.1: camera=1" + unit + "\n", state);
-				Assert.Contains("panel.2: unset\n", state);
-				state = this.servers.Unit.WaitMonitor(second, "command: start_quads.py", 20);
-				Assert.Contains("dim: 1\n", state);
-				Assert.Contains("panel.0: camera=3" + unit + "\n", state);
-			}
-			finally
-			{
-				AppDomain.Unload(domain);
-			}
+			string standInState = "http://127.0.0.1:" + this.servers.Unit.Port + "/stand-in/state";
+			string done = this.servers.Supervisor.InClient<MonitorsClient>((client, validator) => client.SaveAndApply(validator, "Everything", standInState, new int[] { first, second }), 120);
+			Assert.StartsWith("saved Everything: ", done);
+			Assert.Contains("TV 1x1", done);
+			Assert.Contains("TV 2x2", done);
+			Assert.EndsWith("; told before Apply: nothing; applied", done);
+			string state = this.servers.Unit.WaitMonitor(first, "command: start_quads.py", 20);
+			string unit = " ip=127.0.0.1 http_port=" + this.servers.Unit.Port + " user=administrator login=ok";
+			Assert.Contains("dim: 4\n", state);
+			Assert.Contains("panel.0: camera=2" + unit + "\n", state);
+			Assert.Contains("panel.1: camera=1" + unit + "\n", state);
+			Assert.Contains("panel.2: unset\n", state);
+			state = this.servers.Unit.WaitMonitor(second, "command: start_quads.py", 20);
+			Assert.Contains("dim: 1\n", state);
+			Assert.Contains("panel.0: camera=3" + unit + "\n", state);
 		}
 
 		/// <summary>
@@ -315,33 +281,10 @@ namespace Supervisor.Tests
 			int port = this.servers.Unit.MonitorPorts[4];
 			Job job = new Job { UnitPort = this.servers.Unit.Port, MonitorPort = port };
 			Assert.Equal("shown", this.servers.Supervisor.Run(job.ShowEmpty));
-			FxValidator validator = this.servers.Supervisor.Run(() => new FxValidator());
-			AppDomainSetup setup = new AppDomainSetup();
-			setup.ApplicationBase = Path.Combine(ServicesTests.Root, "bin");
-			setup.ConfigurationFile = Path.Combine(ServicesTests.Root, "bin", "supervisorApp.exe.config");
-			AppDomain domain = AppDomain.CreateDomain("SupervisorClient " + Guid.NewGuid().ToString("N"), null, setup);
-			try
-			{
-				MonitorsClient client = (MonitorsClient)domain.CreateInstanceFromAndUnwrap(typeof(MonitorsClient).Assembly.Location, typeof(MonitorsClient).FullName);
-				string done = null;
-				Thread thread = new Thread(() =>
-				{
-					try { done = client.DropCamera(validator, "TV drop", 3); }
-					catch (Exception e) { done = e.ToString(); }
-				});
-				thread.SetApartmentState(ApartmentState.STA);
-				thread.Start();
-				for (int i = 0; i < 120 && thread.IsAlive; i++)
-					this.servers.Supervisor.Run(Job.Pump);
-				Assert.True(thread.Join(1000), "the client did not end");
-				Assert.Equal("dropped", done);
-				string state = this.servers.Unit.WaitMonitor(port, "command: change_single_viewer_params.py", 20);
-				Assert.Contains("panel.0: camera=3 ip=127.0.0.1 http_port=" + this.servers.Unit.Port + " user=administrator login=ok\n", state);
-			}
-			finally
-			{
-				AppDomain.Unload(domain);
-			}
+			string done = this.servers.Supervisor.InClient<MonitorsClient>((client, validator) => client.DropCamera(validator, "TV drop", 3), 120);
+			Assert.Equal("dropped", done);
+			string state = this.servers.Unit.WaitMonitor(port, "command: change_single_viewer_params.py", 20);
+			Assert.Contains("panel.0: camera=3 ip=127.0.0.1 http_port=" + this.servers.Unit.Port + " user=administrator login=ok\n", state);
 		}
 
 		private string PumpUntil(int port, string text, int seconds)
@@ -349,7 +292,7 @@ namespace Supervisor.Tests
 			string state = string.Empty;
 			for (int i = 0; i < seconds && !state.Contains(text); i++)
 			{
-				this.servers.Supervisor.Run(Job.Pump);
+				this.servers.Supervisor.Run(RunningSupervisor.Pump);
 				state = this.servers.Unit.MonitorState(port);
 			}
 			return state;

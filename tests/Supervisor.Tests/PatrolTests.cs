@@ -339,31 +339,7 @@ namespace Supervisor.Tests
 		[Fact]
 		public void APatrolsTasksViewerShowsNoTaskOfAnotherPatrol()
 		{
-			FxValidator validator = this.servers.Supervisor.Run(() => new FxValidator());
-			AppDomainSetup setup = new AppDomainSetup();
-			setup.ApplicationBase = Path.Combine(ServicesTests.Root, "bin");
-			setup.ConfigurationFile = Path.Combine(ServicesTests.Root, "bin", "supervisorApp.exe.config");
-			AppDomain domain = AppDomain.CreateDomain("SupervisorClient " + Guid.NewGuid().ToString("N"), null, setup);
-			try
-			{
-				PatrolsClient client = (PatrolsClient)domain.CreateInstanceFromAndUnwrap(typeof(PatrolsClient).Assembly.Location, typeof(PatrolsClient).FullName);
-				string done = null;
-				Thread thread = new Thread(() =>
-				{
-					try { done = client.TasksShown(validator); }
-					catch (Exception e) { done = e.ToString(); }
-				});
-				thread.SetApartmentState(ApartmentState.STA);
-				thread.Start();
-				for (int i = 0; i < 600 && thread.IsAlive; i++)
-					this.servers.Supervisor.Run(() => { System.Windows.Forms.Application.DoEvents(); Thread.Sleep(50); return ""; });
-				Assert.True(thread.Join(1000), "the client did not end");
-				Assert.Equal("Monitoring / Monitoring", done);
-			}
-			finally
-			{
-				AppDomain.Unload(domain);
-			}
+			Assert.Equal("Monitoring / Monitoring", this.servers.Supervisor.InClient<PatrolsClient>((client, validator) => client.TasksShown(validator), 30));
 		}
 	}
 

@@ -187,6 +187,47 @@ namespace Supervisor.Tests
 			return this.Thread.Invoke(() => this.running.Host.Run(function));
 		}
 
+		/// <summary>
+		/// Calls a client of supervisorApp (its folder and settings) in a domain of its own, on an STA thread of its own,
+		/// while the server's thread runs its messages (the client's calls reach the server so), for up to the seconds
+		/// given: what the call returned, or its exception
+		/// </summary>
+		public string InClient<TClient>(Func<TClient, FxValidator, string> call, int seconds) where TClient : MarshalByRefObject
+		{
+			FxValidator validator = this.Run(() => new FxValidator());
+			AppDomainSetup setup = new AppDomainSetup();
+			setup.ApplicationBase = Path.Combine(ServicesTests.Root, "bin");
+			setup.ConfigurationFile = Path.Combine(ServicesTests.Root, "bin", "supervisorApp.exe.config");
+			AppDomain domain = AppDomain.CreateDomain("SupervisorClient " + Guid.NewGuid().ToString("N"), null, setup);
+			try
+			{
+				TClient client = (TClient)domain.CreateInstanceFromAndUnwrap(typeof(TClient).Assembly.Location, typeof(TClient).FullName);
+				string done = null;
+				System.Threading.Thread thread = new System.Threading.Thread(() =>
+				{
+					try { done = call(client, validator); }
+					catch (Exception e) { done = e.ToString(); }
+				});
+				thread.SetApartmentState(ApartmentState.STA);
+				thread.Start();
+				for (int i = 0; i < seconds && thread.IsAlive; i++)
+					this.Run(Pump);
+				return thread.Join(1000) ? done : "the client did not end";
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
+			}
+		}
+
+		/// <summary>Lets the server's thread run its messages and its timer (FrameworkTick) for a second</summary>
+		public static string Pump()
+		{
+			for (DateTime end = DateTime.Now.AddSeconds(1); DateTime.Now < end; System.Threading.Thread.Sleep(20))
+				System.Windows.Forms.Application.DoEvents();
+			return "pumped";
+		}
+
 		public void Dispose()
 		{
 			this.Thread.Invoke(() =>
