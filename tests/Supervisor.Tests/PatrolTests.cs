@@ -80,24 +80,33 @@ namespace Supervisor.Tests
 			/// </summary>
 			public string Setup()
 			{
+				SpvPatrol patrol = NewPatrol(this.PatrolName, null);
+				patrol.VerboseReport = true;
+				patrol.Schedule.Frequency = SpvSchedule.SpvScheduleFrequency.one_hour;
+				patrol.Save();
+				FxCollection tasks = new FxCollection(typeof(SpvTask));
+				tasks.GetObjects();
+				return tasks.Objects.Count + " tasks";
+			}
+
+			/// <summary>The unit, and a patrol over all units with the tasks of the kind given (null: every kind), as the patrol editor makes them</summary>
+			private SpvPatrol NewPatrol(string name, SpvTaskType? kind)
+			{
 				Unit();
 				SpvPatrol patrol = new SpvPatrol();
-				patrol.Name = this.PatrolName;
-				patrol.VerboseReport = true;
+				patrol.Name = name;
 				patrol.ApplyToAllUnits = true;
-				SpvSchedule schedule = patrol.Schedule;
-				schedule.Frequency = SpvSchedule.SpvScheduleFrequency.one_hour;
 				FxCollection tasks = new FxCollection(typeof(SpvTask));
 				tasks.GetObjects();
 				foreach (SpvTask task in tasks.Objects)
-				{
-					SpvPatrolTask patrolTask = new SpvPatrolTask();
-					patrolTask.Task = task;
-					patrolTask.Patrol = patrol;
-					patrol.InsertChildObject(patrolTask);
-				}
-				patrol.Save();
-				return tasks.Objects.Count + " tasks";
+					if (kind == null || task.TaskType == kind)
+					{
+						SpvPatrolTask patrolTask = new SpvPatrolTask();
+						patrolTask.Task = task;
+						patrolTask.Patrol = patrol;
+						patrol.InsertChildObject(patrolTask);
+					}
+				return patrol;
 			}
 
 			/// <summary>
@@ -153,21 +162,8 @@ namespace Supervisor.Tests
 
 			private string StartNowAndStop(string name)
 			{
-				Unit();
-				SpvPatrol patrol = new SpvPatrol();
-				patrol.Name = name;
-				patrol.ApplyToAllUnits = true;
+				SpvPatrol patrol = NewPatrol(name, SpvTaskType.Monitoring);
 				patrol.Schedule.Frequency = SpvSchedule.SpvScheduleFrequency.once;
-				FxCollection tasks = new FxCollection(typeof(SpvTask));
-				tasks.GetObjects();
-				foreach (SpvTask task in tasks.Objects)
-					if (task.TaskType == SpvTaskType.Monitoring)
-					{
-						SpvPatrolTask patrolTask = new SpvPatrolTask();
-						patrolTask.Task = task;
-						patrolTask.Patrol = patrol;
-						patrol.InsertChildObject(patrolTask);
-					}
 				patrol.Save();
 				SpvServer server = (SpvServer)FxFramework.Server;
 				server.ExecuteOrStopPatrolNow(true, patrol);
@@ -223,21 +219,8 @@ namespace Supervisor.Tests
 			/// </summary>
 			public string LogTwice()
 			{
-				Unit();
-				SpvPatrol patrol = new SpvPatrol();
-				patrol.Name = "Log round";
+				SpvPatrol patrol = NewPatrol("Log round", SpvTaskType.Log);
 				patrol.VerboseReport = true;
-				patrol.ApplyToAllUnits = true;
-				FxCollection tasks = new FxCollection(typeof(SpvTask));
-				tasks.GetObjects();
-				foreach (SpvTask task in tasks.Objects)
-					if (task.TaskType == SpvTaskType.Log)
-					{
-						SpvPatrolTask patrolTask = new SpvPatrolTask();
-						patrolTask.Task = task;
-						patrolTask.Patrol = patrol;
-						patrol.InsertChildObject(patrolTask);
-					}
 				patrol.Save();
 				string report = "";
 				for (int run = 1; run <= 2; run++)
