@@ -397,7 +397,7 @@ namespace CymeNix.Supervisor.UI
         private void FireSelectedTasksListChanges(ItemCheckEventArgs param)
         {
             SpvPatrolTasks tasks = this.Value as SpvPatrolTasks;
-            if(tasks != null && this.lstTasks != null && this.lstTasks.Items.Count > 0)
+            if(tasks != null && this.lstTasks != null)
             {
                 this.selectedTasks.Clear();
                 foreach(FxListViewItem item in this.lstTasks.Items)
