@@ -3,6 +3,7 @@ using System.Collections;
 using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.Reflection;
 using System.Windows.Forms;
 
 namespace CymeNix.Framework.WinUI
@@ -623,13 +624,19 @@ namespace CymeNix.Framework.WinUI
 			int left = 0;
 			int index = 0;
 			Region rg = new Region(e.ClipRectangle);
+			// Mono: con las pestañas desplazadas, las anteriores a la primera visible guardan su sitio y no se pintan
+			PropertyInfo showSlider = typeof(TabControl).GetProperty("ShowSlider", BindingFlags.Instance | BindingFlags.NonPublic);
+			int firstTab = (showSlider != null && (bool)showSlider.GetValue(this, null)) ? (int)typeof(TabControl).GetProperty("SliderPos", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(this, null) : -1;
 			try
 			{
 				if(TabPages.Count>0)
 				{
 					foreach(TabPage tb in TabPages)
 					{
-						PaintTab(tb, rg, index, g, ref top, ref left, e.ClipRectangle);
+						if(index >= firstTab)
+						{
+							PaintTab(tb, rg, index, g, ref top, ref left, e.ClipRectangle);
+						}
 						index++;
 					}
 				}
@@ -669,6 +676,14 @@ namespace CymeNix.Framework.WinUI
 					g.SetClip(r, CombineMode.Exclude);
 					rg.Exclude(r);
 					e.Graphics.FillRegion(FxViewer.Skin.GetBrush(FxViewer.GetBackColor(this.Parent)), rg);
+				}
+
+				// Mono no pinta (UserPaint) las flechas que desplazan las pestañas que no caben: se pintan aqui
+				if(firstTab >= 0)
+				{
+					g.ResetClip();
+					ControlPaint.DrawScrollButton(g, (Rectangle)typeof(TabControl).GetProperty("LeftScrollButtonArea", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(this, null), ScrollButton.Left, ButtonState.Normal);
+					ControlPaint.DrawScrollButton(g, (Rectangle)typeof(TabControl).GetProperty("RightScrollButtonArea", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(this, null), ScrollButton.Right, ButtonState.Normal);
 				}
 			}
 			finally
