@@ -238,12 +238,12 @@ namespace Supervisor.Tests
 		/// <summary>
 		/// The Configuration window as SpvRoot.ShowConfiguration opens it (SpvPersistentWrapper in FxViewerStyle.ModalSmallDialog):
 		/// its settings are editors, a yes/no setting is chosen in a list, and OK applies a typed workstation name to the local
-		/// configuration section, which then asks to be saved.
+		/// configuration section, which then asks to be saved; the monitors are not required, so their tab is hidden.
 		/// </summary>
 		[Fact]
 		public void TheConfigurationWindowEditsTheLocalSettings()
 		{
-			Assert.Equal("workstation Control room 3, dirty True, recording FxComboContentViewer", InNewProgram(client => client.ConfigurationWindow("Control room 3")));
+			Assert.Equal("workstation Control room 3, dirty True, recording FxComboContentViewer, monitors tab Hidden", InNewProgram(client => client.ConfigurationWindow("Control room 3")));
 		}
 
 		/// <summary>What a client of a copy of the program gives on a newly installed database (the copy deleted after)</summary>
@@ -427,7 +427,7 @@ namespace Supervisor.Tests
 					IFxContentViewer recording = ((IFxWrappedPropertyViewer)Settings(configuration, "MiscellaneousSettings").GetPropertyViewer("RecAlwaysLiveVideo")).Content;
 					((FxObjectViewer)form.Viewer).ApplyChanges();
 					return "workstation " + root.LocalConfigurationSection.IdentitySettings.WorkstationName + ", dirty " + root.LocalConfigurationSection.IsDirty()
-						+ ", recording " + recording.GetType().Name;
+						+ ", recording " + recording.GetType().Name + ", monitors tab " + root.SectionStates["!strPropertySpvRootMonitorsSelectionLabel"];
 				}
 			});
 		}

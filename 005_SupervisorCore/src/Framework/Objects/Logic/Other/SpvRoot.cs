@@ -676,7 +676,7 @@ namespace CymeNix.Supervisor.Objects
 				{
 					SelectedSection = unitSelectionSectionName;
 				}
-				SetSectionState(monitorsSelectionSectionName, FxObjectSectionStates.Browsable | FxObjectSectionStates.Hidden);
+				SetSectionState(monitorsSelectionSectionName, FxObjectSectionStates.Hidden);
 			}
 			CaptureVAVMonitorVisible = localConfigurationSection.MiscellaneousSettings.MonitorsAreRequired;
 			Client_MonitorVAVStateChanged(this, EventArgs.Empty);
