@@ -223,6 +223,7 @@ namespace CymeNix.Supervisor.Objects
 		}
 		#endregion CONSTRUCTORS
 		#region PUBLIC PROPERTIES
+		[FxProperty(NoUI = true)]
 		public bool IsDisposed
 		{
 			get
@@ -746,6 +747,7 @@ namespace CymeNix.Supervisor.Objects
 			}
 		}
 
+		[FxProperty(NoUI = true)]
 		public string ConnectedAddressWithoutPort
 		{
 			get
@@ -2036,6 +2038,7 @@ namespace CymeNix.Supervisor.Objects
 
 		public event EventHandler LocalConfigurationSectionChanged;
 
+		[FxProperty(NoUI = true)]
 		public bool IsEventSectionSelected
 		{
 			get
