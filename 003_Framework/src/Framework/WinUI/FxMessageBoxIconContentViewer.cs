@@ -174,12 +174,22 @@ namespace CymeNix.Framework.WinUI
 
 		public override int MinWidth
 		{
-			get { return PropertyViewer != null && ((FxClassPropertyInfo)PropertyViewer.Property).FxPropertyAttribute.Width > 0 ? ((FxClassPropertyInfo)PropertyViewer.Property).FxPropertyAttribute.Width : FxViewer.ImageSize.Width; }
+			get { return MinSize(this).Width; }
 		}
 
 		public override int MinHeight
 		{
-			get { return PropertyViewer != null && ((FxClassPropertyInfo)PropertyViewer.Property).FxPropertyAttribute.Height > 0 ? ((FxClassPropertyInfo)PropertyViewer.Property).FxPropertyAttribute.Height : FxViewer.ImageSize.Height; }
+			get { return MinSize(this).Height; }
+		}
+
+		/// <summary>
+		/// El tamaño de una imagen: el que pide la propiedad (Width, Height) o, si no lo pide, el de las imágenes
+		/// </summary>
+		internal static Size MinSize(FxContentViewer viewer)
+		{
+			FxPropertyAttribute attribute = viewer.PropertyViewer != null ? ((FxClassPropertyInfo)viewer.PropertyViewer.Property).FxPropertyAttribute : null;
+			return new Size(attribute != null && attribute.Width > 0 ? attribute.Width : FxViewer.ImageSize.Width,
+				attribute != null && attribute.Height > 0 ? attribute.Height : FxViewer.ImageSize.Height);
 		}
 
 		public override object Value
@@ -209,12 +219,12 @@ namespace CymeNix.Framework.WinUI
 
 		public override int MinWidth
 		{
-			get { return PropertyViewer != null && ((FxClassPropertyInfo)PropertyViewer.Property).FxPropertyAttribute.Width > 0 ? ((FxClassPropertyInfo)PropertyViewer.Property).FxPropertyAttribute.Width : FxViewer.ImageSize.Width; }
+			get { return FxImageContentViewer.MinSize(this).Width; }
 		}
 
 		public override int MinHeight
 		{
-			get { return PropertyViewer != null && ((FxClassPropertyInfo)PropertyViewer.Property).FxPropertyAttribute.Height > 0 ? ((FxClassPropertyInfo)PropertyViewer.Property).FxPropertyAttribute.Height : FxViewer.ImageSize.Height; }
+			get { return FxImageContentViewer.MinSize(this).Height; }
 		}
 
 		public override object Value

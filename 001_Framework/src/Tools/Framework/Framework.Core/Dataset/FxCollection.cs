@@ -1987,8 +1987,7 @@ namespace CymeNix.Framework
 				{
 					foreach(IFxViewer viewer in Viewers)
 					{
-						// Un visor de objeto de la colección o el visor de matriz que la muestra
-						IFxContentViewer cc = viewer is IFxObjectViewer ? ((IFxWrappedPropertyViewer)((IFxObjectViewer)viewer).GetPropertyViewer("Matrix")).Content : (IFxContentViewer)viewer;
+						IFxContentViewer cc = MatrixContentViewer(viewer);
 						Type tc = cc.GetType();
 						mi = tc.GetMethod("Export");
 						mi.Invoke(cc, null);
@@ -2064,8 +2063,7 @@ namespace CymeNix.Framework
 			{
 				foreach(IFxViewer viewer in Viewers)
 				{
-					// Un visor de objeto de la colección o el visor de matriz que la muestra
-					IFxContentViewer cc = viewer is IFxObjectViewer ? ((IFxWrappedPropertyViewer)((IFxObjectViewer)viewer).GetPropertyViewer("Matrix")).Content : (IFxContentViewer)viewer;
+					IFxContentViewer cc = MatrixContentViewer(viewer);
 					Type tc = cc.GetType();
 					mi = tc.GetMethod("Print");
 					mi.Invoke(cc, null);
@@ -2119,8 +2117,7 @@ namespace CymeNix.Framework
 		{
 			foreach(IFxViewer viewer in Viewers)
 			{
-				// Un visor de objeto de la colección o el visor de matriz que la muestra
-				IFxContentViewer cc = viewer is IFxObjectViewer ? ((IFxWrappedPropertyViewer)((IFxObjectViewer)viewer).GetPropertyViewer("Matrix")).Content : (IFxContentViewer)viewer;
+				IFxContentViewer cc = MatrixContentViewer(viewer);
 				Type tc = cc.GetType();
 				MethodInfo mi = tc.GetMethod("Search");
 				mi.Invoke(cc, null);
@@ -2172,8 +2169,7 @@ namespace CymeNix.Framework
 		{
 			foreach(IFxViewer viewer in Viewers)
 			{
-				// Un visor de objeto de la colección o el visor de matriz que la muestra
-				IFxContentViewer cc = viewer is IFxObjectViewer ? ((IFxWrappedPropertyViewer)((IFxObjectViewer)viewer).GetPropertyViewer("Matrix")).Content : (IFxContentViewer)viewer;
+				IFxContentViewer cc = MatrixContentViewer(viewer);
 				Type tc = cc.GetType();
 				MethodInfo mi = tc.GetMethod("SelectAll");
 				mi.Invoke(cc, null);
@@ -2224,12 +2220,20 @@ namespace CymeNix.Framework
 		{
 			foreach(IFxViewer viewer in Viewers)
 			{
-				// Un visor de objeto de la colección o el visor de matriz que la muestra
-				IFxContentViewer cc = viewer is IFxObjectViewer ? ((IFxWrappedPropertyViewer)((IFxObjectViewer)viewer).GetPropertyViewer("Matrix")).Content : (IFxContentViewer)viewer;
+				IFxContentViewer cc = MatrixContentViewer(viewer);
 				Type tc = cc.GetType();
 				MethodInfo mi = tc.GetMethod("SelectNone");
 				mi.Invoke(cc, null);
 			}
+		}
+
+		/// <summary>
+		/// El visor de matriz de un visor de la colección: el de su propiedad Matrix en un visor de objeto, o el
+		/// visor de matriz que la muestra
+		/// </summary>
+		private static IFxContentViewer MatrixContentViewer(IFxViewer viewer)
+		{
+			return viewer is IFxObjectViewer ? ((IFxWrappedPropertyViewer)((IFxObjectViewer)viewer).GetPropertyViewer("Matrix")).Content : (IFxContentViewer)viewer;
 		}
 
 		[NonSerialized]
