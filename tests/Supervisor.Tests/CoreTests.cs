@@ -54,12 +54,7 @@ namespace Supervisor.Tests
 				unit.Name = name;
 				unit.RemotePassword = "secret";
 				unit.ConfirmRemotePassword = "secret";
-				SpvConnectionAddress address = new SpvConnectionAddress();
-				address.Unit = unit;
-				address.Name = "LAN";
-				address.UnitAddress = "127.0.0.1:1";
-				unit.InsertChildObject(address);
-				unit.PrimaryAddress = address;
+				StandInUnit.AddPrimaryAddress(unit, "127.0.0.1:1");
 				unit.SetState(state, true);
 				unit.Save();
 				VSCamera camera = new VSCamera();

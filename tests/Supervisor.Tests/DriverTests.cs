@@ -106,12 +106,7 @@ namespace Supervisor.Tests
 						unit.Name = this.Unit;
 						unit.RemotePassword = "secret";
 						unit.ConfirmRemotePassword = "secret";
-						SpvConnectionAddress address = new SpvConnectionAddress();
-						address.Unit = unit;
-						address.Name = "LAN";
-						address.UnitAddress = "127.0.0.1:1";
-						unit.InsertChildObject(address);
-						unit.PrimaryAddress = address;
+						StandInUnit.AddPrimaryAddress(unit, "127.0.0.1:1");
 						unit.Save();
 						connection = new VSConnection(new FxReference(unit.RealObjectType, unit.GetKeys()), "127.0.0.1:1", 5000, false, false, false);
 						connections[this.Unit] = connection;

@@ -145,12 +145,7 @@ namespace Supervisor.Tests
 			unit.SerialNum = Serial;
 			unit.RemotePassword = Password;
 			unit.ConfirmRemotePassword = Password;
-			SpvConnectionAddress address = new SpvConnectionAddress();
-			address.Unit = unit;
-			address.Name = "LAN";
-			address.UnitAddress = "127.0.0.1:" + port;
-			unit.InsertChildObject(address);
-			unit.PrimaryAddress = address;
+			StandInUnit.AddPrimaryAddress(unit, "127.0.0.1:" + port);
 			unit.Save();
 			VSCamera camera = new VSCamera();
 			camera.Name = "Camera 1";

@@ -55,12 +55,7 @@ namespace Supervisor.Tests
 				unit.Name = "Monitored";
 				unit.SerialNum = "MON-1";
 				unit.RemotePassword = "pw";
-				SpvConnectionAddress address = new SpvConnectionAddress();
-				address.Unit = unit;
-				address.Name = "LAN";
-				address.UnitAddress = "127.0.0.1:" + port;
-				unit.InsertChildObject(address);
-				unit.PrimaryAddress = address;
+				StandInUnit.AddPrimaryAddress(unit, "127.0.0.1:" + port);
 				for (int id = 1; id <= 4; id++)
 				{
 					VSCamera camera = new VSCamera();
@@ -77,13 +72,25 @@ namespace Supervisor.Tests
 				return (VSUnit)units.SearchObject("Name", FxOperator.Equal, "Monitored");
 			}
 
-			public static SpvMonitor Monitor(string name, int port)
+			public static SpvMonitor Monitor(string name, int port, bool showAlarmVideo = false)
 			{
 				SpvMonitor monitor = new SpvMonitor();
 				monitor.Name = name;
 				monitor.IPAddressString = "127.0.0.1:" + port;
+				monitor.ShowAlarmVideo = showAlarmVideo;
 				monitor.Save();
 				return (SpvMonitor)monitor.GetCachedVersion();
+			}
+
+			/// <summary>The view shown on the monitor: its last selected quad layout</summary>
+			private static void Show(SpvMonitor monitor, SpvView view)
+			{
+				SpvMonitorQuadsLayout selected = new SpvMonitorQuadsLayout();
+				selected.Monitor = (FxReference)monitor;
+				selected.View = (FxReference)view.GetCachedVersion();
+				selected.QuadsLayout = view.ViewType;
+				selected.LastSelected = true;
+				selected.Insert();
 			}
 
 			/// <summary>A view of the layout, as the monitors section makes it (CreateDefaultViewFromSelectedQuadLayout), with cameras</summary>
@@ -173,13 +180,7 @@ namespace Supervisor.Tests
 				int[][] cameras = { new int[] { 2, 1 }, new int[] { 3 } };
 				for (int i = 0; i < 2; i++)
 				{
-					SpvView view = View(layouts[i], cameras[i], this.UnitPort);
-					SpvMonitorQuadsLayout selected = new SpvMonitorQuadsLayout();
-					selected.Monitor = (FxReference)Monitor("TV " + layouts[i], i == 0 ? this.MonitorPort : this.OtherMonitorPort);
-					selected.View = (FxReference)view.GetCachedVersion();
-					selected.QuadsLayout = view.ViewType;
-					selected.LastSelected = true;
-					selected.Insert();
+					Show(Monitor("TV " + layouts[i], i == 0 ? this.MonitorPort : this.OtherMonitorPort), View(layouts[i], cameras[i], this.UnitPort));
 				}
 				return "shown";
 			}
@@ -187,13 +188,7 @@ namespace Supervisor.Tests
 			/// <summary>A monitor showing an empty 2x2 view (its last selected quad layout)</summary>
 			public string ShowEmpty()
 			{
-				SpvView view = View("2x2", new int[0], this.UnitPort);
-				SpvMonitorQuadsLayout selected = new SpvMonitorQuadsLayout();
-				selected.Monitor = (FxReference)Monitor("TV drop", this.MonitorPort);
-				selected.View = (FxReference)view.GetCachedVersion();
-				selected.QuadsLayout = view.ViewType;
-				selected.LastSelected = true;
-				selected.Insert();
+				Show(Monitor("TV drop", this.MonitorPort), View("2x2", new int[0], this.UnitPort));
 				return "shown";
 			}
 
@@ -203,18 +198,7 @@ namespace Supervisor.Tests
 			/// </summary>
 			public int ShowForAlarms()
 			{
-				SpvView view = View("2x2", new int[] { 3 }, this.UnitPort);
-				SpvMonitor monitor = new SpvMonitor();
-				monitor.Name = "TV alarm";
-				monitor.IPAddressString = "127.0.0.1:" + this.MonitorPort;
-				monitor.ShowAlarmVideo = true;
-				monitor.Save();
-				SpvMonitorQuadsLayout selected = new SpvMonitorQuadsLayout();
-				selected.Monitor = (FxReference)(SpvMonitor)monitor.GetCachedVersion();
-				selected.View = (FxReference)view.GetCachedVersion();
-				selected.QuadsLayout = view.ViewType;
-				selected.LastSelected = true;
-				selected.Insert();
+				Show(Monitor("TV alarm", this.MonitorPort, true), View("2x2", new int[] { 3 }, this.UnitPort));
 				FxFramework.Server.KeepVAVInMonitor = 3;
 				return ((SpvServer)FxFramework.Server).VAVPort;
 			}

@@ -346,12 +346,7 @@ namespace Supervisor.Tests
 					unit.Name = names[i];
 					unit.RemotePassword = "secret";
 					unit.ConfirmRemotePassword = "secret";
-					SpvConnectionAddress address = new SpvConnectionAddress();
-					address.Unit = unit;
-					address.Name = "LAN";
-					address.UnitAddress = "192.0.2." + (i + 1);
-					unit.InsertChildObject(address);
-					unit.PrimaryAddress = address;
+					StandInUnit.AddPrimaryAddress(unit, "192.0.2." + (i + 1));
 					try
 					{
 						unit.Validate(true);

@@ -594,12 +594,7 @@ namespace Supervisor.Tests
 				newUnit.Name = name;
 				newUnit.RemotePassword = password;
 				newUnit.ConfirmRemotePassword = password;
-				SpvConnectionAddress connectionAddress = new SpvConnectionAddress();
-				connectionAddress.Unit = newUnit;
-				connectionAddress.Name = "LAN";
-				connectionAddress.UnitAddress = address;
-				newUnit.InsertChildObject(connectionAddress);
-				newUnit.PrimaryAddress = connectionAddress;
+				StandInUnit.AddPrimaryAddress(newUnit, address);
 				newUnit.Save();
 				return new FxReference(newUnit.RealObjectType, newUnit.GetKeys());
 			});

@@ -80,18 +80,24 @@ namespace Supervisor.Tests
 			this.process.Dispose();
 		}
 
+		/// <summary>The unit's primary connection address, a LAN one, as the unit editor adds it (the unit not saved yet)</summary>
+		public static void AddPrimaryAddress(SpvSingleUnit unit, string unitAddress)
+		{
+			SpvConnectionAddress address = new SpvConnectionAddress();
+			address.Unit = unit;
+			address.Name = "LAN";
+			address.UnitAddress = unitAddress;
+			unit.InsertChildObject(address);
+			unit.PrimaryAddress = address;
+		}
+
 		/// <summary>
 		/// Saves a new VS unit reached at a stand-in's port (its LAN address) with its camera 2, and chooses that camera in the
 		/// unit's download section as the section does (SpvDownloadCamera). Runs in the Supervisor's domain.
 		/// </summary>
 		public static SpvDownloadCamera SaveUnitDownloadingCamera2(VSUnit unit, int port, string cameraName)
 		{
-			SpvConnectionAddress address = new SpvConnectionAddress();
-			address.Unit = unit;
-			address.Name = "LAN";
-			address.UnitAddress = "127.0.0.1:" + port;
-			unit.InsertChildObject(address);
-			unit.PrimaryAddress = address;
+			AddPrimaryAddress(unit, "127.0.0.1:" + port);
 			VSCamera camera = new VSCamera();
 			camera.Unit = unit;
 			camera.IdInUnit = 2;

@@ -355,12 +355,7 @@ namespace Supervisor.Tests
 				newUnit.Name = name;
 				newUnit.RemotePassword = password;
 				newUnit.ConfirmRemotePassword = password;
-				SpvConnectionAddress connectionAddress = new SpvConnectionAddress();
-				connectionAddress.Unit = newUnit;
-				connectionAddress.Name = "LAN";
-				connectionAddress.UnitAddress = address;
-				newUnit.InsertChildObject(connectionAddress);
-				newUnit.PrimaryAddress = connectionAddress;
+				StandInUnit.AddPrimaryAddress(newUnit, address);
 				newUnit.Save();
 				// What the client sends over remoting: the unit's type and key
 				return new FxReference(newUnit.RealObjectType, newUnit.GetKeys());
