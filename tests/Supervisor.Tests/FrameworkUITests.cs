@@ -194,7 +194,7 @@ namespace Supervisor.Tests
 			// The deferred editor adds the accept and cancel buttons first
 			List<string> deferred = new List<string>(editor);
 			deferred.Insert(1, "FxOldCommandPanel");
-			deferred.Add("OK Cancel");
+			deferred.Add("None Cancel");
 			Assert.Equal(deferred, tabs[2]);
 		}
 
@@ -362,6 +362,55 @@ namespace Supervisor.Tests
 				}
 			});
 			Assert.Equal("True True", result);
+		}
+
+		[Fact]
+		public void AnObjectDialogWhoseOKIsRefusedStaysOpenWithWhatWasTypedAndClosesWithOKOnceAccepted()
+		{
+			string[] events = InClient(client =>
+			{
+				List<string> log = new List<string>();
+				FxCollection groups = new FxCollection(typeof(FxSecurityGroup));
+				groups.GetObjects();
+				FxSecurityUser user = new FxSecurityUser();
+				user.Group = (FxSecurityGroup)groups.Objects[0];
+				using (FxForm form = (FxForm)client.GetObjectViewerForm(FxViewerStyle.DeferredEditor, new object[] { user }, null, false))
+				using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer())
+				{
+					FxObjectViewer viewer = (FxObjectViewer)form.Viewer;
+					Func<string, IFxContentViewer> field = name => ((IFxWrappedPropertyViewer)viewer.GetPropertyViewer(name)).Content;
+					Action accept = () => form.BeginInvoke(new MethodInvoker(() => ((Button)viewer.AcceptButton).PerformClick()));
+					form.Shown += (sender, e) =>
+					{
+						field("NameUI").Value = "Refused once";
+						field("Password").Value = "one";
+						field("ConfirmPassword").Value = "two";
+						accept();
+						timer.Start();
+					};
+					timer.Interval = 100;
+					timer.Tick += (sender, e) =>
+					{
+						IFxForm top = (IFxForm)client.UiManager.WindowsList.Peek();
+						if (top != form && ((Form)top).Visible && log.Count == 0)
+						{
+							// The refusal's message box: its OK closes it alone
+							string label = ((FxDialogBox)((System.Collections.IList)top.Viewer.Value)[0]).Label;
+							log.Add("refused " + (label == client.Translator.GetLocalizedString("!strExceptionDifferentPassword")));
+							((FxObjectViewer)top.Viewer).AcceptButton.PerformClick();
+						}
+						else if (top == form && log.Count == 1)
+						{
+							log.Add(form.Visible + " " + field("NameUI").Value + " " + field("Password").Value);
+							field("ConfirmPassword").Value = "one";
+							accept();
+						}
+					};
+					log.Add(form.ShowDialog().ToString());
+				}
+				return log.ToArray();
+			});
+			Assert.Equal(new string[] { "refused True", "True Refused once one", "OK" }, events);
 		}
 	}
 

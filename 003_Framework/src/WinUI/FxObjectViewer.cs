@@ -249,7 +249,6 @@ namespace CymeNix.Framework.WinUI
 				viewerCommands.Dock = DockStyle.Bottom;
 				viewerCommands.CommandPressed += new CommandPressedEventHandler( ViewerCommandPressedHandler );
 				this.acceptButton = viewerCommands.AddCommand( ViewerButton.Accept, acceptCaption );
-				this.acceptButton.DialogResult = DialogResult.OK;
 				if( showCancelButton )
 				{
 					this.cancelButton = viewerCommands.AddCommand( ViewerButton.Cancel, cancelCaption );
@@ -639,6 +638,8 @@ namespace CymeNix.Framework.WinUI
 				try
 				{
 					this.ApplyChanges();
+					// Se cierra una vez aceptados los cambios: en Mono, el DialogResult del botón cerraba antes de aplicarlos
+					this.ParentForm.DialogResult = DialogResult.OK;
 				}catch( Exception _e ){
                     FxFramework.Client.ApplicationMessages.ShowMessageBox(_e.Message, _e.InnerException, "!strMessageBoxTitleError", MessageBoxIcon.Hand, MessageBoxButtons.OK, DialogResult.None);
 					this.ParentForm.DialogResult = DialogResult.None;
