@@ -421,6 +421,16 @@ namespace Supervisor.Tests
 				+ "Call ended\n", result.Replace("Call ended\nTerminating...\n", "Call ended\n"));
 		}
 
+		/// <summary>
+		/// The live section's Call (SpvSoundControls) for a unit connected at 127.0.0.1:port, whose status gives its SIP port
+		/// (5060): linphonec is told to call the unit's host at its SIP port, not at its HTTP port
+		/// </summary>
+		[Fact]
+		public void TheLiveSectionCallsTheUnitsHostAtItsSIPPort()
+		{
+			Assert.Equal("sip:administrator@127.0.0.1:5060", VideoTests.InLiveClient((client, validator, port) => client.Call(validator, port)));
+		}
+
 		/// <summary>Runs a call, on this thread, which pumps the messages of SpvAudio's timer; what happened</summary>
 		private static string AudioCall(string address)
 		{

@@ -1,8 +1,11 @@
 using System;
+using System.Drawing;
 using System.Threading;
 using CymeNix.Framework;
+using CymeNix.Framework.Reflection;
 using CymeNix.Framework.Security;
 using CymeNix.Framework.UI;
+using CymeNix.Framework.WinUI;
 using CymeNix.Supervisor;
 using CymeNix.Supervisor.Events;
 using CymeNix.Supervisor.Objects;
@@ -11,6 +14,7 @@ using CymeNix.Supervisor.RecordedVideo;
 using CymeNix.Supervisor.UI;
 using CymeNix.Supervisor.Video;
 using CymeNix.Supervisor.VS;
+using CymeNix.Supervisor.WinUI;
 using Xunit;
 
 namespace Supervisor.Tests
@@ -296,6 +300,157 @@ namespace Supervisor.Tests
 			for (int i = 0; i < 50 && !(state = this.unit.State()).Contains("dome.last: zoom_in cam=1"); i++)
 				Thread.Sleep(200);
 			Assert.Contains("dome.last: zoom_in cam=1 param=3", state);
+		}
+
+		/// <summary>A job of LiveClient, in supervisorApp's client of a running server, on a stand-in unit of two cameras</summary>
+		internal static string InLiveClient(Func<LiveClient, FxValidator, int, string> job)
+		{
+			using (StandInUnit standIn = new StandInUnit("name=Live password=pw cameras=Gate,Yard"))
+			using (RunningSupervisor supervisor = new RunningSupervisor())
+				return supervisor.InClient<LiveClient>((client, validator) => job(client, validator, standIn.Port), 120);
+		}
+
+		/// <summary>
+		/// The live section connected, its grid made 2x2 (cells Gate, Yard): the cell clicked becomes the section's selected stream,
+		/// the one that the photo, calibration and dome controls act on: the second cell's, then the first's again
+		/// </summary>
+		[Fact]
+		public void ACellClickedInTheLiveGridBecomesTheSectionsSelectedStream()
+		{
+			Assert.Equal("Yard Gate", InLiveClient((client, validator, port) => client.ClickCells(validator, port)));
+		}
+
+		/// <summary>The recorded section connected: its tree, in the framework's tree viewer, lists the unit's cameras under it</summary>
+		[Fact]
+		public void TheRecordedVideoTreeListsTheUnitsCameras()
+		{
+			Assert.Equal("Live: Gate, Yard", InLiveClient((client, validator, port) => client.RecordedTree(validator, port)));
+		}
+	}
+
+	/// <summary>supervisorApp's client domain (SpvClient with SpvWinUIManager, logged in as the administrator) and its sections of a unit</summary>
+	public class LiveClient : MarshalByRefObject
+	{
+		/// <summary>Runs the client's messages until the condition holds, for up to the seconds given</summary>
+		private static bool PumpUntil(Func<bool> condition, int seconds)
+		{
+			for (DateTime end = DateTime.Now.AddSeconds(seconds); !condition() && DateTime.Now < end; Thread.Sleep(50))
+				System.Windows.Forms.Application.DoEvents();
+			return condition();
+		}
+
+		/// <summary>
+		/// The stand-in unit added, its LAN address its connection address (SpvRoot.GetSelectedIpAddress), connected as the main
+		/// window connects it (SpvClient.BeginConnect, EndConnect); the job run once its status (cameras, SIP port) is stored
+		/// </summary>
+		private static string Connected(FxValidator validator, int port, Func<SpvClientConnection, string> job)
+		{
+			using (SpvWinUIManager uiManager = new SpvWinUIManager())
+			using (SpvClient client = new SpvClient(uiManager, null, "Supervisor VS", "Supervisor VS", null, false, null, true, 0))
+			{
+				((FxFramework)client).ExecutionMode = FxExecutionModes.StandAlone;
+				client.SetSession((SpvSession)validator.GetSession(typeof(SpvSession), validator.GetUserList()[0], string.Empty, true));
+				VSUnit unit = new VSUnit();
+				unit.Name = "Live";
+				unit.RemotePassword = "pw";
+				unit.ConfirmRemotePassword = "pw";
+				StandInUnit.AddPrimaryAddress(unit, "127.0.0.1:" + port);
+				unit.Save();
+				FxReference reference = (FxReference)(FxDBObject)unit;
+				SpvSingleUnit cached = (SpvSingleUnit)reference.GetFullObject();
+				cached.ConnectionAddress = "127.0.0.1:" + port;
+				using (SpvClientConnection connection = client.EndConnect(client.BeginConnect(reference, cached.ConnectionAddress, 5000, false, false, null, null)))
+				{
+					if (!PumpUntil(() => connection.State == SpvConnectionStates.Connected && cached.GetCameras().Objects.Count == 2 && cached.SoundSIPPort > 0, 60))
+						return "not connected: " + connection.State + " " + cached.GetCameras().Objects.Count + " cameras, SIP port " + cached.SoundSIPPort;
+					return job(connection);
+				}
+			}
+		}
+
+		private static string Camera(ISpvVideoStream stream)
+		{
+			return stream == null ? "none" : ((SpvCamera)stream.Camera.GetExcerpt(typeof(SpvCamera))).Name;
+		}
+
+		/// <summary>
+		/// The live section shown (PlayLive), its 2x2 button, then a click on the first row's second cell, then on its first
+		/// (what FxGridContentViewer's item viewers do on a click: the grid's selected position); the camera of the photo
+		/// controls' stream after each click
+		/// </summary>
+		public string ClickCells(FxValidator validator, int port)
+		{
+			return Connected(validator, port, connection =>
+			{
+				using (SpvLiveSection section = new SpvLiveSection())
+				{
+					section.ClientConnection = connection;
+					section.PlayLive();
+					section.GridAndVideo.LiveToolbarsControls.VideoQuadsControl.Grid2x2();
+					SpvLiveVideoGrid grid = section.GridAndVideo.LiveVideoGrid;
+					if (!PumpUntil(() => ((SpvVideoFrameHolder)grid.Items[0, 0]).VideoStream != null && ((SpvVideoFrameHolder)grid.Items[1, 0]).VideoStream != null, 30))
+						return "no video in the cells";
+					string selected = "";
+					foreach (Point cell in new Point[] { new Point(1, 0), new Point(0, 0) })
+					{
+						grid.SelectedPosition = cell;
+						selected += " " + Camera(section.DomeAndPhotoControls.LocalPhotoControls.VideoStream);
+					}
+					return selected.Trim();
+				}
+			});
+		}
+
+		/// <summary>
+		/// The recorded section given the connection as the main window gives it; its date and camera selector in the viewer
+		/// that the section's window shows it in, whose tree (FxTreeContentViewer) expands its root: the root and its children
+		/// </summary>
+		public string RecordedTree(FxValidator validator, int port)
+		{
+			return Connected(validator, port, connection =>
+			{
+				using (SpvRecordedSection section = new SpvRecordedSection())
+				{
+					section.ClientConnection = connection;
+					FxClassInfo selector = FxFramework.Client.Reflector.GetClassInfo(typeof(SpvRecordedVideoDateAndCameraSelector));
+					using (FxObjectViewer viewer = (FxObjectViewer)FxFramework.Client.UiManager.GetNewObjectViewer(FxViewerStyle.View, selector, true, null, true))
+					{
+						viewer.Value = new object[] { section.DateAndCameraSelector };
+						FxTreeView tree = (FxTreeView)((FxTreeContentViewer)((IFxWrappedPropertyViewer)viewer.GetPropertyViewer("Tree")).Content).Controls[0];
+						string children = "";
+						foreach (FxTreeNode node in tree.Nodes[0].Nodes)
+							children += (children.Length == 0 ? "" : ", ") + node.Text;
+						return tree.Nodes[0].Text + ": " + children;
+					}
+				}
+			});
+		}
+
+		/// <summary>
+		/// The live section's sound controls (given the unit by the section) call the unit, the audio traces on (FxTraces.TraceAudio):
+		/// the address that the linphonec stand-in answers it is contacting
+		/// </summary>
+		public string Call(FxValidator validator, int port)
+		{
+			return Connected(validator, port, connection =>
+			{
+				System.IO.StringWriter traces = new System.IO.StringWriter();
+				System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(traces));
+				FxFramework.Traces.TraceAudio = true;
+				using (SpvLiveSection section = new SpvLiveSection())
+				{
+					section.ClientConnection = connection;
+					section.TreeAndInformation.SoundControl.Call();
+					PumpUntil(() => traces.ToString().Contains("Audio stream established"), 20);
+					System.Text.RegularExpressions.Match contacting = System.Text.RegularExpressions.Regex.Match(traces.ToString(), @"Contacting (\S+)");
+					return contacting.Success ? contacting.Groups[1].Value : traces.ToString();
+				}
+			});
+		}
+
+		public override object InitializeLifetimeService()
+		{
+			return null;
 		}
 	}
 }

@@ -117,6 +117,7 @@ namespace CymeNix.Framework.WinUI
 				if (count == 0)
 				{
 					removed.AddRange(this.Controls);
+					this.Controls.Clear();
 				}
 				else
 				{

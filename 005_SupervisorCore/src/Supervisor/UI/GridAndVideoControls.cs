@@ -170,8 +170,8 @@ namespace CymeNix.Supervisor.UI
 		/// <param name="liveSection">The live section.</param>
 		public GridAndVideoControls(SpvLiveSection liveSection)
 		{
-			liveVideoGrid							= new SpvLiveVideoGrid();
 			liveToolbarsControls					= new SpvLiveToolbarsControls(liveSection);
+			LiveVideoGrid							= new SpvLiveVideoGrid();
 		}
 	}
 }

@@ -61,7 +61,7 @@ namespace CymeNix.Supervisor.UI
 			{
 				this.audio.RunAudioObject(null);
 			}
-			string address = singleUnit.ConnectionAddress;
+			string address = singleUnit.ConnectionAddress.Split(':')[0];
 			if (singleUnit.SoundSIPPort > 0)
 				address += ":" + singleUnit.SoundSIPPort.ToString();
 			this.audio.InitCall(singleUnit.GetConnectionUser(), singleUnit.GetRemotePassword(), "sip:" + singleUnit.GetConnectionUser() + "@" + address);

@@ -10,7 +10,7 @@ namespace CymeNix.Supervisor.RecordedVideo
 	/// Seleccionador de cámaras grabadas para Video remoto
 	/// </summary>
 	[FxClass(UIClass=true,Translate=false)]
-	public class SpvRecordedVideoCameraSelector: FxDBObject,IFxContextAwareNode
+	public class SpvRecordedVideoCameraSelector: FxDBObject,IFxContextAwareNode,IFxNode
 
 	{
 		//Se guardan los estados de grabación para cada cámara, para después poderlos simplemente actualizar
@@ -327,6 +327,12 @@ namespace CymeNix.Supervisor.RecordedVideo
 			{
 				return cameraRecordingsList;
 			}
+		}
+
+		[FxProperty(NoDB=true,NoUI=true)]
+		bool IFxNode.HasChildren
+		{
+			get{return true;}
 		}
 
 		private FxTree tree;
