@@ -118,15 +118,7 @@ namespace Supervisor.Tests
 		/// </summary>
 		private static bool PumpUntil(Func<bool> condition)
 		{
-			DateTime end = DateTime.Now.AddSeconds(20);
-			while (!condition())
-			{
-				if (DateTime.Now > end)
-					return false;
-				Application.DoEvents();
-				Thread.Sleep(50);
-			}
-			return true;
+			return LiveClient.PumpUntil(condition, 20);
 		}
 
 		/// <summary>

@@ -439,16 +439,7 @@ namespace Supervisor.Tests
 			SpvAudio audio = new SpvAudio();
 			audio.StateChanged += (sender, e) => { lock (states) states.Add(audio.State.ToString()); };
 			audio.OutputDataReceived += (sender, e) => { if (e.Data != null) lock (lines) lines.Add(e.Data); };
-			Func<Func<bool>, int, bool> pumpUntil = (condition, seconds) =>
-			{
-				DateTime end = DateTime.Now.AddSeconds(seconds);
-				while (!condition() && DateTime.Now < end)
-				{
-					Application.DoEvents();
-					Thread.Sleep(50);
-				}
-				return condition();
-			};
+			Func<Func<bool>, int, bool> pumpUntil = LiveClient.PumpUntil;
 			try
 			{
 				// SpvSoundControls.Call

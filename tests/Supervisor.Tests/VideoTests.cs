@@ -331,8 +331,8 @@ namespace Supervisor.Tests
 	/// <summary>supervisorApp's client domain (SpvClient with SpvWinUIManager, logged in as the administrator) and its sections of a unit</summary>
 	public class LiveClient : MarshalByRefObject
 	{
-		/// <summary>Runs the client's messages until the condition holds, for up to the seconds given</summary>
-		private static bool PumpUntil(Func<bool> condition, int seconds)
+		/// <summary>Runs this thread's messages until the condition holds, for up to the seconds given</summary>
+		internal static bool PumpUntil(Func<bool> condition, int seconds)
 		{
 			for (DateTime end = DateTime.Now.AddSeconds(seconds); !condition() && DateTime.Now < end; Thread.Sleep(50))
 				System.Windows.Forms.Application.DoEvents();
