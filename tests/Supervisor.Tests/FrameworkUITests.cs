@@ -147,6 +147,40 @@ namespace Supervisor.Tests
 			Assert.Throws<ArgumentException>(() => new FxWinUIManager().AddContentViewers(typeof(FxSecurityUser), typeof(FxForm)));
 		}
 
+		private static readonly DateTime EndTime = new DateTime(2026, 12, 11, 6, 1, 9);
+
+		/// <summary>
+		/// A date field as an event's viewer shows its times (the manager's viewer of DateTime): a date, then an empty date
+		/// (DateTime.MinValue, an event not ended), which shows nothing instead of the date before it, then the date again;
+		/// each repainted on the screen
+		/// </summary>
+		[Fact]
+		public void ADateFieldShowsItsDateAndNothingForAnEmptyOne()
+		{
+			string[] shown = InClient(client =>
+			{
+				using (Form form = new Form())
+				{
+					Control field = (Control)client.UiManager.GetNewContentViewer(FxViewerStyle.Viewer, typeof(DateTime), false, false);
+					form.Controls.Add(field);
+					form.Show();
+					bool repainted = false;
+					field.Controls[0].Invalidated += (sender, e) => repainted = true;
+					List<string> texts = new List<string>();
+					foreach (DateTime date in new DateTime[] { EndTime, DateTime.MinValue, EndTime })
+					{
+						repainted = false;
+						((IFxContentViewer)field).Value = date;
+						texts.Add(field.Controls[0].Text.Trim() + (repainted ? string.Empty : " not repainted"));
+					}
+					return texts.ToArray();
+				}
+			});
+			DateTimeFormatInfo format = CultureInfo.CurrentCulture.DateTimeFormat;
+			string text = EndTime.ToString(format.ShortDatePattern + " " + format.LongTimePattern);
+			Assert.Equal(new string[] { text, string.Empty, text }, shown);
+		}
+
 		[Fact]
 		public void TheObjectViewerBuildsTheUsersTilesFromTheSitesOfTheViewerStyle()
 		{

@@ -327,11 +327,8 @@ namespace Supervisor.Tests
 		/// </summary>
 		public string SaveAndApply(FxValidator validator, string name, string standInState, int[] monitorPorts)
 		{
-			using (SpvWinUIManager uiManager = new SpvWinUIManager())
-			using (SpvClient client = new SpvClient(uiManager, null, "Supervisor VS", "Supervisor VS", null, false, null, true, 0))
+			return RunningSupervisor.AsAdministrator(validator, client =>
 			{
-				((FxFramework)client).ExecutionMode = FxExecutionModes.StandAlone;
-				client.SetSession((SpvSession)validator.GetSession(typeof(SpvSession), validator.GetUserList()[0], string.Empty, true));
 				using (SpvTVMonitors window = new SpvTVMonitors())
 				{
 					SpvMonitorlist list = window.MonitorlistAndCameraPanel.Monitorlist;
@@ -357,17 +354,14 @@ namespace Supervisor.Tests
 					window.GlobalPresentations.ApplyDeleteButtons.Apply();
 					return "saved " + name + ": " + string.Join(", ", monitors.ToArray()) + "; told before Apply: " + told + "; applied";
 				}
-			}
+			});
 		}
 
 		/// <summary>The monitor selected in the list, the camera of the unit dropped on the first pane of its view</summary>
 		public string DropCamera(FxValidator validator, string monitorName, int cameraId)
 		{
-			using (SpvWinUIManager uiManager = new SpvWinUIManager())
-			using (SpvClient client = new SpvClient(uiManager, null, "Supervisor VS", "Supervisor VS", null, false, null, true, 0))
+			return RunningSupervisor.AsAdministrator(validator, client =>
 			{
-				((FxFramework)client).ExecutionMode = FxExecutionModes.StandAlone;
-				client.SetSession((SpvSession)validator.GetSession(typeof(SpvSession), validator.GetUserList()[0], string.Empty, true));
 				using (SpvTVMonitors window = new SpvTVMonitors())
 				{
 					FxCollection monitors = new FxCollection(typeof(SpvMonitor));
@@ -391,7 +385,7 @@ namespace Supervisor.Tests
 					wrapper.ChangeViewPanelCamera(pane, pane.Camera, (FxReference)camera);
 					return "dropped";
 				}
-			}
+			});
 		}
 
 		public override object InitializeLifetimeService()

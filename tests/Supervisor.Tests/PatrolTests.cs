@@ -335,11 +335,8 @@ namespace Supervisor.Tests
 		/// </summary>
 		public string TasksShown(FxValidator validator)
 		{
-			using (SpvWinUIManager uiManager = new SpvWinUIManager())
-			using (SpvClient client = new SpvClient(uiManager, null, "Supervisor VS", "Supervisor VS", null, false, null, true, 0))
+			return RunningSupervisor.AsAdministrator(validator, client =>
 			{
-				((FxFramework)client).ExecutionMode = FxExecutionModes.StandAlone;
-				client.SetSession((SpvSession)validator.GetSession(typeof(SpvSession), validator.GetUserList()[0], string.Empty, true));
 				FxCollection patrols = new FxCollection(typeof(SpvPatrol));
 				patrols.AddCondition("PatrolIsPermanent", FxOperator.IsEqualTo, true);
 				patrols.GetObjects();
@@ -363,7 +360,7 @@ namespace Supervisor.Tests
 					other.Delete();
 					return before + " / " + after;
 				}
-			}
+			});
 		}
 
 		private static string Tasks(SpvPatrolTasksContentViewer viewer)

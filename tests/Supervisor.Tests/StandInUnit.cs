@@ -7,8 +7,10 @@ using System.Net;
 using System.Text.RegularExpressions;
 using System.Threading;
 using CymeNix.Framework;
+using CymeNix.Supervisor;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.VS;
+using CymeNix.Supervisor.WinUI;
 
 namespace Supervisor.Tests
 {
@@ -223,6 +225,18 @@ namespace Supervisor.Tests
 			finally
 			{
 				AppDomain.Unload(domain);
+			}
+		}
+
+		/// <summary>In a client's domain: supervisorApp's client (SpvClient with SpvWinUIManager) logged in as the administrator, for the job</summary>
+		public static string AsAdministrator(FxValidator validator, Func<SpvClient, string> job)
+		{
+			using (SpvWinUIManager uiManager = new SpvWinUIManager())
+			using (SpvClient client = new SpvClient(uiManager, null, "Supervisor VS", "Supervisor VS", null, false, null, true, 0))
+			{
+				((FxFramework)client).ExecutionMode = FxExecutionModes.StandAlone;
+				client.SetSession((SpvSession)validator.GetSession(typeof(SpvSession), validator.GetUserList()[0], string.Empty, true));
+				return job(client);
 			}
 		}
 

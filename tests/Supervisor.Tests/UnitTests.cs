@@ -10,6 +10,8 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using CymeNix.Framework;
+using CymeNix.Framework.UI;
+using CymeNix.Framework.WinUI;
 using CymeNix.Supervisor;
 using CymeNix.Supervisor.Events;
 using CymeNix.Supervisor.Objects;
@@ -259,6 +261,17 @@ namespace Supervisor.Tests
 			Assert.StartsWith("address: " + url + "\nOnQuit raised\nclosed after Quit\npage:\n", result);
 			Assert.Contains("Test Unit\r\nVS4 3.1.2.0, serial VS-TEST-1", result);
 			Assert.Contains("Camera 1\t[Entrance]", result);
+		}
+
+		/// <summary>
+		/// The VS unit dialog as the units' list opens it for a new unit (FxCollection.AddNewRow, FxViewerStyle.Dialog): one
+		/// panel of accept and cancel buttons, the dialog's own; the viewer of its passwords (VSUnit.VSPassword) adds none
+		/// </summary>
+		[Fact]
+		public void TheUnitDialogHasOnlyItsOwnAcceptAndCancelButtons()
+		{
+			using (RunningSupervisor supervisor = new RunningSupervisor())
+				Assert.Equal("1", supervisor.InClient<UnitDialogClient>((client, validator) => client.CommandPanels(validator), 60));
 		}
 	}
 
@@ -603,6 +616,38 @@ namespace Supervisor.Tests
 					FxFramework.Framework.Dispose();
 					Application.ExitThread();
 				}));
+		}
+
+		public override object InitializeLifetimeService()
+		{
+			return null;
+		}
+	}
+
+	/// <summary>supervisorApp's client domain, for the unit dialog</summary>
+	public class UnitDialogClient : MarshalByRefObject
+	{
+		/// <summary>The panels of accept and cancel buttons (FxOldCommandPanel) that the dialog of a new VS unit shows</summary>
+		public string CommandPanels(FxValidator validator)
+		{
+			return RunningSupervisor.AsAdministrator(validator, client =>
+			{
+				// The main window's root, whose state the unit's connection panel asks
+				using (SpvRoot root = new SpvRoot())
+				{
+					client.RootObject = root;
+					using (Control form = (Control)client.GetObjectViewerForm(FxViewerStyle.Dialog, new FxObject[] { new VSUnit() }, null, false))
+						return CommandPanels(form).ToString();
+				}
+			});
+		}
+
+		private static int CommandPanels(Control control)
+		{
+			int panels = control is FxOldCommandPanel ? 1 : 0;
+			foreach (Control child in control.Controls)
+				panels += CommandPanels(child);
+			return panels;
 		}
 
 		public override object InitializeLifetimeService()

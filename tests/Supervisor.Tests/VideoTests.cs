@@ -345,11 +345,8 @@ namespace Supervisor.Tests
 		/// </summary>
 		private static string Connected(FxValidator validator, int port, Func<SpvClientConnection, string> job)
 		{
-			using (SpvWinUIManager uiManager = new SpvWinUIManager())
-			using (SpvClient client = new SpvClient(uiManager, null, "Supervisor VS", "Supervisor VS", null, false, null, true, 0))
+			return RunningSupervisor.AsAdministrator(validator, client =>
 			{
-				((FxFramework)client).ExecutionMode = FxExecutionModes.StandAlone;
-				client.SetSession((SpvSession)validator.GetSession(typeof(SpvSession), validator.GetUserList()[0], string.Empty, true));
 				VSUnit unit = new VSUnit();
 				unit.Name = "Live";
 				unit.RemotePassword = "pw";
@@ -365,7 +362,7 @@ namespace Supervisor.Tests
 						return "not connected: " + connection.State + " " + cached.GetCameras().Objects.Count + " cameras, SIP port " + cached.SoundSIPPort;
 					return job(connection);
 				}
-			}
+			});
 		}
 
 		private static string Camera(ISpvVideoStream stream)

@@ -11,11 +11,12 @@ namespace CymeNix.Framework.WinUI
             this.InitializeComponent();
             // Fecha y hora con los formatos cortos de la cultura, como en las listas
             this.dtpDatePicker.Format = DateTimePickerFormat.Custom;
-            this.dtpDatePicker.CustomFormat = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern + " " + System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.LongTimePattern;
+            this.dtpDatePicker.CustomFormat = this.dateFormat;
             this.dtpDatePicker.ValueChanged += new System.EventHandler(this.dtpDatePicker_ValueChanged);
         }
         #region Sizes
 
+        private readonly string dateFormat = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern + " " + System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.LongTimePattern;
         private System.Windows.Forms.DateTimePicker dtpDatePicker;
         private System.ComponentModel.IContainer components;
 
@@ -85,7 +86,11 @@ namespace CymeNix.Framework.WinUI
             set
             {
                 base.Value = value;
-                if (value is DateTime && (DateTime)value >= DateTimePicker.MinimumDateTime && (DateTime)value <= DateTimePicker.MaximumDateTime)
+                bool hasDate = value is DateTime && (DateTime)value >= DateTimePicker.MinimumDateTime && (DateTime)value <= DateTimePicker.MaximumDateTime;
+                // Una fecha vacía (DateTime.MinValue) se muestra como un campo vacío; Mono no repinta al cambiar el formato
+                this.dtpDatePicker.CustomFormat = hasDate ? this.dateFormat : " ";
+                this.dtpDatePicker.Invalidate();
+                if (hasDate)
                 {
                     this.DisableValueChanged();
                     this.dtpDatePicker.Value = (DateTime)value;
@@ -96,6 +101,7 @@ namespace CymeNix.Framework.WinUI
 
         private void dtpDatePicker_ValueChanged(object sender, System.EventArgs e)
         {
+            this.dtpDatePicker.CustomFormat = this.dateFormat;
             base.Value = this.dtpDatePicker.Value;
             this.FireValueChanged(this, e);
         }

@@ -273,7 +273,7 @@ namespace CymeNix.Supervisor.VS
 		}
 
         private VSPassword vSPassword = null;
-        [FxProperty(NoDB = true, Section = "", Sites = FxPropertySites.Edit, Wrapper = FxPropertyWrapperStyle.Object)]
+        [FxProperty(NoDB = true, Section = "", Sites = FxPropertySites.Edit, HideAcceptCancelButtons = true, Wrapper = FxPropertyWrapperStyle.Object)]
         public VSPassword VSPassword
         {
             get { return vSPassword; }
