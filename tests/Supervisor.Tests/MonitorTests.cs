@@ -12,7 +12,6 @@ using CymeNix.Supervisor.Monitors;
 using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.UI;
 using CymeNix.Supervisor.VS;
-using CymeNix.Supervisor.WinUI;
 using Xunit;
 
 namespace Supervisor.Tests

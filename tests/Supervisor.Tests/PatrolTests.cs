@@ -14,7 +14,6 @@ using CymeNix.Supervisor.Objects;
 using CymeNix.Supervisor.Patrol;
 using CymeNix.Supervisor.UI;
 using CymeNix.Supervisor.VS;
-using CymeNix.Supervisor.WinUI;
 using Xunit;
 
 namespace Supervisor.Tests

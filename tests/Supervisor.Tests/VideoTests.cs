@@ -14,7 +14,6 @@ using CymeNix.Supervisor.RecordedVideo;
 using CymeNix.Supervisor.UI;
 using CymeNix.Supervisor.Video;
 using CymeNix.Supervisor.VS;
-using CymeNix.Supervisor.WinUI;
 using Xunit;
 
 namespace Supervisor.Tests
