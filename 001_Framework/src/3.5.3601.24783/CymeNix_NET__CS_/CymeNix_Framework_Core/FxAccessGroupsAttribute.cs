@@ -66,6 +66,9 @@ namespace CymeNix.Framework {
 		#region Internos
 		internal FxAccessLevel GetAccessLevelFor(FxIdentity identity) {
 			FxAccessLevel resultAccessLevel;
+			if (groups == null) {
+				return FxAccessLevel.NoAccess;
+			}
 			if (requireAll) {
 				resultAccessLevel = accessLevel;
 				foreach (string group in groups) {
