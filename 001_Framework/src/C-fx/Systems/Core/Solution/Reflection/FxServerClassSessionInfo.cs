@@ -374,6 +374,7 @@ namespace CymeNix.Framework.Reflection {
                 }
 
                 conditionClause += ")";
+                condition.Property = "FilterAll";
                 return conditionClause;
             }
 
