@@ -580,7 +580,7 @@ namespace CymeNix.Framework
 				(isString && 
 				(objectPropertyValue == null || String.IsNullOrEmpty ((string)objectPropertyValue)) && 
 				(filterValue == null || String.IsNullOrEmpty ((string)filterValue))))) {
-				matches = true;
+				matches = (op != FxOperator.IsNotEqualTo && op != FxOperator.IsGreaterThan && op != FxOperator.IsLessThan);
 			} else if (objectPropertyValue != null && filterValue != null) {
 				switch (op) {
 					case FxOperator.IsEqualTo:	
