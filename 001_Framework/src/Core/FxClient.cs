@@ -1430,7 +1430,7 @@ namespace CymeNix.Framework
                         foreach (FxAsyncRequestControl check in requests)
                         {
                             TimeSpan diferencia = DateTime.Now - check.StartTime;
-                            if (diferencia > AsyncRequestTimeout && !check.AsyncResult.IsCompleted && loadingObjects == null && !this.InstallMode)
+                            if (diferencia > AsyncRequestTimeout && !check.AsyncResult.IsCompleted && loadingObjects == null && !this.InstallMode && !HasInfoDialog(check))
                             {
                                 FxInfoDialog taskInfo = ShowTaskMessageInfo(check, check.WaitDescription);
                                 if (taskInfo != null)
@@ -1528,6 +1528,18 @@ namespace CymeNix.Framework
             }
             resetSpv = true;
             FxFramework.Client.Logout();
+        }
+
+        private bool HasInfoDialog(FxAsyncRequestControl request)
+        {
+            foreach (FxInfoDialog taskinfo in taskInfoDialogs)
+            {
+                if (taskinfo.TaskInfoDialog != null && request.Equals(taskinfo.TaskInfoDialog.Request))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         private void RemoveInfoDialog(FxAsyncRequestControl request, FxInfoDialog dialog)
