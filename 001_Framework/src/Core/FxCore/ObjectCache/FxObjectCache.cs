@@ -611,6 +611,10 @@ namespace CymeNix.Framework
                         Trace.WriteLineIf(FxFramework.Traces.TraceObjectCache.TraceInfo, "Adding object cache entry " + entry.ToString(), name);
                     }
             }
+            else if (objects.TryGetValue(keys, out entry))
+            {
+                entry.Update(null);
+            }
         }
         public void AddFxObject(FxObject _object)
         {
