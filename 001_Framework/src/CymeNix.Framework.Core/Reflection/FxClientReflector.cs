@@ -80,14 +80,18 @@ namespace CymeNix.Framework.Reflection
 			int firstIcon = -1;
 			ImageList imageList = new ImageList();
 			imageList.ColorDepth = ColorDepth.Depth32Bit;
+			imageList.ImageSize = new Size(imageStrip.Height, imageStrip.Height);
 			imageList.Images.Add(new Bitmap(imageStrip.Height, imageStrip.Height));
 			imageList.Images.AddStrip(imageStrip);
-			for (int i = 0; i < imageList.Images.Count; i++)
+			for (int i = 1; i < imageList.Images.Count; i++)
 			{
 				using (Stream stream = new MemoryStream())
 				{
 					imageList.Images[i].Save(stream, System.Drawing.Imaging.ImageFormat.Png);
-					firstIcon = this.AddIcon(stream, false);
+					stream.Position = 0;
+					int index = this.AddIcon(stream, false);
+					if (firstIcon == -1)
+						firstIcon = index;
 				}
 			}
 			imageList.Images.Clear();
