@@ -142,24 +142,27 @@ namespace CymeNix.Framework.Database
 		{
 			FxDbConnection dbConnection = null;
 
-			foreach (FxDbConnection cnn in this.dbConnections)
+			lock (this.dbConnections)
 			{
-				if (!cnn.Busy)
+				foreach (FxDbConnection cnn in this.dbConnections)
 				{
-					dbConnection = cnn;
-					break;
+					if (!cnn.Busy)
+					{
+						dbConnection = cnn;
+						break;
+					}
 				}
+
+				if (dbConnection == null)
+				{
+					dbConnection = new FxDbConnection(this.GetOleDbConnection());
+
+					dbConnection.Disposed += new EventHandler(this.dbConnection_Disposed);
+					this.dbConnections.Add(dbConnection);
+				}
+
+				dbConnection.Busy = true;
 			}
-
-			if (dbConnection == null)
-			{
-				dbConnection = new FxDbConnection(this.GetOleDbConnection());
-
-				dbConnection.Disposed += new EventHandler(this.dbConnection_Disposed);
-				this.dbConnections.Add(dbConnection);
-			}
-
-			dbConnection.Busy = true;
 
 			return dbConnection;
 		}
@@ -328,6 +331,7 @@ namespace CymeNix.Framework.Database
 			catch (OleDbException exception)
 			{
 				CheckException(exception);
+				throw;
 			}
 
 			return null;
@@ -349,6 +353,7 @@ namespace CymeNix.Framework.Database
 			catch (OleDbException exception)
 			{
 				CheckException(exception);
+				throw;
 			}
 
 			return null;
@@ -885,7 +890,7 @@ namespace CymeNix.Framework.Database
 
                         if (FxFile.HaveDateTimeFolder(folderType))
                         {
-                            List<string> dtFolders = FxFolderInfo.GetFoldersInFolder(FxFile.GetPathName(FxFileType.VideoFile), false);
+                            List<string> dtFolders = FxFolderInfo.GetFoldersInFolder(FxFile.GetPathName(folderType), false);
 
                             if (dtFolders != null && dtFolders.Count > 0)
                             {
