@@ -221,7 +221,7 @@ namespace CymeNix.Framework.Reflection {
 				foreach(object valueEnum in Enum.GetValues(enumType)) {
 					int iValue = (int)valueEnum;
 					int iType = (int)_value;
-					if((iValue == 0 ? iType == 0 : (iType & iValue) == iValue)) {
+					if(flagsAttribute != null ? (iValue == 0 ? iType == 0 : (iType & iValue) == iValue) : iType == iValue) {
 						returnIconIndex = i;
 						break;
 					}
