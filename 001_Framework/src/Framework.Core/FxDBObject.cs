@@ -82,7 +82,7 @@ namespace CymeNix.Framework
 		{
 			get
 			{
-				return !this.GetType().Equals(this.type);
+				return !this.GetType().Equals(this.RealObjectType);
 			}
 		}
 		
