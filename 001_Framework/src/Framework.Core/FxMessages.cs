@@ -11,7 +11,8 @@ public class FxServerMessages : FxMessages
         String title, MessageBoxIcon icon, MessageBoxButtons buttons, int timeout)
     {
         FxInformation information = new FxInformation();
-        information.Text = title;
+        information.Text = title + ": " + label
+            + (additionalInfo != null ? Environment.NewLine + additionalInfo.ToString() : String.Empty);
         information.Severity = FxSeverityLevel.warning;
 
         FxFramework.Server.SendInformationToSession(information, null);
