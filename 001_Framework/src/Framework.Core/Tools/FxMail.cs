@@ -182,6 +182,8 @@ namespace CymeNix.Framework
                 // Create the message. 
                 MailMessage message =
                     new MailMessage();
+                try
+                {
 
                 
                 if(attachmentFiles.Count > 0)
@@ -223,12 +225,12 @@ namespace CymeNix.Framework
                 if(smtpServerPort >= 0)
                     client.Port = smtpServerPort;
 
-                try
-                {
                     if (synchronous)
                     {
                         // Send the message. 
                         client.Send(message);
+                        sendingMail = false;
+                        message.Dispose();
 
 
                     }
@@ -247,6 +249,8 @@ namespace CymeNix.Framework
                     Trace.WriteLine("Error sending mail: " + ex.ToString());
                     if(ex.InnerException != null)
                         Trace.WriteLine("Inner error sending mail: " + ex.InnerException.ToString());
+                    sendingMail = false;
+                    message.Dispose();
                     throw;
                 }
             }
