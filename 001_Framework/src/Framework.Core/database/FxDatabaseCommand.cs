@@ -235,8 +235,9 @@ namespace CymeNix.Framework.Database
                                         }
 
                                         // Collections are always differents
-                                        if (newValue != null && oldValue != null
-                                            && newValue.GetType() != typeof(FxCollection) && !newValue.Equals(oldValue))
+                                        object anyValue = newValue != null ? newValue : oldValue;
+                                        if (anyValue != null
+                                            && anyValue.GetType() != typeof(FxCollection) && !object.Equals(newValue, oldValue))
                                         {
                                             modifiedSomeone = true;
                                             break;
@@ -384,16 +385,16 @@ namespace CymeNix.Framework.Database
 		/// <param name="context">Serialization context.</param>
 		public void GetObjectData(SerializationInfo info, StreamingContext context)
 		{	
-			FxObject[] insert = ((insertList!=null) && (insertList.Count>0)) ? (FxObject[])((ArrayList)insertList).ToArray(typeof(FxObject)) : null;
+			FxObject[] insert = ((insertList!=null) && (insertList.Count>0)) ? (FxObject[])new ArrayList(insertList).ToArray(typeof(FxObject)) : null;
 			info.AddValue("insertList", insert, typeof(FxObject[]));
 
-			FxObject[] update = (updateList!=null && updateList.Count>0) ? (FxObject[])((ArrayList)updateList).ToArray(typeof(FxObject)) : null;
+			FxObject[] update = (updateList!=null && updateList.Count>0) ? (FxObject[])new ArrayList(updateList).ToArray(typeof(FxObject)) : null;
 			info.AddValue("updateList", update, typeof(FxObject[]));
 
-			FxReference[] delete = (deleteList!=null && deleteList.Count>0) ? (FxReference[])((ArrayList)deleteList).ToArray(typeof(FxReference)) : null;
+			FxReference[] delete = (deleteList!=null && deleteList.Count>0) ? (FxReference[])new ArrayList(deleteList).ToArray(typeof(FxReference)) : null;
 			info.AddValue("deleteList", delete, typeof(FxReference[]));
 
-			object[] deleteVersions = deleteListVersions == null ? null : ((ArrayList)deleteListVersions).ToArray();
+			object[] deleteVersions = deleteListVersions == null ? null : new ArrayList(deleteListVersions).ToArray();
 			info.AddValue("deleteListVersions", deleteVersions, typeof(object[]));
 		}
 
@@ -514,9 +515,9 @@ namespace CymeNix.Framework.Database
 
             if (deleteList != null)
             {
-                foreach (FxObject obj in deleteList)
+                foreach (FxReference obj in deleteList)
                 {
-                    if (type.IsAssignableFrom(obj.GetType()))
+                    if (type.IsAssignableFrom(obj.Type))
                     {
                         ret--;
                     }
