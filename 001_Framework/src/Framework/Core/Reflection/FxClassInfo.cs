@@ -365,7 +365,7 @@ namespace CymeNix.Framework.Reflection {
                 string[] resNames = classType.Assembly.GetManifestResourceNames();
                 string resourceBase = classType.Namespace + ".Images." + classType.Name;
                 foreach (string resourceName in resNames) {
-                    if (resourceName.StartsWith(resourceBase)) {
+                    if (resourceName.StartsWith(resourceBase) && !BelongsToLongerClassName(resourceName)) {
                         bool isIco = false;
                         if (resourceName.EndsWith(".ico")) {
                             isIco = true;
@@ -401,7 +401,7 @@ namespace CymeNix.Framework.Reflection {
                                 // No state gets the default icon assigned for forms
                                 long savedPosition = iconStream.Position;
                                 formIcon = isIco ? 
-                                           FxClientReflector.ReadIcon(iconStream, 16, 16).ToBitmap() : new Bitmap(iconStream);
+                                           FxClientReflector.ReadIcon(iconStream, 16, 16).ToBitmap() : LoadBitmapCopy(iconStream);
                                 iconStream.Position = savedPosition;
                             }
                             icons.Add(state, ((FxClientReflector)FxFramework.Client.Reflector).AddIcon(iconStream, isIco));
@@ -418,6 +418,23 @@ namespace CymeNix.Framework.Reflection {
             FxFramework.Framework.Reflector.AddClass(this);
             if (clientSessionInfo != null) {
                 clientSessionInfo.FilterClassProperties(FxFramework.Framework.Reflector.UIInfo);
+            }
+        }
+
+        private bool BelongsToLongerClassName(string resourceName) {
+            string imagesBase = classType.Namespace + ".Images.";
+            foreach (Type other in classType.Assembly.GetTypes()) {
+                if (other.Namespace == classType.Namespace && other.Name.Length > classType.Name.Length
+                    && other.Name.StartsWith(classType.Name) && resourceName.StartsWith(imagesBase + other.Name)) {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        private static Bitmap LoadBitmapCopy(Stream stream) {
+            using (Bitmap source = new Bitmap(stream)) {
+                return new Bitmap(source);
             }
         }
 
