@@ -955,7 +955,7 @@ namespace CymeNix.Framework
 					{
 						if (frameworkSession.Identity.IsSystem) 
 						{
-							this.SendInformationToSession(info, session);
+							this.FireInformationPassed(this, new FxInformationPassedEventArgs(info));
 						}
 						else 
 						{
