@@ -217,7 +217,8 @@ namespace CymeNix.Framework.Reflection
 							object[] sorted			= new object[section.Properties.Count];
 							for (int index=0; index<section.Properties.Count; index++)
 							{
-								if (((FxClassPropertyInfo) section.Properties[index]).FxPropertyAttribute.SortNumber >= section.Properties.Count)
+								int sortNumber = ((FxClassPropertyInfo) section.Properties[index]).FxPropertyAttribute.SortNumber;
+								if (sortNumber < 0 || sortNumber >= section.Properties.Count || sorted[sortNumber] != null)
 								{
 									sorted = null;
 									break;
@@ -438,7 +439,10 @@ namespace CymeNix.Framework.Reflection
 					{
 						if (stream != null)
 						{
-							commandImages = new Bitmap(stream);
+							using (Bitmap loadedImages = new Bitmap(stream))
+							{
+								commandImages = new Bitmap(loadedImages);
+							}
 						}
 					}
 				}
@@ -568,7 +572,7 @@ namespace CymeNix.Framework.Reflection
 				}
 			}
 			stream = FxFramework.Framework.GetResourceStream(ClassInfo.ClassType.Assembly, ClassInfo.ClassType.Namespace.ToString() + ".Images", ClassInfo.ClassType.Name + "AlternateCommandPalette.png", root, false);
-			if (stream != null)
+			if (stream != null && commandPaletteCommandInfos != null)
 			{
 				alternateCommandPalette = new Bitmap(stream);
 				foreach (FxPaletteCommandInfo commandInfo in commandPaletteCommandInfos.Values)
