@@ -34,12 +34,14 @@ namespace CymeNix.Framework
         {
             this.objDate = objectDate;
             this.fileType = fileType;
+            this.objectKey = objectKey;
             this.fileName = propertyName + "_" + objectKey.ToString() + "." + extension;
         }
         public FxFile(FxFileType fileType, string propertyName, int objectKey, string extension)
         {
             this.objDate = DateTime.MinValue;
             this.fileType = fileType;
+            this.objectKey = objectKey;
             this.fileName = propertyName + "_" + objectKey.ToString() + "." + extension;
         }
         #endregion Class constructors & destructors
