@@ -118,7 +118,7 @@ namespace CymeNix.Framework.UI
 						if (sel != null && (bool) showTypeAs.GetMethod ("ShowTypeAs").Invoke (null, new object[] {sel.GetType () })) {
 							object temp = Activator.CreateInstance (showTypeAs, new object[] {sel});
 							newDetailed.Add (temp);
-						} else
+						} else if (sel != null)
 							newDetailed.Add (sel);
 					}
 				}
@@ -406,9 +406,11 @@ namespace CymeNix.Framework.UI
 		private void OnSelectedSectionChanged(object sender, EventArgs e)
 		{
 			if (SelectedSection == "!strSectionFxSelectorTree" && tree.Count > 0 && tree.SelectedNode == null) {
-				collection.DisableFilterChangedHandler ();
-				collection.Clear ();
-				collection.EnableFilterChangedHandler ();
+				if (collection != null) {
+					collection.DisableFilterChangedHandler ();
+					collection.Clear ();
+					collection.EnableFilterChangedHandler ();
+				}
 				tree.SelectedNode = (IFxNode) tree[0];
 			}				
 		}
@@ -529,8 +531,9 @@ namespace CymeNix.Framework.UI
 			if (! filter.MatchesObject (selectedObject)) {
 				if (SelectedSection != "!strSectionFxSelectorTree")
 					SelectedSection = "!strSectionFxSelectorTree";
-				foreach (FxCollection col in tree) {
-					if (col.Filter.MatchesObject (selectedObject)) {
+				foreach (object node in tree) {
+					FxCollection col = node as FxCollection;
+					if (col != null && col.Filter.MatchesObject (selectedObject)) {
 						tree.SelectedNode = col;
 						break;
 					}
