@@ -160,7 +160,7 @@ namespace CymeNix.Framework
 					string[] subfolders = Directory.GetDirectories(path);
 					for (int i=0; i<subfolders.Length; i++) 
 					{	
-						flag = LoadSourceFiles(subfolders[i], recursive);
+						flag = LoadSourceFiles(subfolders[i], recursive) || flag;
 					}
 				}
 
