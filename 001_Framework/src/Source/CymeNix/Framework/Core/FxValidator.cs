@@ -54,8 +54,10 @@ namespace CymeNix.Framework {
             } else {
                 if (validatePassword) {
                     session = FxFramework.Server.GetNewSession(sessionType, Validate(user, password));
-                } else {
+                } else if (FxFramework.Server.InstallMode) {
                     session = FxFramework.Server.GetNewSession(sessionType, GetAdminUser());
+                } else {
+                    session = FxFramework.Server.GetNewSession(sessionType, Validate(GetAdminUser().Name, password));
                 }
             }
             return session;
