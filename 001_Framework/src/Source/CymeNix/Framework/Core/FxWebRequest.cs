@@ -396,7 +396,7 @@ namespace CymeNix.Framework {
         private void Framework_Tick(object sender, EventArgs e) {
             DateTime requestTime = DateTime.UtcNow;
             List<FxHttpZipRequestAsyncState> requestToRemove = new List<FxHttpZipRequestAsyncState>();
-            foreach (FxHttpZipRequestAsyncState request in this.requestQueue) {
+            lock (this.requestQueue) foreach (FxHttpZipRequestAsyncState request in this.requestQueue) {
                 TimeSpan timePassed = requestTime - request.RequestStartTime;
                 if (!request.AsyncResult.IsCompleted && timePassed.TotalMilliseconds > request.TimeOut) {
                     requestToRemove.Add(request);
@@ -409,12 +409,12 @@ namespace CymeNix.Framework {
         }
 
         public void AddRequest(FxHttpZipRequestAsyncState request) {
-            this.requestQueue.Add(request);
+            lock (this.requestQueue) this.requestQueue.Add(request);
             System.Diagnostics.Trace.WriteLineIf(FxFramework.Traces.TraceHTTP.TraceInfo, DateTime.Now.ToString() + " - HTTP Request Added. Request Queue Length: " + this.requestQueue.Count.ToString() + " - " + request.Request.RequestUri.ToString());
         }
 
         public void RemoveRequest(FxHttpZipRequestAsyncState request) {
-            this.requestQueue.Remove(request);
+            lock (this.requestQueue) this.requestQueue.Remove(request);
             System.Diagnostics.Trace.WriteLineIf(FxFramework.Traces.TraceHTTP.TraceInfo, DateTime.Now.ToString() + " - HTTP Request Removed. Request Queue Length: " + this.requestQueue.Count.ToString() + " - " + request.Request.RequestUri.ToString());
         }
     }
