@@ -26,6 +26,8 @@ namespace CymeNix.Framework.UI
 
     public override string ToString()
     {
+      if (this.name != null)
+        return this.name;
       return FxFramework.Framework.Translator.GetLocalizedString(FxNothing.LocalizableLabel);
     }
 
@@ -477,7 +479,7 @@ namespace CymeNix.Framework.UI
         }
         if (param.Contrast != 0)
         {
-          float c = param.Contrast;
+          float c = 1.0f + param.Contrast / 100f;
           float d = 0.5f * (1.0f - c);
           ColorMatrix cMatrix = new ColorMatrix(
             new float[][]{
@@ -566,8 +568,8 @@ namespace CymeNix.Framework.UI
       {
         Point imSize = FxImageEditor.PixelSize(image);
 
-        int w = area.Width / param.PixelSize;
-        int h = area.Height / param.PixelSize;
+        int w = Math.Max(1, area.Width / param.PixelSize);
+        int h = Math.Max(1, area.Height / param.PixelSize);
 
         using (Bitmap resizeImage = new Bitmap(w, h))
         {
