@@ -43,7 +43,7 @@ namespace CymeNix.Framework.UIRenderer
     internal override InstanceDescriptor GetInstanceDescriptor()
     {
       ConstructorInfo constructorInfo = GetType().GetConstructor(new Type[] { typeof(FxClassRenderInfo), typeof(string) });
-      InstanceDescriptor instanceDescriptor = new InstanceDescriptor(constructorInfo, new object[] { this.ClassInfo, this.ItemName });
+      InstanceDescriptor instanceDescriptor = new InstanceDescriptor(constructorInfo, new object[] { this.ClassInfo, this.ItemName }, false);
       return instanceDescriptor;
     }
     #endregion
