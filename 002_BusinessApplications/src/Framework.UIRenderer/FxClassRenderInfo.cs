@@ -389,7 +389,7 @@ namespace CymeNix.Framework.UIRenderer
 					uiInfo.Add(pi.Name, new FxPropertyRenderInfo(this, pi));
 			}
 			
-			// go through all property items: remove those no longer available, and drop
+			// go through all items: remove property items no longer available, and drop
 			// from uiInfo those that are already present in the collection
 			for(int currItem = 0; currItem < uiItems.Count; currItem++)
 			{
@@ -400,12 +400,17 @@ namespace CymeNix.Framework.UIRenderer
 				if(propUIItem != null)
 				{
 					if(uiInfo.TryGetValue(propUIItem.PropertyInfo.Name, out uiItemFromReflection))
-						uiInfo.Remove(uiItem.ItemName);
+						uiInfo.Remove(propUIItem.PropertyInfo.Name);
 					else
 					{
 						uiItems.RemoveAt(currItem);
 						currItem--;
 					}
+				}
+				else if(uiInfo.TryGetValue(uiItem.ItemName, out uiItemFromReflection) &&
+					!(uiItemFromReflection is FxPropertyRenderInfo))
+				{
+					uiInfo.Remove(uiItem.ItemName);
 				}
 			}
 			
