@@ -4,7 +4,7 @@ using System.ComponentModel;
 
 namespace CymeNix.Framework.UIRenderer
 {
-	[Designer(typeof(FxUIRendererDesigner), typeof(System.Drawing.Design.UITypeEditor))]
+	[Designer(typeof(FxUIRendererDesigner), typeof(System.ComponentModel.Design.IDesigner))]
 	[DisplayName("User Interface Renderer")]
 	public class FxUIRenderer : System.ComponentModel.Component, ISupportInitialize
 	{
