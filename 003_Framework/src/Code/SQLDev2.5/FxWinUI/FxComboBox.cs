@@ -327,7 +327,7 @@ namespace CymeNix.Framework.WinUI
 					}
 					count ++;
 				}
-				return count;
+				return count < this.listView.Items.Count ? count : -1;
 			}
 			set
 			{
@@ -466,11 +466,6 @@ namespace CymeNix.Framework.WinUI
 		/// <param name="e"></param>
 		private void listView_SelectedIndexChanged(object sender, EventArgs e)
 		{
-			if (this.SelectedIndexChanged != null)
-			{
-				this.SelectedIndexChanged(this, EventArgs.Empty);
-			}
-
 			if (listView.SelectedItems.Count > 0)
 			{
 				textBox.Text = listView.SelectedItems[0].Text;
@@ -478,6 +473,11 @@ namespace CymeNix.Framework.WinUI
 
 			textBox.SelectionStart = 0;
 			textBox.SelectionLength = textBox.Text.Length;
+
+			if (this.SelectedIndexChanged != null)
+			{
+				this.SelectedIndexChanged(this, EventArgs.Empty);
+			}
 		}
 
 
@@ -678,6 +678,11 @@ namespace CymeNix.Framework.WinUI
 
 			this.listView.Items.Add (item); 
 
+			if (sorted)
+			{
+				this.listView.Items.Sort ();
+			}
+
 			RecalculateFormAndListWidth ();
 		}
 
@@ -729,6 +734,10 @@ namespace CymeNix.Framework.WinUI
 					items.RangeOfItemsAdded -= new EventHandler(items_RangeOfItemsAdded); 
 					items.Clear();
 					items = null;
+				}
+				if (comboForm != null)
+				{
+					comboForm.Dispose();
 				}
 			}
 			base.Dispose(disposing);
