@@ -57,7 +57,10 @@ namespace CymeNix.Framework.WinUI
 
 		internal void PropertyValueChangedHandler(Object sender, EventArgs e)
 		{
-			this.objectViewer.RefreshPropertyValue(this);
+			if (this.disablePropertyValueChangedHandler == 0)
+			{
+				this.objectViewer.RefreshPropertyValue(this);
+			}
 		}
 
 		internal void DisablePropertyValueChangedHandler()
