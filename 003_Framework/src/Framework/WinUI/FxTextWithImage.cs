@@ -264,6 +264,7 @@ namespace CymeNix.Framework.WinUI
 				default:
 					break;
 			}
+			base.OnKeyDown(e);
 		}
 		#endregion overriden methods
 	}
