@@ -436,13 +436,14 @@ namespace CymeNix.Framework.WinUI
 			}
 			set
 			{
+				FxTree oldTree = base.Value as FxTree;
 				base.Value = value;
 				ClearTreeNodeCollection(tvwTree.Nodes);
 
 				if ( value == null || value is FxNothing || value is FxSeveral )
 				{
 					tvwTree.Enabled = false;
-					FxTree tree = base.Value as FxTree;
+					FxTree tree = oldTree;
 					if ( tree != null )
 					{
 						tree.NodesStyles.Clear();
@@ -457,6 +458,15 @@ namespace CymeNix.Framework.WinUI
 				else
 				{
 					FxTree tree = (FxTree)value;
+					if ( oldTree != null )
+					{
+						oldTree.SelectedNodeChanged -= new System.EventHandler(tree_SelectedNodeChanged);
+						oldTree.SelectedNodesChanged -= new System.EventHandler(tree_SelectedNodesChanged);
+						oldTree.LockedViewerChanged -= new System.EventHandler(tree_LockedViewer);
+						oldTree.NodeStyleChanged -= new FxIFxNodeEventHandler(tree_NodeStyleChanged);
+						oldTree.NodeMustBeExpanded -= new FxIFxNodeEventHandler(tree_NodeMustBeExpanded);
+						oldTree.RootNodesChanged -= new System.EventHandler(this.tree_RootNodesChanged);
+					}
 					FxClassPropertyInfo property = (FxClassPropertyInfo)this.PropertyViewer.Property;
 					tvwTree.ShowPlusMinus = property.FxPropertyAttribute.ShowLines;
 					tvwTree.HideRootNodes = property.FxPropertyAttribute.HideRootNodes;
@@ -493,6 +503,7 @@ namespace CymeNix.Framework.WinUI
 			FxTree tree = this.Value as FxTree;
 			if ( tree != null )
 			{
+				ClearTreeNodeCollection(tvwTree.Nodes);
                 foreach(IFxNode node in (ArrayList)tree)
 				{
 					FxViewerTreeNode treeNode = new FxViewerTreeNode(this,node);
