@@ -203,7 +203,7 @@ namespace CymeNix.Framework.WinUI
                     this.objList.SuspendLayout();
                     CymeNix.Framework.Reflection.FxClassInfo classInfo = FxFramework.Framework.Reflector.GetClassInfo(pageCollection.MainType);
 
-                    for (int i = 0; i < pageCollection.ColumnOrder.Length; i++)
+                    for (int i = 0; i < (pageCollection.ColumnOrder == null ? 1 : pageCollection.ColumnOrder.Length); i++)
                     {
                         foreach (CymeNix.Framework.Reflection.FxClientClassPropertyInfo property in classInfo.ClientSessionInfo.ColumnProperties)
                         {
@@ -314,7 +314,7 @@ namespace CymeNix.Framework.WinUI
                             this.objList.Items[this.objList.Items.Count - 1].Selected = true;
                         }
                     }
-                    else pageCollection.SelectedRow = null;
+                    else if (this.objList.SelectedItems.Count == 0) pageCollection.SelectedRow = null;
                 }
                 else
                 {
@@ -408,7 +408,7 @@ namespace CymeNix.Framework.WinUI
                 if (index == -1)
                 {
                     // Last item of last page
-                    this.foot.CurrentPage = foot.NumItems / foot.ItemsPerPage;
+                    this.foot.CurrentPage = (foot.NumItems - 1) / foot.ItemsPerPage;
                     // Because of sorting order, we can't just set the selected row, we have to make the correct search
                     pageCollection.SelectedRow = ((FxDBObject)this.objList.Items[this.objList.Items.Count - 1].Tag).GetFullObject();
                 }
