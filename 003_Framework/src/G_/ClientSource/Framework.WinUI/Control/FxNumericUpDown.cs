@@ -163,7 +163,8 @@ namespace CymeNix.Framework.WinUI
 					try
 					{
 						this.selectedValue = this.ConvertToDecimal(value.ToString(CurrentProvider));
-						this.textBox.Text = this.selectedValue.ToString("N", CurrentProvider);
+						if(!this.updatingFromText)
+							this.textBox.Text = this.selectedValue.ToString("N", CurrentProvider);
 						this.Text = this.selectedValue.ToString(CurrentProvider);
 					}
 					catch(System.Exception ex)
@@ -295,6 +296,7 @@ namespace CymeNix.Framework.WinUI
 			{
 				try
 				{
+					this.updatingFromText = true;
 					this.Value = this.ConvertToDecimal(this.textBox.Text);
 				}
 				catch(System.Exception ex)
@@ -302,7 +304,18 @@ namespace CymeNix.Framework.WinUI
 					if(this.textBox.Text != "-" || this.minimum >= 0)
 					this.textBox.Text = this.selectedValue.ToString("N", this.CurrentProvider);
 				}
+				finally
+				{
+					this.updatingFromText = false;
+				}
 			}
+		}
+
+		// Show the stored value in its format once the user leaves the control
+		protected override void OnLeave(System.EventArgs e)
+		{
+			this.textBox.Text = this.selectedValue.ToString("N", this.CurrentProvider);
+			base.OnLeave(e);
 		}
 
 		// Increasing / Decreasing the interval --> more user friendly ;-)
@@ -345,6 +358,7 @@ namespace CymeNix.Framework.WinUI
 		private const int initInterval = 350;		// Default interval of the timer
 		private FxTextBox textBox;
 		private System.Windows.Forms.Timer timer;
+		private bool updatingFromText = false;
 
 		#endregion
 	}
