@@ -910,12 +910,14 @@ namespace CymeNix.Framework.WinUI
 			}
 			else
 			{
+				bool changed = false;
 				this.selectionChanging = true;
 				foreach (FxListViewItem other in this.Items)
 				{
 					if (other != item && other.Selected)
 					{
 						other.Selected = false;
+						changed = true;
 						this.Invalidate2(other.Bounds);
 					}
 				}
@@ -927,6 +929,10 @@ namespace CymeNix.Framework.WinUI
 				else
 				{
 					this.focusedItem = item;
+					if (changed)
+					{
+						this.OnSelectedIndexChanged();
+					}
 				}
 			}
 			this.EnsureItemVisible(item);
