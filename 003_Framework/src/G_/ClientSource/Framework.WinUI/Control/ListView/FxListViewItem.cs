@@ -534,6 +534,10 @@ namespace CymeNix.Framework.WinUI
 			{
 				if (this.objectItem == null)
 				{
+					if (obj != null && ((FxListViewItem)obj).objectItem == null)
+					{
+						return 0;
+					}
 					return 1;
 				}
 				return -1;
