@@ -887,7 +887,7 @@ namespace CymeNix.Framework.WinUI
         SizeF textSize = g.MeasureString(text,font,rectToPaint.Width, drawFormat);
   
         GraphicsContainer containerState = g.BeginContainer();
-        g.TranslateTransform(10.0F, textSize.Height / 2f + rectToPaint.Height/2 + rectToPaint.Y);
+        g.TranslateTransform(rectToPaint.X + 10.0F, textSize.Height / 2f + rectToPaint.Height/2 + rectToPaint.Y);
         g.RotateTransform(270.0F);
         g.DrawString(text, font, brush, 0f, 0f);
         g.EndContainer(containerState);
