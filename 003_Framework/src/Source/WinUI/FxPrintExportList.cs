@@ -435,7 +435,7 @@ namespace CymeNix.Framework.WinUI
                             }
                             else
                             {
-                                if (this.columnsWidth[column.Index] > this.maxItemWidth)
+                                if (widthNoLimit > this.maxItemWidth && isUnderMaximumUnlimitedWidth)
                                 {
                                     this.itemsHeight.Add(item, (widthNoLimit / this.maxItemWidth + 1) * rowHeight);
                                 }
