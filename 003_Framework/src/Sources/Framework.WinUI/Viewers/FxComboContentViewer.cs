@@ -281,8 +281,9 @@ namespace CymeNix.Framework.WinUI
                                 }
                             }
                             cboContent.Items.Clear();
-                            cboContent.Items.AddRange(arrayList.ToArray());
-                            if (option == null)
+                            if (arrayList != null)
+                                cboContent.Items.AddRange(arrayList.ToArray());
+                            if (option == null && arrayList != null && arrayList.Count > 0)
                             {
                                 option = (FxPropertyOption)arrayList[0];
                                 if (option.Value != null)
@@ -332,7 +333,7 @@ namespace CymeNix.Framework.WinUI
 				{
 					cboContent.Items.AddRange(options.ToArray());
 				}
-				bool found = options.Contains(oSelectedItem);
+				bool found = options != null && options.Contains(oSelectedItem);
 				if (found)
 				{
 					cboContent.SelectedItem = oSelectedItem;
