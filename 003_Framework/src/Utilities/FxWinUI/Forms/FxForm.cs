@@ -264,9 +264,11 @@ namespace CymeNix.Framework.WinUI
 		{
 			manualClose = manualClose && e.CloseReason != CloseReason.WindowsShutDown && e.CloseReason != CloseReason.TaskManagerClosing;
 
-			if(FxFramework.Client.UiManager.WindowsList.Count > 0)
+			bool popped = false;
+			if(FxFramework.Client.UiManager.WindowsList.Count > 0 && ReferenceEquals(FxFramework.Client.UiManager.WindowsList.Peek(), this))
 			{
 				FxFramework.Client.UiManager.WindowsList.Pop();
+				popped = true;
 			}
 
 			// Debe comprobar que puede cerrar el contenido
@@ -285,7 +287,7 @@ namespace CymeNix.Framework.WinUI
 				}
 
 				// Si lo ha cancelado
-				if (e.Cancel)
+				if (e.Cancel && popped)
 				{
 					FxFramework.Client.UiManager.WindowsList.Push(this);
 				}
@@ -414,7 +416,7 @@ namespace CymeNix.Framework.WinUI
 			try
 			{
 				// Crea el panel de la cabecera
-				if (mainForm != 0 && fxFormToolBarControls == null)
+				if (mainForm != 0)
 				{
 					if(mainForm == 1)
 					{
