@@ -305,6 +305,29 @@ namespace Supervisor.Tests
 		}
 
 		[Fact]
+		public void AListsClickAndDoubleClickReachItsListeners()
+		{
+			// The matrix opens a row on its list's DoubleClick, the combo box takes the item of its drop-down list on Click
+			string[] events = InClient(client =>
+			{
+				List<string> log = new List<string>();
+				using (FxListView list = new FxListView())
+				{
+					list.Size = new Size(200, 200);
+					list.Click += (sender, e) => log.Add("click");
+					list.DoubleClick += (sender, e) => log.Add("double click");
+					MouseEventArgs args = new MouseEventArgs(MouseButtons.Left, 1, 50, 50, 0);
+					foreach (string handler in new string[] { "OnMouseDown", "OnClick", "OnMouseUp", "OnMouseDown", "OnDoubleClick", "OnMouseUp" })
+					{
+						typeof(Control).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, new object[] { handler.StartsWith("OnMouse") ? args : EventArgs.Empty });
+					}
+				}
+				return log.ToArray();
+			});
+			Assert.Equal(new string[] { "click", "double click" }, events);
+		}
+
+		[Fact]
 		public void TheCalendarSelectsTheDayClickedAndItsArrowsChangeTheMonth()
 		{
 			CultureInfo culture = Thread.CurrentThread.CurrentUICulture;

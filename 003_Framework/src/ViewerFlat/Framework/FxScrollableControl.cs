@@ -1324,13 +1324,19 @@ namespace CymeNix.Framework.WinUI
 		protected override void OnClick(EventArgs e)
 		{
 			if(this.clickInControl)
+			{
 				this.OnClick2(e);
+				base.OnClick(e);
+			}
 		}
 		public virtual void OnClick2(EventArgs e){}
 		protected override void OnDoubleClick(EventArgs e)
 		{
 			if(this.clickInControl)
+			{
 				this.OnDoubleClick2(e);
+				base.OnDoubleClick(e);
+			}
 		}
 		public virtual void OnDoubleClick2(EventArgs e){}
 		protected override void OnMouseDown(MouseEventArgs e)
