@@ -667,8 +667,23 @@ namespace CymeNix.Framework.WinUI
 				{
 					components.Dispose();
 				}
+				if (currentMatrix != null)
+				{
+					currentMatrix.SelectedRowsChanged -= new EventHandler(Matrix_SelectedRowsChanged);
+					currentMatrix.Refreshed -= new EventHandler(Matrix_Refreshed);
+					currentMatrix.RowAdded -= new FxRecordUpdatedEventHandler(Matrix_RowAdded);
+					currentMatrix.RowDeleted -= new FxRecordUpdatedEventHandler(Matrix_RowDeleted);
+					currentMatrix.RowUpdated -= new FxRecordUpdatedEventHandler(Matrix_RowUpdated);
+					currentMatrix.LockedViewerChanged -= new EventHandler(Matrix_LockedViewerChanged);
+				}
 				if (matrixInformation != null)
 				{
+					if (this.matrixInformation.GroupSelection != null)
+					{
+						IFxMatrix groupMatrix = this.matrixInformation.GroupSelection;
+						groupMatrix.RowAdded -= new FxRecordUpdatedEventHandler(GroupAdded);
+						groupMatrix.RowDeleted -= new FxRecordUpdatedEventHandler(GroupDeleted);
+					}
 					matrixInformation.Dispose();
 					this.matrixInformation = null;
 				}
