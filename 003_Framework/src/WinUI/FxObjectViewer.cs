@@ -342,7 +342,7 @@ namespace CymeNix.Framework.WinUI
                         cp.Objects = listValue;
                     }
                 }
-                if (this.mainTile is FxTiledTabControl && listValue != null)
+                if (this.mainTile is FxTiledTabControl && listValue != null && listValue.Count > 0)
                 {
                     FxDBObject _dbObject = listValue[0] as FxDBObject;
                     FxDialogBox _dialogBox = listValue[0] as FxDialogBox;
@@ -513,7 +513,7 @@ namespace CymeNix.Framework.WinUI
 			object val = base.Value;
 			if( val != null && ! ( val is FxNothing ) && ! ( val is FxSeveral ) )
 			{
-				if( viewer.Property.Property.PropertyType.IsInterface || viewer.Property.Property.PropertyType.IsSubclassOf( typeof(FxObject) ) )
+				if( listValue != null && ( viewer.Property.Property.PropertyType.IsInterface || viewer.Property.Property.PropertyType.IsSubclassOf( typeof(FxObject) ) ) )
 				{
 					val = new object[listValue.Count];
 					for( int i = 0; i < listValue.Count; i ++ )
