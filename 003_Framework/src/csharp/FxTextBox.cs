@@ -163,7 +163,7 @@ namespace CymeNix.Framework.WinUI {
 			}
 			set {
 				if (value != null && value.Length > this.MaxLength) {
-					value = value.Substring(0, this.MaxLength - 3) + "...";
+					value = value.Substring(0, this.MaxLength);
 				}
 
 				if (value == null) {
@@ -524,7 +524,7 @@ namespace CymeNix.Framework.WinUI {
             int lastIndex = 0;
             char[] chars = Text.ToCharArray();
             if (chars.Length > 0 && firstIndex < chars.Length) {
-                if (chars[index] == ' ') {
+                if (chars[index] == ' ' && index > 0) {
                     index--;
                 }
 
@@ -744,9 +744,10 @@ namespace CymeNix.Framework.WinUI {
 		public void Paste() {
 			IDataObject data = Clipboard.GetDataObject();
 			if (data.GetDataPresent(DataFormats.Text)) {
-				int startPos = Math.Max(0, this.SelectionStart);
+				int startPos = Math.Min(Math.Max(0, this.SelectionStart), this.Text.Length);
 
 				string clipStr = (string)data.GetData(DataFormats.Text);
+				clipStr = clipStr.Substring(0, Math.Min(clipStr.Length, Math.Max(0, this.MaxLength - this.Text.Length)));
 
 				this.Text = this.Text.Insert(startPos, clipStr);
 				startPos = startPos + clipStr.Length;
@@ -1033,6 +1034,10 @@ namespace CymeNix.Framework.WinUI {
 				}
 				int currentPos = Math.Max(this.SelectionStart, 0);
 				currentPos = Math.Min(this.Text.Length, currentPos);
+				if (this.Text.Length >= this.MaxLength) {
+					base.OnKeyPress(e);
+					return;
+				}
                 if (e.KeyChar == '\r' || (e.KeyChar == '\n' && multiline)) {
 					this.Text = this.Text.Insert(currentPos, new string('\n', 1));
 				} else {
