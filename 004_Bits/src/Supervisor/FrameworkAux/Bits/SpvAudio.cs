@@ -148,7 +148,7 @@ namespace Supervisor.Tools.Audio
             {
                 isStopingProcess = true;
                 ChangeState(AudioState.Closing);
-                SendCommand("quit");
+                try { SendCommand("quit"); } catch (IOException) { }
                 DisposeProcess();
                 isStopingProcess = false;
                 StartTimer();
@@ -253,6 +253,11 @@ namespace Supervisor.Tools.Audio
             {
                 Trace.WriteLineIf(FxFramework.Traces.TraceAudio, "Process exit!!!");
                 StopAudioObject();
+                if (state == AudioState.Closing)
+                {
+                    StopTimer();
+                    ChangeState(AudioState.NoInitialize);
+                }
             }
         }
 
