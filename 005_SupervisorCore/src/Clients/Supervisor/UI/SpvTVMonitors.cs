@@ -1356,7 +1356,7 @@ namespace CymeNix.Supervisor.UI
 			}
 			view.Save();
 
-			if (IsTourSelected())
+			if (((SpvQuadsLayout)view.ViewType.GetObject()).IsTour())
 			{
 				view = (SpvView)view.GetEditClone();
 				view.MonitorTour = (FxReference)CreateMonitorTour(view);
