@@ -520,7 +520,7 @@ namespace CymeNix.Supervisor.Database
                                             addressSelect.Parameters.Add(name);
                                             using (OleDbDataReader sqlReader = addressSelect.ExecuteReader())
                                             {
-                                                if (sqlReader.Read())
+                                                while (sqlReader.Read())
                                                 {
                                                     SpvConnectionAddress connectionAddress = new SpvConnectionAddress();
                                                     connectionAddress.Name = sqlReader["Name"] as string;
