@@ -1016,12 +1016,14 @@ namespace CymeNix.Supervisor
                     ArrayList camerasList    = new ArrayList();
                     ArrayList videoDataList  = new ArrayList();
                     ArrayList videoData      = new ArrayList();
+                    ArrayList vmdDataList    = new ArrayList();
 
                     for(int i = 0; i < dayData.CameraId.Length; i++)
                     {
                         if(selectedCameras.SearchObject(dayData.CameraId[i]) != null)
                         {
                             camerasList.Add(dayData.CameraId[i]);
+                            vmdDataList.Add(dayData.HaveVmdData[i]);
                             for(int j = 0; j <= dayData.DayVideoData.GetUpperBound(1); j++)
                             {
                                 videoData.Add(dayData.DayVideoData[i,j]);
@@ -1032,6 +1034,7 @@ namespace CymeNix.Supervisor
                     }
 
                     dayData.CameraId = (FxReference[])camerasList.ToArray(typeof(FxReference));
+                    dayData.HaveVmdData = (int[])vmdDataList.ToArray(typeof(int));
                     SpvRecordedVideoType[,] dataRecorded = new SpvRecordedVideoType[(int)camerasList.Count, 1440];
 
                     for(int i = 0; i < dayData.CameraId.Length; i++)
