@@ -204,7 +204,7 @@ namespace CymeNix.Supervisor.Events
                 {
                     gr.DrawImage(this.EditableImage.Image, x, y);
                 }
-                y = y + this.EditableImage.Image.Height + 20;
+                y = y + (this.EditableImage.Image.Width > e.MarginBounds.Width ? e.MarginBounds.Width * this.EditableImage.Image.Height / this.EditableImage.Image.Width : this.EditableImage.Image.Height) + 20;
             }
 
             using (Font labelFont = new Font(FontFamily.GenericSerif, 12, FontStyle.Bold))
@@ -214,11 +214,11 @@ namespace CymeNix.Supervisor.Events
                 gr.DrawString(strToPrint, labelFont, Brushes.Black, x, y);
                 int spaceFromBegin = (int) gr.MeasureString(strToPrint, labelFont).Width;
 
-                FxDBObject camera = Camera.GetDBObject();
-                gr.DrawString(camera.Name, normalFont, Brushes.Black, x + spaceFromBegin, y);
+                FxDBObject camera = Camera == null ? null : Camera.GetDBObject();
+                gr.DrawString(camera == null ? "" : camera.Name, normalFont, Brushes.Black, x + spaceFromBegin, y);
                 strToPrint += Camera;
 
-                string unitName = Unit.GetDBObject().Name;
+                string unitName = Unit == null ? "" : Unit.GetDBObject().Name;
                 y += (int) gr.MeasureString(strToPrint, labelFont).Height + 5;
                 strToPrint = FxFramework.Framework.Translator.GetLocalizedString("!strGeneralImagePreviewUnitName") + ": ";
                 gr.DrawString(strToPrint, labelFont, Brushes.Black, x, y);
