@@ -594,7 +594,7 @@ namespace CymeNix.Supervisor
                 IAsyncResult result = req.BeginRequest(10000,
                     true, null, null, null);
                 string text = (req.EndRequest(result, null) as string);
-                string regExpPatt = @"^*\d{1,3}\.\d{1,3}\.\d{1,3}\.\d{1,3}'*$";
+                string regExpPatt = @"\b\d{1,3}\.\d{1,3}\.\d{1,3}\.\d{1,3}\b";
                 System.Text.RegularExpressions.Match m = System.Text.RegularExpressions.Regex.Match(
                     text, regExpPatt);
                 ipAddr = m.Value;
