@@ -161,6 +161,8 @@ namespace CymeNix.Supervisor
 				foreach (FxDBObject unitObject in unitsArray)
 				{
 					SpvSingleUnit unit = unitObject.GetFullObject() as SpvSingleUnit;
+					if (unit == null)
+						continue;
 
 						bool isDiskFull = unit.IsDiskFull();
 						bool exitsEventWatchOpen = SpvUnitWarningEvent.ISWarningEventOpen (unit, SpvWarningEvent.FullDisk);
