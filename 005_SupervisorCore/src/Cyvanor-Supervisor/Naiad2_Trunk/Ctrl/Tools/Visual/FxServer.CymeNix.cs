@@ -153,10 +153,11 @@ namespace CymeNix.Supervisor
       private void MonitorQuadsLayOutChanged(object sender, FxRecordUpdatedEventArgs e)
       {
          Trace.WriteLineIf(FxFramework.Traces.TraceMonitorTouring, "");
-         SpvMonitorQuadsLayout quadLayOut = e.Record == null ? null : e.Record.GetFullObject() as SpvMonitorQuadsLayout;
+         SpvMonitorQuadsLayout quadLayOut = e.Record == null ? null :
+            (e.Record.GetFullObject() as SpvMonitorQuadsLayout ?? e.Record.GetObject() as SpvMonitorQuadsLayout);
          Trace.WriteLineIf(FxFramework.Traces.TraceMonitorTouring,
             "Monitor quad layout change, operation " + e.Operation + ". Monitor quad layout: " + quadLayOut);
-         if (quadLayOut.QuadsLayout.Equals(GetTourQuad()))
+         if (quadLayOut != null && quadLayOut.QuadsLayout != null && quadLayOut.QuadsLayout.Equals(GetTourQuad()))
          {
             ManageCollectionChanges(quadLayOut, e.Operation, 
                ((SpvView)quadLayOut.View.GetObject()).MonitorTour.GetObject() as SpvTourMonitor, null);
