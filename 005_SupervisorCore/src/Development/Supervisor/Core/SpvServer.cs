@@ -180,7 +180,8 @@ namespace CymeNix.Supervisor
 		public string UploadFile( SpvConnection connection, string sessionId, FxReference unit, bool isUpgrade )
 		{
 			string result = null;
-			SpvUpgradeInfo fileInfo = isUpgrade ? unitsWaitingToUpgrade[unit] : unitsWaitingToUploadConf [unit];
+			SpvUpgradeInfo fileInfo = isUpgrade ? ( unitsWaitingToUpgrade.ContainsKey( unit ) ? unitsWaitingToUpgrade[unit] : null ) :
+				( unitsWaitingToUploadConf.ContainsKey( unit ) ? unitsWaitingToUploadConf[unit] : null );
 			Trace.WriteLineIf( FxFramework.Traces.TraceUpgrades, "UploadFile: Begin upload file" );
 
 			if ( ( isUpgrade && unitsWaitingToUpgrade.ContainsKey( unit ) && !fileInfo.Uploading ) ||
