@@ -53,10 +53,11 @@ namespace CymeNix.Supervisor.Events
 				if (!Object.ReferenceEquals (camera, value))
 				{
 					camera = value;
-					if (FxFramework.Framework.IsFxThread)
+					if (FxFramework.Framework.IsFxThread && this.camera != null)
 					{
 						SpvCamera camera = this.camera.GetExcerpt (typeof (SpvCamera)) as SpvCamera;
-						Unit = camera.Unit;
+						if (camera != null)
+							Unit = camera.Unit;
 					}
 					SetDirty ();
 
