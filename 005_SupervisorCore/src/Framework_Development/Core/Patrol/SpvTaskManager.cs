@@ -560,7 +560,15 @@ namespace CymeNix.Supervisor.Patrol
             }
             catch (Exception ex)
             {
-                CleanConnectionAndSendRequest(connection, ex);
+                if (connection == null)
+                {
+                    Trace.WriteLineIf(FxFramework.Traces.TracePatrols, "GetTask, error in connection: " + dbUnit.Name + ": " + ex.Message);
+                    RemoveConnectionEvent(sigleUnit, false, ex);
+                    CleanRequest(unit, null, true, patrol);
+                    SendRequestMessage(null, new FxException("!strExceptionConnectingToUnit"), unit, patrol, taskType, taskType, null);
+                }
+                else
+                    CleanConnectionAndSendRequest(connection, ex);
             }
         }
 
