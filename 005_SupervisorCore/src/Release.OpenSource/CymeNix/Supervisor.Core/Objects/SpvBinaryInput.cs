@@ -27,6 +27,7 @@ namespace CymeNix.Supervisor.Objects
 			base.GetObjectData(info, context);
 			info.AddValue("Unit", this.Unit, typeof(FxReference));
 			info.AddValue("IdInUnit", this.IdInUnit, typeof(int));
+			info.AddValue("Enabled", this.Enabled, typeof(bool));
 		}
 		
 		public SpvBinaryInput(SerializationInfo info, StreamingContext context): base(info, context)
@@ -35,6 +36,7 @@ namespace CymeNix.Supervisor.Objects
 			{
 				this.Unit = info.GetValue("Unit", typeof(FxReference)) as FxReference;
 				this.IdInUnit = (int)info.GetValue("IdInUnit", typeof(int));
+				this.Enabled = (bool)info.GetValue("Enabled", typeof(bool));
 			}
 
 			this.AfterSerializeConstructor(info, typeof(SpvBinaryInput));
