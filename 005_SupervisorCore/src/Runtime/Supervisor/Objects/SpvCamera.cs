@@ -61,6 +61,7 @@ namespace CymeNix.Supervisor.Objects
             base.GetObjectData(info, context);
             info.AddValue("Unit", Unit, typeof(FxReference));
             info.AddValue("IdInUnit", IdInUnit, typeof(int));
+            info.AddValue("Enabled", Enabled, typeof(bool));
             info.AddValue("DomeId", DomeId, typeof(short));
             base.SerializeMarshalReferenceType("RefImage", RefImage, typeof(Image), info);
             info.AddValue("LastRefTime", LastRefTime, typeof(int));
@@ -80,6 +81,7 @@ namespace CymeNix.Supervisor.Objects
             {
                 Unit = info.GetValue("Unit", typeof(FxReference)) as FxReference;
                 IdInUnit = (int)info.GetValue("IdInUnit", typeof(int));
+                Enabled = (bool)info.GetValue("Enabled", typeof(bool));
                 DomeId = (short)info.GetValue("DomeId", typeof(short));
                 RefImage = DeserializeMarshalReferenceType("RefImage", typeof(Image), info) as Image;
                 LastRefTime = (int)info.GetValue("LastRefTime", typeof(int));
