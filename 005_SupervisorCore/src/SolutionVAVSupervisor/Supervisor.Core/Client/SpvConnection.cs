@@ -990,7 +990,10 @@ namespace CymeNix.Supervisor
                     {
                         connectionException = null;
                         BlnUpdateStatus = true;
-                        updateTimer_Tick(null, null);
+                        if (updateTimer != null)
+                        {
+                            updateTimer_Tick(null, null);
+                        }
                     }
                 }
             }
