@@ -82,10 +82,12 @@ namespace Supervisor.Tests
 				SpvPatrol patrol = NewPatrol(this.PatrolName, null);
 				patrol.VerboseReport = true;
 				patrol.Schedule.Frequency = SpvSchedule.SpvScheduleFrequency.one_hour;
+				// The patrol editor reads the schedule back while it is edited
+				SpvSchedule.SpvScheduleFrequency frequency = patrol.Schedule.Frequency;
 				patrol.Save();
 				FxCollection tasks = new FxCollection(typeof(SpvTask));
 				tasks.GetObjects();
-				return tasks.Objects.Count + " tasks";
+				return tasks.Objects.Count + " tasks, " + frequency;
 			}
 
 			/// <summary>The unit, and a patrol over all units with the tasks of the kind given (null: every kind), as the patrol editor makes them</summary>
@@ -270,7 +272,7 @@ namespace Supervisor.Tests
 		public void ADuePatrolRunsEachTaskOnTheUnitAndWritesItsReport()
 		{
 			Job job = new Job { UnitPort = this.servers.Unit.Port };
-			Assert.Equal("5 tasks", this.servers.Supervisor.Run(job.Setup));
+			Assert.Equal("5 tasks, one_hour", this.servers.Supervisor.Run(job.Setup));
 			string result = this.servers.Supervisor.Run(job.RunDuePatrol);
 			Assert.StartsWith("patrol pending True, event ok True\n", result);
 			Assert.Contains("trace: Start patrol: Night round\n"

@@ -428,7 +428,7 @@ namespace CymeNix.Supervisor.Patrol
     {
       get
       {
-        if (this.scheduleReference == null)
+        if (this.scheduleReference == null && schedule == null)
         {
           schedule = new SpvSchedule();
           schedule.Name = "PatrolSchedule";
@@ -436,7 +436,7 @@ namespace CymeNix.Supervisor.Patrol
           schedule.BeginingTimeInterval = 0;
           schedule.EndingTimeInterval = 24;
         }
-        else
+        else if (this.scheduleReference != null)
         {
           if (this.IsEditClone)
             schedule = (SpvSchedule)scheduleReference.GetFullObject().GetEditClone();
@@ -447,8 +447,9 @@ namespace CymeNix.Supervisor.Patrol
       }
       set
       {
-        if (scheduleReference != null && !Equals(scheduleReference, value))
+        if (!Equals(scheduleReference, value))
         {
+          schedule = value;
           ScheduleReference = value;
           if (ScheduleChanged != null)
           {
