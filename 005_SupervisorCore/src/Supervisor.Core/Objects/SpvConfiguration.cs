@@ -1343,7 +1343,7 @@ namespace CymeNix.Supervisor.Objects
         {
             get
             {
-                return "X";
+                return openContact;
             }
             set
             {
@@ -1375,7 +1375,7 @@ namespace CymeNix.Supervisor.Objects
         {
             get
             {
-                return "X";
+                return closeContact;
             }
             set
             {
