@@ -32,6 +32,7 @@ namespace CymeNix.Supervisor.Objects
 
             info.AddValue("Unit", Unit, typeof(FxReference));
             info.AddValue("IdInUnit", IdInUnit, typeof(int));
+            info.AddValue("Enabled", Enabled, typeof(bool));
         }
 
         public SpvBinaryOutput(SerializationInfo info, StreamingContext context)
@@ -41,6 +42,7 @@ namespace CymeNix.Supervisor.Objects
             {
                 Unit = info.GetValue("Unit", typeof(FxReference)) as FxReference;
                 IdInUnit = (int)info.GetValue("IdInUnit", typeof(int));
+                Enabled = (bool)info.GetValue("Enabled", typeof(bool));
             }
 
             AfterSerializeConstructor(info, typeof(SpvBinaryOutput));
