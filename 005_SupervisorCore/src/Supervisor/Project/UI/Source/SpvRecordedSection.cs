@@ -587,7 +587,7 @@ namespace CymeNix.Supervisor.UI
       catch(Exception error)
       {
         this.EventControlsAndCursor(true);
-        this.timer.Enabled = false;
+        if(this.timer!=null) this.timer.Enabled = false;
         FxFramework.Client.ApplicationMessages.ShowMessageBox("!strMessageBoxErrorGetEventTimeStamps", error.InnerException, "!strMessageBoxTitleError", MessageBoxIcon.Error, MessageBoxButtons.OK);
       }
     }
@@ -1546,7 +1546,7 @@ namespace CymeNix.Supervisor.UI
               break;
             }
           }
-          if(this.timeStamps.RecordedVideoTimes[index].BeginDateTime!=currentDate )
+          if(index < this.timeStamps.RecordedVideoTimes.Length && this.timeStamps.RecordedVideoTimes[index].BeginDateTime!=currentDate )
           {
             this.LoadSearchEventScreen(index, new Point(0,0), false);
           }
@@ -1621,7 +1621,7 @@ namespace CymeNix.Supervisor.UI
             }
           }
           index = System.Math.Max(0, index-16);
-          if(this.timeStamps.RecordedVideoTimes[0].BeginDateTime!=currentDate )
+          if(this.timeStamps.RecordedVideoTimes.Length > 0 && this.timeStamps.RecordedVideoTimes[0].BeginDateTime!=currentDate )
           {
             this.LoadSearchEventScreen(index, new Point(3,3), true);
           }
@@ -1881,7 +1881,10 @@ namespace CymeNix.Supervisor.UI
       }
       else
       {
-        this.timer.Enabled = false;
+        if(this.timer!=null)
+        {
+          this.timer.Enabled = false;
+        }
         this.ActualizeControlsTimeChange();
       }
     }
