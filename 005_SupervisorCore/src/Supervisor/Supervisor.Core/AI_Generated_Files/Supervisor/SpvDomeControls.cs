@@ -3657,7 +3657,7 @@ namespace CymeNix.Supervisor.UI {
 				int iSpeedV = (int)Math.Max(1, (Math.Abs(vy) * maxSpeed));
 
 				if(lastCursor == Cursors.PanEast
-                    || (lastCursor == Cursors.PanNE && vx > vy)
+                    || (lastCursor == Cursors.PanNE && Math.Abs(vx) > Math.Abs(vy))
                     || (lastCursor == Cursors.PanSE && vx > vy)
 					) {
 
@@ -3672,8 +3672,8 @@ namespace CymeNix.Supervisor.UI {
 
 				}
 				else if(lastCursor == Cursors.PanWest
-                        || (lastCursor == Cursors.PanNW && vx > vy)
-                        || (lastCursor == Cursors.PanSW && vx > vy)
+                        || (lastCursor == Cursors.PanNW && Math.Abs(vx) > Math.Abs(vy))
+                        || (lastCursor == Cursors.PanSW && Math.Abs(vx) > Math.Abs(vy))
 					) {
 
 					if(lastMovementCommandSended != DomeActions.MoveLeft
@@ -3687,8 +3687,8 @@ namespace CymeNix.Supervisor.UI {
 
 				}
 				else if(lastCursor == Cursors.PanNorth
-                    || (lastCursor == Cursors.PanNW && vx < vy)
-                    || (lastCursor == Cursors.PanNE && vx < vy)
+                    || (lastCursor == Cursors.PanNW && Math.Abs(vx) < Math.Abs(vy))
+                    || (lastCursor == Cursors.PanNE && Math.Abs(vx) < Math.Abs(vy))
 					) {
 
 					if(lastMovementCommandSended != DomeActions.MoveUp
@@ -3702,7 +3702,7 @@ namespace CymeNix.Supervisor.UI {
 				}
 
 				else if(lastCursor == Cursors.PanSouth
-                        || (lastCursor == Cursors.PanSW && vx < vy)
+                        || (lastCursor == Cursors.PanSW && Math.Abs(vx) < Math.Abs(vy))
                         || (lastCursor == Cursors.PanSE && vx < vy)
 						) {
 
