@@ -455,7 +455,14 @@ namespace CymeNix.Supervisor.Patrol
                     webClient.Dispose();
                 }
 
-                if (recordedFilesInfo != null)
+                if (recordedFilesInfo != null && (e.Error != null || e.Cancelled))
+                {
+                    recordedFilesInfo.LastException = e.Error != null ? e.Error : new FxException("!strExceptionConnectingToUnit");
+                    recordedFilesInfo.DownloadTries++;
+                    recordedFilesInfo.IsProcessing = false;
+                    FxFramework.Server.FrameworkSession.AddFileNameToDel(recordedFilesInfo.LocalDiskFileName);
+                }
+                else if (recordedFilesInfo != null)
                 {
                     try
                     {
