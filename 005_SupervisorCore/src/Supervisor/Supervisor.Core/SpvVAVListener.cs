@@ -174,15 +174,18 @@ namespace CymeNix.Supervisor
             for (int i = 0; i < images; i++)
             {
                 int length = int.Parse(ReadLine(stream), CultureInfo.InvariantCulture);
-                byte[] bytes = new byte[length];
+                byte[] buffer = new byte[Math.Min(length, 81920)];
+                MemoryStream received = new MemoryStream();
                 int read = 0;
                 while (read < length)
                 {
-                    int n = stream.Read(bytes, read, length - read);
+                    int n = stream.Read(buffer, 0, Math.Min(buffer.Length, length - read));
                     if (n <= 0)
                         throw new EndOfStreamException();
+                    received.Write(buffer, 0, n);
                     read += n;
                 }
+                byte[] bytes = received.ToArray();
                 try
                 {
                     // Image.FromStream necesita el stream abierto mientras viva la imagen: se copia a un Bitmap
