@@ -335,6 +335,7 @@ namespace CymeNix.Supervisor.UI
 
 							GridNxN(SpvQuadsValue.Grid0x0);
 							GridNxN(dimension);
+							return;
 						}
 
 						if (quadValue != null)
@@ -359,7 +360,7 @@ namespace CymeNix.Supervisor.UI
 
 									GridNxN(SpvQuadsValue.Grid0x0);
 									GridNxN(dimension);
-									break;
+									return;
 								}
 							}
 							else
