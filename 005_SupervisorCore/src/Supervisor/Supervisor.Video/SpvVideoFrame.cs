@@ -97,6 +97,7 @@ namespace CymeNix.Supervisor.Video {
     }
 
     public void GetObjectData(SerializationInfo info, StreamingContext context) {
+      Stream stream = this.Stream;
       info.AddValue("oobdata", oobData);
       info.AddValue("length", stream.Length);
       byte[] bytes = new byte[stream.Length];
@@ -113,6 +114,7 @@ namespace CymeNix.Supervisor.Video {
         stream = new MemoryStream();
       }
       stream.Write(bytes, 0, (int)length);
+      stream.Seek(0, System.IO.SeekOrigin.Begin);
     }
   }
   #endregion
