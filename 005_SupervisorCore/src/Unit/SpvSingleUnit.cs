@@ -1153,10 +1153,10 @@ namespace CymeNix.Supervisor.Objects {
                 result = ValidatePrimaryAddress();
                 if (throwException && result != null) throw result;
                 
-                result = ValidateUniqueAddress();
+                if (result == null) result = ValidateUniqueAddress();
                 if (throwException && result != null) throw result;
 
-                result = ValidateNumberOfUnits();
+                if (result == null) result = ValidateNumberOfUnits();
                 if (throwException && result != null) throw result;
                 
             }
