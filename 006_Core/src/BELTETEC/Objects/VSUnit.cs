@@ -784,10 +784,12 @@ namespace CymeNix.Supervisor.VS
         }
 
         private Version thresHoldVersion = null;
+        private int thresHoldVersionKey = 0;
         public override bool IsThresHoldVersion(int version)
         {
-            if (thresHoldVersion == null)
+            if (thresHoldVersion == null || thresHoldVersionKey != version)
             {
+                thresHoldVersionKey = version;
                 int major = FxStringOperation.ConvertStringToInt(ConfigurationManager.AppSettings["ThresHoldVSMajorVersion" + version.ToString()], 2);
                 int minor = FxStringOperation.ConvertStringToInt(ConfigurationManager.AppSettings["ThresHoldVSMinorVersion" + version.ToString()], 0);
                 int revision = FxStringOperation.ConvertStringToInt(ConfigurationManager.AppSettings["ThresHoldVSBuildVersion" + version.ToString()], 0);
