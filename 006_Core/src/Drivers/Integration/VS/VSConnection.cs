@@ -394,13 +394,13 @@ namespace CymeNix.Supervisor.VS
 			{
 				int index = this.Address.IndexOf(':');
 
-                this.http_port = 80;
+				string host = this.Address;
 				if(index != -1)
 				{
 					try
 					{						
 						this.http_port = Int16.Parse(this.Address.Substring(index + 1));
-						this.Address = this.Address.Substring(0, index);
+						host = this.Address.Substring(0, index);
 					}
 					catch
 					{
@@ -409,7 +409,7 @@ namespace CymeNix.Supervisor.VS
 					}
 				}	
 				
-				SetIPAddressAndPort(Address, http_port);
+				SetIPAddressAndPort(host, http_port);
 
 				asyncConnect.userCallback = callback;
 				asyncConnect.userState = asyncState;
@@ -4130,9 +4130,11 @@ namespace CymeNix.Supervisor.VS
 
 						// Look for cameras without recorded videos
 
+						bool cameraManyTimeNoRec = false;
 						if(numberOfHoursToLook > 0)// Value -1 is for not testing
 						{
-							manyTimeNoRecWarning |= vsCamera.CameraManyTimeNoRec(numberOfHoursToLook);
+							cameraManyTimeNoRec = vsCamera.CameraManyTimeNoRec(numberOfHoursToLook);
+							manyTimeNoRecWarning |= cameraManyTimeNoRec;
 						}
 						if(minimumVideoDaysNumber > 0)
 						{
@@ -4150,7 +4152,7 @@ namespace CymeNix.Supervisor.VS
 						{
 							foreach(FxReference patrol in Patrols)
 							{
-								if(manyTimeNoRecWarning)
+								if(cameraManyTimeNoRec)
 								{
 									((SpvServer)FxFramework.Server).PatrolDaemon.AddDataToPatrol(patrol, TraceLevel.Error, FxFramework.Framework.Translator.GetLocalizedString("!strMessageManyTimeNoRec", vsCamera.Name), SpvTaskType.VideoTest, Unit);
 								}
