@@ -191,6 +191,8 @@ namespace CymeNix.Supervisor.VS
                     asyncState.asyncResult = this.BeginGetSID(asyncState.server, challenge, challenge_reply,
                         asyncState.username, new AsyncCallback(Get3), asyncState);
                 }
+                else
+                    throw new Exception(LastError);
             }
             catch (Exception e)
             {
