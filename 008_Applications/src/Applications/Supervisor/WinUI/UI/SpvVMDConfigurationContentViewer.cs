@@ -83,12 +83,17 @@ namespace CymeNix.Supervisor.WinUI
 
                         this.cellSize = new Size(this.Width / widthPoints, this.Height / heightPoints);
                         this.circleDiametro = (int)((Math.Min(this.cellSize.Width, this.cellSize.Height))/2.5f);
-                        this.points = new bool[heightPoints, widthPoints];
-
-                        for (int i = 0; i < heightPoints; i++)
+                        if (configuration.Points != null)
+                            this.points = configuration.Points;
+                        else
                         {
-                            for (int j = 0; j < widthPoints; j++)
-                                this.points[i, j] = false;
+                            this.points = new bool[heightPoints, widthPoints];
+
+                            for (int i = 0; i < heightPoints; i++)
+                            {
+                                for (int j = 0; j < widthPoints; j++)
+                                    this.points[i, j] = false;
+                            }
                         }
                         configuration.Points = this.points;
                     }
@@ -102,6 +107,8 @@ namespace CymeNix.Supervisor.WinUI
 
         protected override void OnResize(EventArgs e)
         {
+            this.cellSize = new Size(this.Width / widthPoints, this.Height / heightPoints);
+            this.circleDiametro = (int)((Math.Min(this.cellSize.Width, this.cellSize.Height))/2.5f);
             this.Invalidate();
             base.OnResize(e);
         }
