@@ -142,6 +142,8 @@ namespace CymeNix.Supervisor.WinUI
         void control_RefreshRequested(object sender, EventArgs e)
         {
             SpvViewArrays viewArray = this.Value as SpvViewArrays;
+            this.listControl.Items.Clear();
+            this.listControl.Columns.Clear();
             if (viewArray != null && viewArray.Properties != null && viewArray.Properties.Count > 0 && viewArray.ClassUsed != null && viewArray.ClassType != null)
             {
                 foreach (PropertyInfo pInfo in viewArray.Properties)
