@@ -224,7 +224,7 @@ namespace CymeNix.Supervisor.WinUI
     private void viewPanel_CameraChanged(object sender, System.EventArgs e)
     {
       this.ReadCameraInfo();
-      this.LockUnlockCameraInCache(false);
+      this.LockUnlockCameraInCache(true);
       this.PaintBackGroundControl(null);
     }       
     
