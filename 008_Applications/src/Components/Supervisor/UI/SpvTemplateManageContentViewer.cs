@@ -515,16 +515,18 @@ namespace CymeNix.Supervisor.UI
             public int Compare(object x, object y)
             {
                 int result = 0;
+                bool comparedAsDates = false;
                 FxListViewItem itemx = x as FxListViewItem;
                 FxListViewItem itemy = y as FxListViewItem;
                 FxClientClassPropertyInfo property = listView.Columns[columnIndex].Tag as FxClientClassPropertyInfo;
-                if ((property != null) && (property.Property != null) && (property.Property.PropertyType == typeof(DateTime)))
+                if ((property == null) || ((property.Property != null) && (property.Property.PropertyType == typeof(DateTime))))
                 {
                     try
                     {
                         DateTime subx = itemx != null ? (string.IsNullOrEmpty(itemx.SubItems[columnIndex].Text) ? DateTime.MinValue : DateTime.Parse(itemx.SubItems[columnIndex].Text, System.Globalization.CultureInfo.CurrentCulture)) : DateTime.MinValue;
                         DateTime suby = itemy != null ? (string.IsNullOrEmpty(itemy.SubItems[columnIndex].Text) ? DateTime.MinValue : DateTime.Parse(itemy.SubItems[columnIndex].Text, System.Globalization.CultureInfo.CurrentCulture)) : DateTime.MinValue;
                         result = DateTime.Compare(subx, suby);
+                        comparedAsDates = true;
                     }
                     catch
                     {
@@ -535,7 +537,7 @@ namespace CymeNix.Supervisor.UI
                 {
                     property = null;
                 }
-                if (property == null)
+                if (!comparedAsDates)
                 {
                     string strx = itemx != null ? itemx.SubItems[columnIndex].Text : "";
                     string stry = itemy != null ? itemy.SubItems[columnIndex].Text : "";
