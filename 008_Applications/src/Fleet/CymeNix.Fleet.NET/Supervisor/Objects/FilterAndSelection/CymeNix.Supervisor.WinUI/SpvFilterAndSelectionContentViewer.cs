@@ -392,6 +392,7 @@ namespace CymeNix.Supervisor.UI
                 this.lstSelectedList.Items.Clear();
             }
             lstSelectedList.View = View.List;
+            this.startUnits.Clear();
             System.Collections.IList units = null;
             if (this.currentPatrol != null)
             {
@@ -607,7 +608,7 @@ namespace CymeNix.Supervisor.UI
         }
         private void treeFilter_BeforeExpand(object sender, FxTreeViewCancelEventArgs e)
         {
-            FxTreeNode node = sender as FxTreeNode;
+            FxTreeNode node = e.Node;
             IFxNode actIfxNode = node.Tag as IFxNode;
             System.Collections.ICollection nodes = actIfxNode.GetChildren();
             if (nodes == null || nodes.Count <= 0)
