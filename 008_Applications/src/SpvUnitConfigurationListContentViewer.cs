@@ -317,6 +317,7 @@ namespace CymeNix.Supervisor.UI
                 SpvSingleUnit unitToDel = unit.GetFullObject() as SpvSingleUnit;
                 mainConfButton.Enabled = mainConfButton.Visible = haveRecentConf = ((unitToDel != null) && ((unitToDel.RecentConfiguration.Year > 2000) || (unitToDel.RecentConfiguration == SpvSingleUnit.NoConfDate)));
                 secondConfButton.Enabled = secondConfButton.Visible = haveOldConf = ((unitToDel != null) && ((unitToDel.OldConfiguration.Year > 2000) || (unitToDel.OldConfiguration == SpvSingleUnit.NoConfDate)));
+                if (unitToDel != null)
                 using (Graphics gControl = FxViewer.GetGraphics(this))
                 {
                     Size textSize = Size.Empty;
