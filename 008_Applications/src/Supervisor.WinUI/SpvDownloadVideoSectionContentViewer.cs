@@ -287,6 +287,11 @@ using System.Collections.Generic;
             bool resultOk = false;
             try
             {
+                DateTime shownTime;
+                if (DateTime.TryParseExact(text, CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern, CultureInfo.CurrentCulture, DateTimeStyles.None, out shownTime))
+                {
+                    text = shownTime.ToString("HH:mm", CultureInfo.CurrentCulture);
+                }
                 if ((text.Contains(CultureInfo.CurrentUICulture.DateTimeFormat.TimeSeparator) ||
                         text.Contains(CultureInfo.CurrentCulture.DateTimeFormat.TimeSeparator) ||
                         text.Contains(":")) &&
@@ -388,7 +393,7 @@ using System.Collections.Generic;
         private void control_BeforeUnitChanged(object sender, EventArgs e)
         {
             SpvDownloadVideoSection sectionValue = base.Value as SpvDownloadVideoSection;
-            if (sectionValue != null)
+            if ((sectionValue != null) && this.isListening)
             {
                 this.RemoveListeners();
             }
