@@ -358,11 +358,13 @@ namespace CymeNix.Supervisor.WinUI
 		private void linkLabel_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
 			string link = this.linkLabel.Tag as string;
-			if (!string.IsNullOrEmpty(link))
+			Uri uri;
+			if (!string.IsNullOrEmpty(link) && Uri.TryCreate(link, UriKind.Absolute, out uri)
+				&& (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
 			{
 				try
 				{
-					Process.Start(link);
+					Process.Start(uri.AbsoluteUri);
 				}
 				catch (Exception ex)
 				{
