@@ -193,7 +193,7 @@ namespace CymeNix.Supervisor.WinUI
 		/// </summary>
 		private Rectangle GetImageBounds(int index)
 		{
-			int cellWidth = Math.Max(1, (this.ClientSize.Width - margin) / imagesPerRow);
+			int cellWidth = Math.Max(1, (this.ClientSize.Width - margin) / Math.Max(imagesPerRow, this.images.Count));
 			int top = Math.Max(0, this.ClientSize.Height - rowHeight);
 			int cellHeight = Math.Max(1, this.ClientSize.Height - top - 2 * margin);
 			return new Rectangle(margin + index * cellWidth, top + margin, cellWidth - margin, cellHeight);
