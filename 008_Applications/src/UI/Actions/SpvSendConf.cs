@@ -66,7 +66,7 @@ namespace CymeNix.Supervisor.UI
         {
             XmlSerializer ser = new XmlSerializer(typeof(SpvConfigurationXml));
             SpvConfigurationXml conf = null;
-            using (StreamReader sr = new StreamReader(unit.RecentConfigurationFile.FileName))
+            using (StreamReader sr = new StreamReader(unit.OldConfigurationFile.FileName))
             {
                 conf = (SpvConfigurationXml)ser.Deserialize(sr);
             }
