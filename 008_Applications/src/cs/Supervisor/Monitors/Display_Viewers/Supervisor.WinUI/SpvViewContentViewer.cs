@@ -166,14 +166,14 @@ namespace CymeNix.Supervisor.WinUI
 			int spaceLeft = Width/4;
 			int spaceTop = Height/4;
 			Rectangle panelBounds = new Rectangle((int)(panel.Left * Width), (int)(panel.Top * Height), (int)(panel.Width * Width), (int)(panel.Height * Height));
-			if (Width % panelBounds.Width > 0)
+			if (panelBounds.Width > 0 && Width % panelBounds.Width > 0)
 			{
 				if (panelBounds.Right + spaceLeft > Right)
 				{
 					panelBounds.Width += Width % panelBounds.Width;
 				}
 			}
-			if (Height % panelBounds.Height > 0)
+			if (panelBounds.Height > 0 && Height % panelBounds.Height > 0)
 			{
 				if (panelBounds.Bottom + spaceTop > Bottom)
 				{
@@ -254,7 +254,13 @@ namespace CymeNix.Supervisor.WinUI
 						viewer.DisposeCacheObject();
 					}
 				}
+				Control[] oldControls = new Control[Controls.Count];
+				Controls.CopyTo(oldControls, 0);
 				Controls.Clear();
+				foreach (Control oldControl in oldControls)
+				{
+					oldControl.Dispose();
+				}
 				viewWrapper.SelectedCameras.Clear();
 				if (viewWrapper != null && viewWrapper.View != null)
 				{
