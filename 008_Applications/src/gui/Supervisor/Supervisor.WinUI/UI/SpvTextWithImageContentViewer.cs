@@ -127,7 +127,8 @@ namespace CymeNix.Supervisor.UI
                         textWithImage.Icon.Dispose();
                         textWithImage.Icon = null;
                     }
-					textWithImage.Tag = "";
+					textWithImage.Label = "";
+					textTooltip.SetToolTip(this.textWithImage, "");
 				}
 
 				if (base.Value != null)
