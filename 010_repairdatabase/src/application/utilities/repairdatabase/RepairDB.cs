@@ -62,7 +62,15 @@ namespace Supervisor.Tools.RepairDatabase
             // chequea si tiene que pedir la password
             if (fxStartupSettings.ExecutionMode == CymeNix.Framework.FxExecutionModes.Remote)
             {
-                var isServer = InstallationIsServer(fxStartupSettings.ExecutionMode);
+                bool isServer;
+                try
+                {
+                    isServer = InstallationIsServer(fxStartupSettings.ExecutionMode);
+                }
+                catch (Exception)
+                {
+                    isServer = false;
+                }
 
                 if (!isServer)
                 {
@@ -401,7 +409,12 @@ namespace Supervisor.Tools.RepairDatabase
             processInfo.RedirectStandardError = true;
 
             using (Process process = Process.Start(processInfo))
+            {
                 process.WaitForExit();
+
+                if (process.ExitCode != 0)
+                    throw new Exception("Error moving not corrupted data, exit code: " + process.ExitCode);
+            }
 
             WriteTrace("Not corrupted data moved");
         }
