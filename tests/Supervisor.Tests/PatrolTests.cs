@@ -74,6 +74,13 @@ namespace Supervisor.Tests
 				}
 			}
 
+			/// <summary>The unit alone, for the tests of the patrol editor</summary>
+			public string RegisterUnit()
+			{
+				Unit();
+				return "";
+			}
+
 			/// <summary>
 			/// The unit, and a patrol of every task kind over all units, every hour, as the patrol editor saves them.
 			/// </summary>
@@ -321,6 +328,14 @@ namespace Supervisor.Tests
 		/// (its SpvPatrolTask stored) is not added to the tasks shown.
 		/// </summary>
 		[Fact]
+		public void ThePatrolEditorsUnitFilterOpensItsNodes()
+		{
+			Job job = new Job { UnitPort = this.servers.Unit.Port };
+			this.servers.Supervisor.Run(job.RegisterUnit);
+			Assert.Equal("Units by state: True", this.servers.Supervisor.InClient<PatrolsClient>((client, validator) => client.UnitFilterExpanded(validator), 30));
+		}
+
+		[Fact]
 		public void APatrolsTasksViewerShowsNoTaskOfAnotherPatrol()
 		{
 			Assert.Equal("Monitoring / Monitoring", this.servers.Supervisor.InClient<PatrolsClient>((client, validator) => client.TasksShown(validator), 30));
@@ -360,6 +375,27 @@ namespace Supervisor.Tests
 					string after = Tasks(viewer);
 					other.Delete();
 					return before + " / " + after;
+				}
+			});
+		}
+
+		/// <summary>
+		/// The unit filter of a new patrol's editor (SpvFilterAndSelectionContentViewer): its units by state node opened,
+		/// and whether its children replaced the empty node that stood for them
+		/// </summary>
+		public string UnitFilterExpanded(FxValidator validator)
+		{
+			return RunningSupervisor.AsAdministrator(validator, client =>
+			{
+				SpvPatrol patrol = new SpvPatrol();
+				using (SpvFilterAndSelectionContentViewer viewer = new SpvFilterAndSelectionContentViewer())
+				{
+					// As the patrol editor prepares a patrol for its view (SpvPatrol.PrepareForView)
+					patrol.UnitsSelection.Patrol = patrol;
+					viewer.Value = patrol.UnitsSelection;
+					FxTreeNode byState = ((FxTreeView)viewer.Controls["treeFilter"]).Nodes[3];
+					byState.Expand();
+					return byState.Text + ": " + (byState.Nodes.Count > 0 && byState.Nodes[0].Tag != null);
 				}
 			});
 		}
