@@ -432,7 +432,7 @@ namespace CymeNix.Framework.Reflection {
             return false;
         }
 
-        private static Bitmap LoadBitmapCopy(Stream stream) {
+        internal static Bitmap LoadBitmapCopy(Stream stream) {
             using (Bitmap source = new Bitmap(stream)) {
                 return new Bitmap(source);
             }

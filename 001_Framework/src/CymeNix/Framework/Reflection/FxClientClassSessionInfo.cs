@@ -439,10 +439,7 @@ namespace CymeNix.Framework.Reflection
 					{
 						if (stream != null)
 						{
-							using (Bitmap loadedImages = new Bitmap(stream))
-							{
-								commandImages = new Bitmap(loadedImages);
-							}
+							commandImages = FxClassInfo.LoadBitmapCopy(stream);
 						}
 					}
 				}

@@ -648,18 +648,15 @@ namespace CymeNix.Framework.WinUI
 			}
 			set
 			{
+				FxImageEditorParams oldParams = base.Value as FxImageEditorParams;
+				if (oldParams != null)
+					oldParams.ContentChanged -= new EventHandler(imageEditorParams_ContentChanged);
 				if (base.Value != value)
-				{
-					FxImageEditorParams oldParams = base.Value as FxImageEditorParams;
-					if (oldParams != null)
-						oldParams.ContentChanged -= new EventHandler(imageEditorParams_ContentChanged);
 					base.Value = value;
-				}
 
                 if (base.Value is FxImageEditorParams)
                 {
                     FxImageEditorParams imageEditorParams = base.Value as FxImageEditorParams;
-                    imageEditorParams.ContentChanged -= new EventHandler(imageEditorParams_ContentChanged);
                     imageEditorParams.ContentChanged += new EventHandler(imageEditorParams_ContentChanged);
                 }
             }
