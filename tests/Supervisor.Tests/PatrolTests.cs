@@ -323,10 +323,6 @@ namespace Supervisor.Tests
 			Assert.DoesNotContain("False ", result);
 		}
 
-		/// <summary>
-		/// The patrol section shows a patrol's tasks (SpvPatrolTasksContentViewer); a task given to another patrol
-		/// (its SpvPatrolTask stored) is not added to the tasks shown.
-		/// </summary>
 		[Fact]
 		public void ThePatrolEditorsUnitFilterOpensItsNodes()
 		{
@@ -335,6 +331,10 @@ namespace Supervisor.Tests
 			Assert.Equal("Units by state: True", this.servers.Supervisor.InClient<PatrolsClient>((client, validator) => client.UnitFilterExpanded(validator), 30));
 		}
 
+		/// <summary>
+		/// The patrol section shows a patrol's tasks (SpvPatrolTasksContentViewer); a task given to another patrol
+		/// (its SpvPatrolTask stored) is not added to the tasks shown.
+		/// </summary>
 		[Fact]
 		public void APatrolsTasksViewerShowsNoTaskOfAnotherPatrol()
 		{
