@@ -305,6 +305,43 @@ namespace Supervisor.Tests
 		}
 
 		[Fact]
+		public void TheTreesArrowKeysGoIntoAnOpenNodeAndStopAtItsEnds()
+		{
+			string[] steps = InClient(client =>
+			{
+				List<string> log = new List<string>();
+				using (FxTreeView tree = new FxTreeView())
+				{
+					FxTreeNode units = new FxTreeNode("Units", -1, -1, 1);
+					FxTreeNode cameras = new FxTreeNode("Cameras", -1, -1, 2);
+					tree.Nodes.Add(units);
+					tree.Nodes.Add(cameras);
+					units.Nodes.Add(new FxTreeNode("Unit 1", -1, -1, 1));
+					units.Nodes.Add(new FxTreeNode("Unit 2", -1, -1, 1));
+					cameras.Nodes.Add(new FxTreeNode("Camera 1", -1, -1, 1));
+					cameras.Nodes.Add(new FxTreeNode("Camera 2", -1, -1, 1));
+					cameras.Nodes.Add(new FxTreeNode("Camera 3", -1, -1, 1));
+					tree.Size = new Size(200, 200);
+					units.Expand();
+					cameras.Expand();
+
+					// Right on an open node goes to its first child; Up on the first node and Down on the last stay;
+					// Left on a first column and Down on a last row of a parent of two columns stay
+					tree.SelectedNode = units;
+					foreach (Keys key in new Keys[] { Keys.Right, Keys.Down, Keys.Down, Keys.Left, Keys.Left, Keys.Up, Keys.Down, Keys.Right, Keys.Left, Keys.Down, Keys.Down })
+					{
+						typeof(FxTreeView).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tree, new object[] { new KeyEventArgs(key) });
+						log.Add(key + " " + tree.SelectedNode.Text);
+					}
+				}
+				return log.ToArray();
+			});
+			Assert.Equal(new string[] {
+				"Right Unit 1", "Down Unit 2", "Down Unit 2", "Left Units", "Left Units", "Up Units",
+				"Down Cameras", "Right Camera 1", "Left Camera 1", "Down Camera 3", "Down Camera 3" }, steps);
+		}
+
+		[Fact]
 		public void AListsClickAndDoubleClickReachItsListeners()
 		{
 			// The matrix opens a row on its list's DoubleClick, the combo box takes the item of its drop-down list on Click

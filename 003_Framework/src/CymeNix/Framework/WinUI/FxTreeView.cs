@@ -784,7 +784,9 @@ using System.Drawing.Design;
 			switch(e.KeyData) {
 				case(Keys.Left):
 					if(selectedNode != null && selectedNode.Parent != null && selectedNode.Parent.ColumnNumber > 1 && this.allowMultipleColumns) {
-						this.SelectedNode = this.SelectedNode.PrevNode;
+						if(this.SelectedNode.PrevNode != null) {
+							this.SelectedNode = this.SelectedNode.PrevNode;
+						}
 					}
 					else if(selectedNode != null) {
 						if(this.SelectedNode.IsExpanded) {
@@ -800,11 +802,15 @@ using System.Drawing.Design;
 				break;
 				case(Keys.Right):
 					if(selectedNode != null && selectedNode.Parent != null && selectedNode.Parent.ColumnNumber > 1 && this.allowMultipleColumns) {
-						this.SelectedNode = this.SelectedNode.NextNode;
+						if(this.SelectedNode.NextNode != null) {
+							this.SelectedNode = this.SelectedNode.NextNode;
+						}
 					}
 					else if(selectedNode != null) {
 						if(this.SelectedNode.IsExpanded) {
-							this.SelectedNode = this.SelectedNode.NextNode;
+							if(this.SelectedNode.Nodes.Count > 0) {
+								this.SelectedNode = this.SelectedNode.Nodes[0];
+							}
 						}
 						else if(this.SelectedNode.Nodes.Count > 0) {
 							this.SelectedNode.Expand();
@@ -817,13 +823,15 @@ using System.Drawing.Design;
 						FxTreeNode nextNode = selectedNode;
 
 						if(selectedNode.Parent != null && selectedNode.Parent.ColumnNumber > 1 && this.allowMultipleColumns) {
-							for(int i=0; i<selectedNode.Parent.ColumnNumber; i++) {
+							for(int i=0; i<selectedNode.Parent.ColumnNumber && nextNode != null; i++) {
 								nextNode = nextNode.NextNode;
 							}
-							this.SelectedNode = nextNode;
 						}
 						else {
-							this.SelectedNode = this.SelectedNode.NextNode;
+							nextNode = this.SelectedNode.NextNode;
+						}
+						if(nextNode != null) {
+							this.SelectedNode = nextNode;
 						}
 
 						this.SelectedNode.EnsureVisible();
@@ -833,13 +841,15 @@ using System.Drawing.Design;
 					if(selectedNode != null) {
 						FxTreeNode prevNode = selectedNode;
 						if(selectedNode.Parent != null && selectedNode.Parent.ColumnNumber > 1 && this.allowMultipleColumns) {
-							for(int i=0; i<selectedNode.Parent.ColumnNumber; i++) {
+							for(int i=0; i<selectedNode.Parent.ColumnNumber && prevNode != null; i++) {
 								prevNode = prevNode.PrevNode;
 							}
-							this.SelectedNode = prevNode;
 						}
 						else {
-							this.SelectedNode = this.SelectedNode.PrevNode;
+							prevNode = this.SelectedNode.PrevNode;
+						}
+						if(prevNode != null) {
+							this.SelectedNode = prevNode;
 						}
 
 						this.SelectedNode.EnsureVisible();
