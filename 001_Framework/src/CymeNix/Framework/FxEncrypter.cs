@@ -32,7 +32,9 @@ namespace CymeNix.Framework
 			using (MemoryStream stream = new MemoryStream(data))
 			using (CryptoStream crypto = new CryptoStream(stream, this.algorithm.CreateDecryptor(key, iv), CryptoStreamMode.Read))
 			{
-				return new BinaryFormatter().Deserialize(crypto);
+				BinaryFormatter formatter = new BinaryFormatter();
+				formatter.Binder = new FxSerializationBinder();
+				return formatter.Deserialize(crypto);
 			}
 		}
 

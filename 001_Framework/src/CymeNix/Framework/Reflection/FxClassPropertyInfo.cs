@@ -939,6 +939,7 @@ namespace CymeNix.Framework.Reflection
 							using (MemoryStream memoryStream = new MemoryStream((byte[]) value))
 							{
 								BinaryFormatter binaryFormatter = new BinaryFormatter();
+								binaryFormatter.Binder = new FxSerializationBinder();
 								val = binaryFormatter.Deserialize(memoryStream);
 							}
 						}
