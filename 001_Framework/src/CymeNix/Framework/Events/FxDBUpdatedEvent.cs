@@ -20,11 +20,20 @@ namespace CymeNix.Framework.Events
 		public override void GetObjectData(SerializationInfo info, StreamingContext context)
 		{
 			base.GetObjectData(info,context);
+			info.AddValue("ObjectType", this.ObjectType, typeof(FxReference));
+			info.AddValue("Operation", this.Operation, typeof(FxDBOperation));
+			info.AddValue("ObjectReference", this.ObjectReference, typeof(string));
 		}
 		
 		// Il costruttore speciale è necessario per la deserializzazione
 		public FxDBUpdatedEvent(SerializationInfo info, StreamingContext context): base(info, context)
 		{
+			if(info != null)
+			{
+				this.objectType = info.GetValue("ObjectType", typeof(FxReference)) as FxReference;
+				this.operation = (FxDBOperation) info.GetValue("Operation", typeof(FxDBOperation));
+				this.objectReference = info.GetValue("ObjectReference", typeof(string)) as string;
+			}
 			this.AfterSerializeConstructor(info, typeof(FxDBUpdatedEvent));
 		}        
         

@@ -17,11 +17,16 @@ namespace CymeNix.Framework.Events
 		public override void GetObjectData(SerializationInfo info, StreamingContext context)
 		{
 			base.GetObjectData(info,context);
+			info.AddValue("LogoutDateTime", this.LogoutDateTime, typeof(System.DateTime));
 		}
 		
 		// Il costruttore speciale è necessario per la deserializzazione
 		public FxLoginEvent(SerializationInfo info, StreamingContext context): base(info, context)
 		{
+			if(info != null)
+			{
+				this.logoutDateTime = (System.DateTime) info.GetValue("LogoutDateTime", typeof(System.DateTime));
+			}
 			this.AfterSerializeConstructor(info, typeof(FxLoginEvent));
 		}        
         
