@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.ComponentModel;
 using System.IO;
 using System.Threading;
 using System.Xml.Serialization;
@@ -238,12 +239,14 @@ namespace Supervisor.Tests
 		/// <summary>
 		/// The Configuration window as SpvRoot.ShowConfiguration opens it (SpvPersistentWrapper in FxViewerStyle.ModalSmallDialog):
 		/// its settings are editors, a yes/no setting is chosen in a list, and OK applies a typed workstation name to the local
-		/// configuration section, which then asks to be saved; the monitors are not required, so their tab is hidden.
+		/// configuration section, which then asks to be saved; the monitors are not required, so their tab is hidden. Closed by
+		/// the program rather than by the user, the window saves the changes without asking.
 		/// </summary>
 		[Fact]
 		public void TheConfigurationWindowEditsTheLocalSettings()
 		{
-			Assert.Equal("workstation Control room 3, dirty True, recording FxComboContentViewer, monitors tab Hidden", InNewProgram(client => client.ConfigurationWindow("Control room 3")));
+			Assert.Equal("workstation Control room 3, dirty True, recording FxComboContentViewer, monitors tab Hidden, closed by the program dirty False",
+				InNewProgram(client => client.ConfigurationWindow("Control room 3")));
 		}
 
 		/// <summary>What a client of a copy of the program gives on a newly installed database (the copy deleted after)</summary>
@@ -426,8 +429,13 @@ namespace Supervisor.Tests
 					((IFxWrappedPropertyViewer)Settings(configuration, "IdentitySettings").GetPropertyViewer("WorkstationName")).Content.Value = workstation;
 					IFxContentViewer recording = ((IFxWrappedPropertyViewer)Settings(configuration, "MiscellaneousSettings").GetPropertyViewer("RecAlwaysLiveVideo")).Content;
 					((FxObjectViewer)form.Viewer).ApplyChanges();
-					return "workstation " + root.LocalConfigurationSection.IdentitySettings.WorkstationName + ", dirty " + root.LocalConfigurationSection.IsDirty()
+					string applied = "workstation " + root.LocalConfigurationSection.IdentitySettings.WorkstationName + ", dirty " + root.LocalConfigurationSection.IsDirty()
 						+ ", recording " + recording.GetType().Name + ", monitors tab " + root.SectionStates["!strPropertySpvRootMonitorsSelectionLabel"];
+					// As the form asks its objects when it closes without the user (the restart that a new name asks is told in message boxes, left out here)
+					root.LocalConfigurationSection.ServerHaltRequired = false;
+					root.LocalConfigurationSection.ClientHaltRequired = false;
+					wrapper.QueryBeforeClose(System.Windows.Forms.DialogResult.Cancel, new CancelEventArgs(), false);
+					return applied + ", closed by the program dirty " + root.LocalConfigurationSection.IsDirty();
 				}
 			});
 		}

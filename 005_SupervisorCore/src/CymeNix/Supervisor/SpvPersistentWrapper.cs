@@ -48,11 +48,11 @@ namespace CymeNix.Supervisor
 						}
 					}
 				}
-				else if(configuration.IsDirty())
-				{
-					configuration.SaveLocalConfiguration();
-					FxFramework.Client.MustRestartClient = false;
-				}
+			}
+			else if(configuration.IsDirty())
+			{
+				configuration.SaveLocalConfiguration();
+				FxFramework.Client.MustRestartClient = false;
 			}
 		}
 	
