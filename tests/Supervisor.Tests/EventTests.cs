@@ -231,6 +231,16 @@ namespace Supervisor.Tests
 				return (vav.Unit != null) + " " + (vav.Camera != null) + " " + vav.VAVInput + " " + vav.CameraName + " [" + vav.ErrorDescription + "] " + files;
 			});
 			Assert.Equal("True True Door Camera 1 [] ++++", result);
+
+			// A header line that goes on past its limit (4096 bytes) is refused at once, not gathered until the read times out
+			using (TcpClient sender = new TcpClient("127.0.0.1", this.server.VAVPort))
+			{
+				NetworkStream stream = sender.GetStream();
+				byte[] alarm = System.Text.Encoding.ASCII.GetBytes("VAV/1.0\nUnitName: " + new string('x', 4096 - 9));
+				stream.Write(alarm, 0, alarm.Length);
+				stream.ReadTimeout = 20000;
+				Assert.StartsWith("ERROR", new StreamReader(stream).ReadLine());
+			}
 		}
 		/// <summary>
 		/// Deletes by filter as the event list's "delete by filter" does when every condition is one of FxEvent's

@@ -35,6 +35,7 @@ namespace CymeNix.Supervisor
     {
         public const string ProtocolHeader = "VAV/1.0";
         private const int ReadTimeout = 30000;
+        private const int MaxLineLength = 4096;
 
         private TcpListener listener;
         private Thread listenThread;
@@ -210,7 +211,11 @@ namespace CymeNix.Supervisor
             MemoryStream line = new MemoryStream();
             int b;
             while ((b = stream.ReadByte()) != -1 && b != '\n')
+            {
+                if (line.Length >= MaxLineLength)
+                    throw new FxException("!strExceptionErrorProcessingVAV", new object[] { "line longer than " + MaxLineLength + " bytes" });
                 line.WriteByte((byte)b);
+            }
             if (b == -1 && line.Length == 0)
                 return null;
             return Encoding.UTF8.GetString(line.ToArray()).TrimEnd('\r');
