@@ -103,7 +103,8 @@ namespace CymeNix.Supervisor.WinUI
 
 		public override int MinHeight
 		{
-			get { return 96; }
+			// La imagen seleccionada en grande encima de la fila de miniaturas
+			get { return 4 * rowHeight; }
 		}
 
 		public override FxWidthStyle WidthStyle
