@@ -1175,8 +1175,8 @@ namespace CymeNix.Supervisor.WinUI
 			if(repaint)
 			{
 				this.PaintBackGroundControl();
-				selectedTime = newTime;
 			}
+			selectedTime = newTime;
 			this.PaintDate();
 			this.PaintTime();
 			this.RecalculateUpControlsLocations();
