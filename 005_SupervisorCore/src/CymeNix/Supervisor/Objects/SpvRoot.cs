@@ -1481,11 +1481,11 @@ namespace CymeNix.Supervisor.Objects
 			if (this.connection != null)
 			{
 				bool isCatchingConnInfo = false;
-				string sessionId = this.connection.EndGetSessionID(result);
 				if ((result != null) && result.IsCompleted)
 				{
 					try
 					{
+						string sessionId = this.connection.EndGetSessionID(result);
 						SpvSingleUnit singleUnit = connectedUnit as SpvSingleUnit;
 						string configurationComputer = singleUnit.ConnectionAddress;
 						short httpPort = singleUnit.GetHttpPort();
