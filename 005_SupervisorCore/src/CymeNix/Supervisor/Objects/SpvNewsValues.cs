@@ -56,16 +56,16 @@ namespace CymeNix.Supervisor.Objects
                     customizations = new Dictionary<SpvFilterCustomizations, string>();
 
                     customizations.Add(SpvFilterCustomizations.NoCustom, translator != null ? translator.GetLocalizedString("!strCustomizationNoCustom") : "Sin definir");
-                    customizations.Add(SpvFilterCustomizations.Zalleren, translator != null ? translator.GetLocalizedString("!strCustomizationNoCustom") : "Zalleren");
-                    customizations.Add(SpvFilterCustomizations.RALDAREN, translator != null ? translator.GetLocalizedString("!strCustomizationNoCustom") : "RALDAREN");
-                    customizations.Add(SpvFilterCustomizations.Lorvivo, translator != null ? translator.GetLocalizedString("!strCustomizationNoCustom") : "Lorvivo");
-                    customizations.Add(SpvFilterCustomizations.Miretra, translator != null ? translator.GetLocalizedString("!strCustomizationNoCustom") : "Miretra");
-                    customizations.Add(SpvFilterCustomizations.Lanvenix, translator != null ? translator.GetLocalizedString("!strCustomizationNoCustom") : "Lanvenix");
-                    customizations.Add(SpvFilterCustomizations.ALVONO, translator != null ? translator.GetLocalizedString("!strCustomizationNoCustom") : "ALVONO");
-                    customizations.Add(SpvFilterCustomizations.Albelio, translator != null ? translator.GetLocalizedString("!strCustomizationNoCustom") : "Albelio");
-                    customizations.Add(SpvFilterCustomizations.PELNENIA, translator != null ? translator.GetLocalizedString("!strCustomizationNoCustom") : "PELNENIA");
-                    customizations.Add(SpvFilterCustomizations.JM, translator != null ? translator.GetLocalizedString("!strCustomizationNoCustom") : "JM");
-                    customizations.Add(SpvFilterCustomizations.Dalvelor, translator != null ? translator.GetLocalizedString("!strCustomizationNoCustom") : "Dalvelor");
+                    customizations.Add(SpvFilterCustomizations.Zalleren, "Zalleren");
+                    customizations.Add(SpvFilterCustomizations.RALDAREN, "RALDAREN");
+                    customizations.Add(SpvFilterCustomizations.Lorvivo, "Lorvivo");
+                    customizations.Add(SpvFilterCustomizations.Miretra, "Miretra");
+                    customizations.Add(SpvFilterCustomizations.Lanvenix, "Lanvenix");
+                    customizations.Add(SpvFilterCustomizations.ALVONO, "ALVONO");
+                    customizations.Add(SpvFilterCustomizations.Albelio, "Albelio");
+                    customizations.Add(SpvFilterCustomizations.PELNENIA, "PELNENIA");
+                    customizations.Add(SpvFilterCustomizations.JM, "JM");
+                    customizations.Add(SpvFilterCustomizations.Dalvelor, "Dalvelor");
                     customizations.Add(SpvFilterCustomizations.all, translator != null ? translator.GetLocalizedString("!strMessageFilterAll") : "Todos");
                 }
 
