@@ -187,7 +187,7 @@ namespace CymeNix.Framework
 						superf = filenames[0].Substring(0,filenames[0].IndexOf("\\Supervisor.")+12)+"Core\\Intl";
 						resxfile = Path.Combine(superf,"SpvIntl.resx");	
 					}
-					else
+					else if(filenames[0].IndexOf("\\Framework.") > -1)
 					{
 						superf = filenames[0].Substring(0,filenames[0].IndexOf("\\Framework.")+11)+"Core\\Intl";
 						resxfile = Path.Combine(superf,"FxIntl.resx");	
